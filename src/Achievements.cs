@@ -31,7 +31,7 @@ public class Achievements : BigDialog
 	GJGUIElement back;
 	static GJGUIScene item_prefab;
 	
-	public Achievements(int scrollto_id)
+	public Achievements(int scrollto_id = -1)
 	{
 		// Only one window exists at a time. While me is set, a new Achievements does nothing, even
 		// during the close animation, because me is cleared only in CloseDone.

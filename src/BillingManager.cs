@@ -320,7 +320,7 @@ public class BillingManager
                             SavedPrePurchase.IgnoredOrderIds.Add(orderId);
                             ConsumeProduct(productId);
                         }
-                        new SimpleWindow("Error", "Bad server reply: " + error, "OK", null, isInformation: false, canBeClosedAtBackButton: true);
+                        new SimpleWindow("Error", "Bad server reply: " + error, "OK", null);
                         MainGame.player.SerializeAndSave(SaveType.Bank);
                         MainGame.cache_purchases.ProcessQueue();
 					}

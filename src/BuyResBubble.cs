@@ -89,7 +89,7 @@ public class BuyResBubble : SideFairyBubble {
 	{
 		// Capacity is ignored so the bought amount is not clipped before res_needed is spent in
 		// full.
-		MainGame.player.AddResOverCap(res_to_buy, ignore_capacity_change: true);
+		MainGame.player.AddResOverCap(res_to_buy, true);
 		MainGame.player.SpendRes(buy_desc, res_needed, on_buy_func, need_spend_res);
 	}
 }

@@ -10,8 +10,8 @@ using UnityEngine;
 using ICSharpCode.SharpZipLib.GZip;
 
 using P31RestKit;
-using ELNEVEX;
-using GJScene;
+//using ELNEVEX;
+//using GJScene;
 using GJCommonEnums;
 using NorteNia.Utilities;
 
@@ -51,17 +51,17 @@ public class COExpansion : CityObject
 
     public COExpansion() : base()
     {
-        co_type = COType.EXPANSION;
+        co_type = T_TERR_EXPANSION;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.BANDITS);
+        getypes.Add(14);
         InitGETypes(getypes);
     }
 
     public COExpansion(int id, Dictionary<string, object> table) : base(id, table)
     {
-        co_type = COType.EXPANSION;
+        co_type = T_TERR_EXPANSION;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.BANDITS);
+        getypes.Add(14);
         InitGETypes(getypes);
         expansion_id = table.GetInt("eid");
     }
@@ -71,9 +71,9 @@ public class COExpansion : CityObject
     /// </summary>
     public COExpansion(int id, BinaryReader reader, ushort version) : base(id, reader, version)
     {
-        co_type = COType.EXPANSION;
+        co_type = T_TERR_EXPANSION;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.BANDITS);
+        getypes.Add(14);
         InitGETypes(getypes);
         expansion_id = reader.ReadInt32();
     }

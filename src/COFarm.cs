@@ -7,8 +7,8 @@ using UnityEngine;
 using ICSharpCode.SharpZipLib.GZip;
 
 using P31RestKit;
-using ELNEVEX;
-using GJScene;
+//using ELNEVEX;
+//using GJScene;
 using GJCommonEnums;
 using NorteNia.Utilities;
 
@@ -21,20 +21,20 @@ public class COFarm : COProduct
     public COFarm()
     : base()
     {
-        co_type = COType.FARM;
-        RemoveGETypes(GameGUILayer.PERSONAGES);
+        co_type = T_FARM;
+        RemoveGETypes(16);
     }
 
     public COFarm(int id, Dictionary<string, object> table) : base(id, table)
     {
-        co_type = COType.FARM;
-        RemoveGETypes(GameGUILayer.PERSONAGES);
+        co_type = T_FARM;
+        RemoveGETypes(16);
     }
 
     public COFarm(int id, BinaryReader reader, ushort version) : base(id, reader, version)
     {
-        co_type = COType.FARM;
-        RemoveGETypes(GameGUILayer.PERSONAGES);
+        co_type = T_FARM;
+        RemoveGETypes(16);
     }
 
     /// <summary>

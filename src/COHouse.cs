@@ -10,8 +10,8 @@ using UnityEngine;
 using ICSharpCode.SharpZipLib.GZip;
 
 using P31RestKit;
-using ELNEVEX;
-using GJScene;
+//using ELNEVEX;
+//using GJScene;
 using GJCommonEnums;
 using NorteNia.Utilities;
 
@@ -32,27 +32,27 @@ public class COHouse : CityObject
 
     public COHouse() : base()
     {
-        co_type = COType.HOUSE;
+        co_type = T_HOUSE;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.REPUTATION);
+        getypes.Add(5);
         getypes.Add(4);
-        getypes.Add(GameGUILayer.HOUSE);
-        getypes.Add(GameGUILayer.RENT);
-        getypes.Add(GameGUILayer.PERSONAGES);
-        getypes.Add(GameGUILayer.HOUSE_RES);
+        getypes.Add(6);
+        getypes.Add(1);
+        getypes.Add(16);
+        getypes.Add(15);
         InitGETypes(getypes);
     }
 
     public COHouse(int id, Dictionary<string, object> table) : base(id, table)
     {
-        co_type = COType.HOUSE;
+        co_type = T_HOUSE;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.REPUTATION);
+        getypes.Add(5);
         getypes.Add(4);
-        getypes.Add(GameGUILayer.HOUSE);
-        getypes.Add(GameGUILayer.RENT);
-        getypes.Add(GameGUILayer.PERSONAGES);
-        getypes.Add(GameGUILayer.HOUSE_RES);
+        getypes.Add(6);
+        getypes.Add(1);
+        getypes.Add(16);
+        getypes.Add(15);
         InitGETypes(getypes);
         // "rts" holds the value divided by 1000, so it is scaled back. Remainders are lost: 123456
         // saves as 123 and loads as 123000. "rst" is read unscaled.
@@ -78,14 +78,14 @@ public class COHouse : CityObject
 
     public COHouse(int id, BinaryReader reader, ushort version) : base(id, reader, version)
     {
-        co_type = COType.HOUSE;
+        co_type = T_HOUSE;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.REPUTATION);
+        getypes.Add(5);
         getypes.Add(4);
-        getypes.Add(GameGUILayer.HOUSE);
-        getypes.Add(GameGUILayer.RENT);
-        getypes.Add(GameGUILayer.PERSONAGES);
-        getypes.Add(GameGUILayer.HOUSE_RES);
+        getypes.Add(6);
+        getypes.Add(1);
+        getypes.Add(16);
+        getypes.Add(15);
         InitGETypes(getypes);
         // Bit 0 means a start time follows. Bit 1 means rent is ready. The order must match
         // ToBinary.
@@ -156,7 +156,7 @@ public class COHouse : CityObject
         }
         ProgressBar.Create(this, 1.2f, CollectRentDone);
         GameScriptEngine.TendStart(id);
-        Sound.Play(SoundIDs.TEND);
+        Sound.Play(Sound.SND_COLLECT_FROM_HOUSE);
     }
 
     public void CollectRentDone()
@@ -185,7 +185,7 @@ public class COHouse : CityObject
         all_collect.ProcessDrop(this, income_bonus);
         last_action_time = rent_start_time;
         GameScriptEngine.Tend(id);
-        MainGame.player.quests.CheckQuestObjective(QuestsModel.ACTION_TYPE_RENT, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_COLLECT_HOUSE_RENT, data.all_id);
         SetObjectTypeCollectionDirty();
     }
 
@@ -243,7 +243,7 @@ public class COHouse : CityObject
 
     private void FastRent()
     {
-        MainGame.player.quests.CheckQuestObjective(QuestsModel.ACTION_QUICK_RENT, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_FAST_ACTION, data.all_id);
         // The start moves back by the full rent time plus 3, so GetRentLeftTime returns -3.
         // Example: now 1000, rent 600 gives start 397 and left -3.
         rent_start_time = GJCommon.current_timestamp - GetCurBuildPhase().house_rent_time - 3;

@@ -10,8 +10,8 @@ using UnityEngine;
 using ICSharpCode.SharpZipLib.GZip;
 
 using P31RestKit;
-using ELNEVEX;
-using GJScene;
+//using ELNEVEX;
+//using GJScene;
 using GJCommonEnums;
 using NorteNia.Utilities;
 
@@ -31,17 +31,17 @@ public class COJunk : CityObject
 
     public COJunk() : base()
     {
-        co_type = COType.JUNK;
+        co_type = T_JUNK;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.BATTLES);
+        getypes.Add(3);
         InitGETypes(getypes);
     }
 
     public COJunk(int id, Dictionary<string, object> table) : base(id, table)
     {
-        co_type = COType.JUNK;
+        co_type = T_JUNK;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.BATTLES);
+        getypes.Add(3);
         InitGETypes(getypes);
         // Same scheme as the house: values stored divided by 1000, legacy keys read unscaled.
         if (table.ContainsKey("rts"))
@@ -68,9 +68,9 @@ public class COJunk : CityObject
 
     public COJunk(int id, BinaryReader reader, ushort version) : base(id, reader, version)
     {
-        co_type = COType.JUNK;
+        co_type = T_JUNK;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.BATTLES);
+        getypes.Add(3);
         InitGETypes(getypes);
         // Bit 0 means a removal start follows, bit 1 a disappear time. The order must match
         // ToBinary.
@@ -277,9 +277,9 @@ public class COJunk : CityObject
         string remove_animation_name = data.build_phase[build_step].animation_name;
 
         Debug.Log(data.all_id + "," + build_step);
-        MainGame.player.quests.CheckQuestObjective(QuestsModel.REMOVE_STEP_COMMON_JUNK, data.all_id, build_step, 1);
-        MainGame.player.quests.CheckQuestObjective(QuestsModel.REMOVE_JUNK, data.all_id);
-        MainGame.player.quests.CheckQuestObjective(QuestsModel.REMOVE_STEP_JUNK, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_OBJECT_IN_PHASE, data.all_id, build_step, 1);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_TAP_JUNK, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_OBJECT_TYPE_IN_PHASE, data.all_id);
 
         // The drop belongs to the step just finished, so it is paid before build_step moves on.
         GetCurBuildPhase().universal_drop.ProcessDrop(this);
@@ -291,7 +291,7 @@ public class COJunk : CityObject
         // transition plays if a next phase exists.
         if (build_step == data.all_build_step)
         {
-            MainGame.player.quests.CheckQuestObjective(QuestsModel.REMOVE_OBJ_JUNK, data.all_id);
+            MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_REMOVE_JUNK, data.all_id);
             MainGame.player.GetCurrentMap().RemoveObject(this);
             MainGame.player.GetCurrentMap().FillGridMap();
         }

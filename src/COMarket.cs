@@ -11,8 +11,8 @@ using UnityEngine;
 using ICSharpCode.SharpZipLib.GZip;
 
 using P31RestKit;
-using ELNEVEX;
-using GJScene;
+//using ELNEVEX;
+//using GJScene;
 using GJCommonEnums;
 using NorteNia.Utilities;
 
@@ -32,19 +32,19 @@ public class COMarket : CityObject
 
     public COMarket() : base()
     {
-        co_type = COType.MARKET;
+        co_type = T_MARKET;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.REPUTATION);
-        getypes.Add(GameGUILayer.MARKET);
+        getypes.Add(5);
+        getypes.Add(17);
         InitGETypes(getypes);
     }
 
     public COMarket(int id, Dictionary<string, object> table) : base(id, table)
     {
-        co_type = COType.MARKET;
+        co_type = T_MARKET;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.REPUTATION);
-        getypes.Add(GameGUILayer.MARKET);
+        getypes.Add(5);
+        getypes.Add(17);
         InitGETypes(getypes);
         // Same scheme: "os" is stored divided by 1000, "ort" is read unscaled.
         if (table.ContainsKey("os"))
@@ -69,10 +69,10 @@ public class COMarket : CityObject
     public COMarket(int id, BinaryReader reader, ushort version)
         : base(id, reader, version)
     {
-        co_type = COType.MARKET;
+        co_type = T_MARKET;
         List<int> getypes = new List<int>();
-        getypes.Add(GameEnemyType.REPUTATION);
-        getypes.Add(GameGUILayer.MARKET);
+        getypes.Add(5);
+        getypes.Add(17);
         InitGETypes(getypes);
         byte flags = reader.ReadByte();
         if ((flags & 1) != 0)

@@ -55,15 +55,15 @@ public class COProduct : CityObject
     public COProduct()
         : base()
     {
-        co_type = Data.OBJ_PRODUCT;
+        co_type = T_PRODUCT;
         List<int> geTypes = new List<int>()
             {
-                Data.GE_COLLECT,
+                13,
                 4,
-                Data.GE_TEND,
-                Data.GE_IQONLY,
+                5,
+                15,
                 6,
-                Data.GE_INCOME,
+                16,
             };
         InitGETypes(geTypes);
     }
@@ -71,15 +71,15 @@ public class COProduct : CityObject
     public COProduct(int id, System.Collections.Generic.Dictionary<string, object> table)
         : base(id, table)
     {
-        co_type = Data.OBJ_PRODUCT;
+        co_type = T_PRODUCT;
         List<int> geTypes = new List<int>()
             {
-                Data.GE_COLLECT,
+                13,
                 4,
-                Data.GE_TEND,
-                Data.GE_IQONLY,
+                5,
+                15,
                 6,
-                Data.GE_INCOME,
+                16,
             };
         InitGETypes(geTypes);
 
@@ -135,15 +135,15 @@ public class COProduct : CityObject
     public COProduct(int id, BinaryReader reader, ushort version)
         : base(id, reader, version)
     {
-        co_type = Data.OBJ_PRODUCT;
+        co_type = T_PRODUCT;
         List<int> geTypes = new List<int>()
             {
-                Data.GE_COLLECT,
+                13,
                 4,
-                Data.GE_TEND,
-                Data.GE_IQONLY,
+                5,
+                15,
                 6,
-                Data.GE_INCOME,
+                16,
             };
         InitGETypes(geTypes);
 
@@ -604,14 +604,14 @@ public class COProduct : CityObject
         sub.SubstractToStorageCap(MainGame.player);
         drop.ProcessDropNoRes(this);
         sub.ProcessDrop(this, income_bonus);
-        MainGame.player.quests.CheckQuestObjective(MainGameQuests.OBJ_COLLECT_PRODUCT, order_in_production.id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_COLLECT_BUSINESS, order_in_production.id);
 
-        if (data.all_type == Data.OBJ_FACTORY) MainGame.player.quests.CheckQuestObjective(MainGameQuests.OBJ_COLLECT_FACTORY, order_in_production.id);
+        if (data.all_type == T_FARM) MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_HARVEST, order_in_production.id);
 
         // The quest checks above read order_in_production, so the id is cleared only after them.
         order_in_production_id = -1;
         last_action_time = now;
-        Sound.Play(Sound.COLLECT_PRODUCT);
+        Sound.Play(Sound.SND_COLLECT_ORDER);
         SetObjectTypeCollectionDirty();
         particle_fx_enabled = false;
     }
@@ -727,7 +727,7 @@ public class COProduct : CityObject
                     );
             }
         }
-        MainGame.player.quests.CheckQuestObjective(MainGameQuests.OBJ_FAST, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_FAST_ACTION, data.all_id);
         CityObjectHint.Hide();
         SetObjectTypeCollectionDirty();
     }
@@ -792,7 +792,7 @@ public class COProduct : CityObject
             // Immediately rewarded orders pay out at start, and their later collection gives no
             // income.
             order_in_production.universal_drop.res.ProcessDrop(this);
-            MainGame.player.quests.CheckQuestObjective(MainGameQuests.OBJ_COLLECT_PRODUCT, order_in_production.id);
+            MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_COLLECT_BUSINESS, order_in_production.id);
         }
         else
         {
@@ -810,8 +810,8 @@ public class COProduct : CityObject
                 }
             }
         }
-        MainGame.player.quests.CheckQuestObjective(MainGameQuests.OBJ_START_WORK, order_id);
-        if (data.all_type == Data.OBJ_FACTORY) MainGame.player.quests.CheckQuestObjective(MainGameQuests.OBJ_START_FACTORY, order_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_SUPPLY_BUSINESS, order_id);
+        if (data.all_type == T_FARM) MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_PLANT, order_id);
         SetObjectTypeCollectionDirty();
     }
 
@@ -856,17 +856,17 @@ public class COProduct : CityObject
                 // Free when the phase is long enough and little time is left, or when its price is
                 // 0.
                 return (
-                    ((GetUpgrade(cur_upgrade + 1).phase_time >= Player.REFAST_HINT_TIMEOUT_IN_SECONDS) && (GetUpgradeLeftTime() <= FREE_FAST_MAX_TIME))
+                    ((GetUpgrade(cur_upgrade + 1).phase_time >= 600) && (GetUpgradeLeftTime() <= 60))
                     || (GetUpgrade(cur_upgrade + 1).fasten_price.cri == 0)
                 );
             }
             return (
-                ((order_in_production.order_time >= Player.REFAST_HINT_TIMEOUT_IN_SECONDS) && (GetProductionLeftTime() <= FREE_FAST_MAX_TIME))
+                ((order_in_production.order_time >= 600) && (GetProductionLeftTime() <= 60))
                 || (order_in_production.fasten_price.cri == 0)
             );
         }
         return (
-            ((phase_build_time >= Player.REFAST_HINT_TIMEOUT_IN_SECONDS) && (GetBuildLeftTime() <= FREE_FAST_MAX_TIME))
+            ((phase_build_time >= 600) && (GetBuildLeftTime() <= 60))
             || (GetCurBuildPhase().fasten_price.cri == 0)
         );
     }

@@ -12,7 +12,7 @@ public class CORoad : CityObject
     public CORoad()
         : base()
     {
-        co_type = Data.OBJ_ROAD;
+        co_type = T_ROAD;
         List<int> geTypes = new List<int>()
             {
                 4
@@ -23,7 +23,7 @@ public class CORoad : CityObject
     public CORoad(int id, System.Collections.Generic.Dictionary<string, object> table)
         : base(id, table)
     {
-        co_type = Data.OBJ_ROAD;
+        co_type = T_ROAD;
         List<int> geTypes = new List<int>()
             {
                 4
@@ -34,7 +34,7 @@ public class CORoad : CityObject
     public CORoad(int id, BinaryReader reader, ushort version)
         : base(id, reader, version)
     {
-        co_type = Data.OBJ_ROAD;
+        co_type = T_ROAD;
         List<int> geTypes = new List<int>()
             {
                 4

@@ -1202,7 +1202,7 @@ public class CityObject : GJIsoCityObject
 			  }
 	 	 }
 
-	 	 new_co.InitStartValues(obj.obj_id, (float)obj.x, (float)obj.y, obj.rotation);
+	 	 new_co.InitStartValues(obj.obj_id, obj.x, obj.y, obj.rotation);
 		 return new_co;
 	}
 

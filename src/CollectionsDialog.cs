@@ -29,7 +29,7 @@ public static int ITEMS_Y = 5;
 
     public static int qfind_arrow_at_collection = -1;
 
-    public CollectionsDialog(int collection_id)
+    public CollectionsDialog(int collection_id = -1)
     {
         // Only one instance is active. A second construction returns with nothing drawn until
         // CloseDone clears me.

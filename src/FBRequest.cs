@@ -18,6 +18,7 @@ public class FBRequest
 	/// than this has passed since its req_time.
 	/// </summary>
 	public const int REQUEST_LIFETIME = 259200; // in seconds; 3 days
+	public const float FB_CHECK_PERIOD = 60; // seconds between checks of accepted requests
 	public string request_id; //fb request id
 	public string receiver_id; //fb id
 	public string sender_id; //fb id

@@ -97,7 +97,7 @@ public class GJGUIEngine {
 		return DrawScene(scene, x, y, z, true);
 	}
 	
-	public static GJGUIScene DrawScene(string scene_name, float x, float y, float z) {
+	public static GJGUIScene DrawScene(string scene_name, float x = 0, float y = 0, float z = 1) {
 		
 		GJGUIScene scene = GetSceneByName (scene_name);
 		

@@ -1351,7 +1351,7 @@ public class GJGUIScene : ScriptableObject
 		}
 	}
 	
-	public void SetSingleInteractionMode(string element_name) {
+	public void SetSingleInteractionMode(string element_name = "") {
 		single_interaction_element = element_name;
 	}
 

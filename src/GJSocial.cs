@@ -274,7 +274,7 @@ public class GJSocial
             GJSocial.ProcessFBQueue(true);
 			GJStats.LogCustomEvent ("Social:FB:Connect");
 			SocialWindow.OnLoginFBDone ();
-			MainGame.player.quests.CheckQuestObjective (QuestDescriptionObjective.Type.FacebookLogin, -1);
+			MainGame.player.quests.CheckQuestObjective (QuestObjective.ACT_FACEBOOK_LOGIN, -1);
 		}
 	}
 
@@ -624,7 +624,7 @@ public class GJSocial
         GJSocial.fb_waiting_for_fb_activity = false;
         if (GJSocial.posting_quest_fb != -1)
         {
-            MainGame.player.quests.CheckQuestObjective(QuestDescriptionObjective.Type.FacebookFeedPost, -1);
+            MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_POST_FB, -1);
             GJSocial.posting_quest_fb = -1;
         }
         if (!GJSocial.fb_waiting_for_fb_activity)
@@ -677,7 +677,7 @@ public class GJSocial
 		if (result.Cancelled) {
 			Debug.Log ("[GJSocial] No friends invited");
 		} else {
-			MainGame.player.quests.CheckQuestObjective (QuestDescriptionObjective.Type.FacebookFriendInvite, -1);
+			MainGame.player.quests.CheckQuestObjective (QuestObjective.ACT_FB_FRIENS_INV, -1);
 			JsonDecoder jsonDecoder = new StreamingJsonDecoder ();
 			Dictionary<string, object> dictionary = jsonDecoder.Decode (result.RawResult) as Dictionary<string, object>;
 			if (dictionary.ContainsKey ("to")) {
@@ -1137,7 +1137,7 @@ public class GJSocial
     {
 		GJSocial.fb_waiting_for_login_done = false;
 		Debug.Log ("[GJSocial] OnFBReauthorizeSuccess");
-		MainGame.player.quests.CheckQuestObjective (QuestDescriptionObjective.Type.FacebookLogin, -1);
+		MainGame.player.quests.CheckQuestObjective (QuestObjective.ACT_FACEBOOK_LOGIN, -1);
 		GJSocial.fb_acces_token = AccessToken.CurrentAccessToken.TokenString;
 		if (GJSocial.FRIENDS_BUILD_ON) {
 			GJSocial.GetAllAppRequestData ();

@@ -440,14 +440,14 @@ public class GameGUI
 	 */
 	public static void CancelAllManipulation()
 	{
-		if (MainGame.IfGlobalStateIs(MainGame.STATE_MOVE)
-		    || MainGame.IfGlobalStateIs(MainGame.STATE_DELETING)
-		    || MainGame.IfGlobalStateIs(MainGame.STATE_PLASING)
+		if (MainGame.IfGlobalStateIs(MainGame.GSTATE_MAP_EDITING)
+		    || MainGame.IfGlobalStateIs(MainGame.GSTATE_OBJ_DELETING)
+		    || MainGame.IfGlobalStateIs(MainGame.GSTATE_MAP_EDITING)
 		    )
 		{
 			OnMovePanelClosePressed();
 		}
-		else if (MainGame.IfGlobalStateIs(MainGame.STATE_ROADMODE))
+		else if (MainGame.IfGlobalStateIs(MainGame.GSTATE_OBJ_BUILDING_ROAD))
 		{
 			OnRoadPanelClosePressed();
 		}
@@ -466,7 +466,7 @@ public class GameGUI
 		if (MainGame.building_object!=null)
 			MainGame.instance.CancelBuilding();
 
-		MainGame.SetGlobalState(MainGame.STATE_GAME);
+		MainGame.SetGlobalState(MainGame.GSTATE_MAIN);
 
 		MainGame.old_building_position = new Vector3(-777.77f, 0, 0); // to prevent partial BD from file state
 
@@ -512,7 +512,7 @@ public class GameGUI
 		if (closing_move_panel || obj_move_s == null) return;
 		closing_move_panel = true;
 
-		MainGame.SetGlobalState(MainGame.STATE_GAME);
+		MainGame.SetGlobalState(MainGame.GSTATE_MAIN);
 
 		obj_move_s.PlayAnimationByName("remove", OnMovePanelDisappeared);
 
@@ -541,7 +541,7 @@ public class GameGUI
 		Debug.Log("<color=\"#bd2e86\">OnDelObjectPressed</color>");
 
 		MoveObjectsMenuResetButtons();
-		MainGame.SetGlobalState(MainGame.STATE_DELETING);
+		MainGame.SetGlobalState(MainGame.GSTATE_OBJ_DELETING);
 
 		obj_move_s.GetElementByName("remove").SetSprite("icon_bulldozer_off");
 	}
@@ -552,7 +552,7 @@ public class GameGUI
 	protected static void OnInvObjectPressed()
 	{
 		MoveObjectsMenuResetButtons();
-		MainGame.SetGlobalState(MainGame.STATE_INVENTORY);
+		MainGame.SetGlobalState(MainGame.GSTATE_OBJ_TO_INVENTORY);
 
 		obj_move_s.GetElementByName("inv").SetSprite("icon_inventory_off");
 	}
@@ -564,7 +564,7 @@ public class GameGUI
 	{
 		Debug.Log("<color=\"#bd2e86\">OnMoveObjectPressed</color>");
 
-		MainGame.SetGlobalState(MainGame.STATE_PLASING);
+		MainGame.SetGlobalState(MainGame.GSTATE_MAP_EDITING);
 		
 		MoveObjectsMenuResetButtons();
 		
@@ -785,7 +785,7 @@ public class GameGUI
 		// The type is read before removal, for the population check below.
 		int co_type = MainGame.building_object.co_type;
 
-		if (MainGame.building_object.co_type == MC.CO_TYPE_DECORATION)
+		if (MainGame.building_object.co_type == CityObject.T_DECOR)
 		{
 			// Drops one link to this decoration on each of the four object maps.
 			MainGame.player.GetCurrentMap().AddOrRemoveObjLinkedToDecor(MainGame.building_object as CODecoration, MainGame.player.GetCurrentMap().map_house, -1);
@@ -796,7 +796,7 @@ public class GameGUI
 
 		MainGame.player.GetCurrentMap().RemoveObject(MainGame.building_object);
 
-		if (co_type==MC.CO_TYPE_HOUSE_POP)
+		if (co_type==CityObject.T_POPHOUSE)
 		{
 			MainGame.player.RecalcPopulation();
 			
@@ -1174,7 +1174,7 @@ public class GameGUI
 		if (id==0) return null;
 
 		CityObject obj = null;
-		obj = MainGame.player.GetCurrentMap().FindObjectOfType(MC.IT_ALL,id);
+		obj = MainGame.player.GetCurrentMap().FindObjectOfType(CityObject.T_ANY_TYPE,id);
 
 		// An object not on the map is pointed at in the shop instead, and null is returned.
 		if (obj == null)
@@ -2030,7 +2030,7 @@ public class GameGUI
 				ShowSpecialOffer(true, offer);
 			}
 
-			if (trig!=null && trig.type==GameTrigger.BANK_OPEN_TIMER)
+			if (trig!=null && trig.type==GameTrigger.TR_BANK_FIRST_OPENING)
 			{
 				int left_to_max = trig.LeftToMax();
 				

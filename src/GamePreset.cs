@@ -934,7 +934,7 @@ public class GamePreset : AppServer.IValueObject
 	/// A null prod_ids accepts any product. The preset with the smallest EndDate-based time_left
 	/// wins, and timed presets follow the same stamping and expiry rule as GetBestBankModifier.
 	/// </summary>
-	public static GamePreset GetBestLowestTimeLeftPreset(List<string> prod_ids)
+	public static GamePreset GetBestLowestTimeLeftPreset(List<string> prod_ids = null)
 	{
 		List<GamePreset> l = MainGame.game_data.GetAllLivePresetOfType(PRESET_TYPE_X3);
 		GamePreset res = null;
@@ -1048,7 +1048,7 @@ public class GamePreset : AppServer.IValueObject
 		{
 			// The notification is scheduled to fire when the preset ends, using the seconds left
 			// until EndDate.
-			MainGame.instance.CreateLocalNotification((int)MSGMessages.TryPlayNotif, 
+			MainGame.instance.CreateLocalNotification((int)PRESET_TYPE_NOTIF, 
 							notif_preset.notif_txt, notif_preset.notif_btn, 
 							(int)(notif_preset.EndDate - GJCommon.current_timestamp));
 		}

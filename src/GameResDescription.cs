@@ -1,6 +1,6 @@
 using UnityEngine;
-using GJCommons;
-using ELNEVEX.Game.UI;
+using static GJCommons;
+//using ELNEVEX.Game.UI;
 /// <summary>
 /// One required resource or item, with its needed and current amounts, display name and icon, and
 /// premium-currency price.

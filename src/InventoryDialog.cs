@@ -229,7 +229,7 @@ public class InventoryDialog : BigDialog
 			ScrollPane((int)xpos.pos);
 		}
 		StartAppearAnimation();
-		Sound.Play(SFX.CLICK);
+		Sound.Play(Sound.SND_CLICK);
 		if (GameGUI.tutorial_arrow_spr != null)
 		{
 			// SwitchPage may have just enabled the arrow during the search. It stays hidden until

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using ru.jallarex.isodata;
+//using ru.jallarex.isodata;
 using System.Linq;
 
 public class LeaderboardDialog : BigDialog
@@ -129,7 +129,7 @@ public class LeaderboardDialog : BigDialog
 		all_items.SetClipRect(new Rect(0.0f, 0.0f, 1.0f, 1.0f));
 
 		// Before joining, or while orders are being shown, the window opens on the prizes tab.
-		if (MainGame.player.leaderbords.cur_state == GameLeaderboards2.LEADERBORD_STATE_SHOW_ORDERS
+		if (MainGame.player.leaderbords.cur_state == Leaderboards.ST_WAIT_TO_START_LEADERBORD
 				|| MainGame.player.leaderbords.cur_leaderbord == null) {
 			current_tab = TAB_PRIZES;
 		}
@@ -258,7 +258,7 @@ public class LeaderboardDialog : BigDialog
 	{
 		if (MainGame.player.leaderbords.cur_leaderbord != null)
 	 {
-			MainGame.player.leaderbords.cur_state = GameLeaderboards2.LEADERBORD_STATE_WAITING_TOP_SUBMIT;
+			MainGame.player.leaderbords.cur_state = Leaderboards.ST_WAIT_TOP_100;
 			
 			try
 			{
@@ -274,7 +274,7 @@ public class LeaderboardDialog : BigDialog
 	{
 		if (MainGame.player.leaderbords.cur_leaderbord != null)
 	 {
-			MainGame.player.leaderbords.cur_state = GameLeaderboards2.LEADERBORD_STATE_WAITING_NEAR_TOP_SUBMIT;
+			MainGame.player.leaderbords.cur_state = Leaderboards.ST_WAIT_NEAR_100;
 			
 			try
 			{
@@ -290,7 +290,7 @@ public class LeaderboardDialog : BigDialog
 	{
 		if (MainGame.player.leaderbords.cur_leaderbord != null)
  {
-			MainGame.player.leaderbords.cur_state = GameLeaderboards2.LEADERBORD_STATE_WAITING_SCORE_SUBMIT;
+			MainGame.player.leaderbords.cur_state = Leaderboards.ST_WAIT_SCORE_CUR_LEADER;
 			
 			try
 			{
@@ -336,12 +336,12 @@ public class LeaderboardDialog : BigDialog
 		return true;
 	}
 
-	void UpdateLBDescription(int status = GameLeaderboards2.SUBMIT_STATUS_NULL) {
+	void UpdateLBDescription(int status = 0) {
 		Debug.Log("[LeaderboardDialog]:UpdateLBDescription()");
 		string str = string.Empty;
 
 		// The score line is left out while orders are shown or a score submission is awaited.
-		if (MainGame.player.leaderbords.cur_leaderbord != null && MainGame.player.leaderbords.cur_state != GameLeaderboards2.LEADERBORD_STATE_SHOW_ORDERS && MainGame.player.leaderbords.cur_state != GameLeaderboards2.LEADERBORD_STATE_WAITING_SCORE_SUBMIT) {
+		if (MainGame.player.leaderbords.cur_leaderbord != null && MainGame.player.leaderbords.cur_state != Leaderboards.ST_WAIT_TO_START_LEADERBORD && MainGame.player.leaderbords.cur_state != Leaderboards.ST_WAIT_SCORE_CUR_LEADER) {
 			str += '\n' + GJL.L("LB_CUR_STATS", MainGame.player.leaderbords.cur_leaderbord.score);
 		}
 		try
@@ -352,14 +352,14 @@ public class LeaderboardDialog : BigDialog
 			// The loading text shows until the info is loaded and has locale strings.
 			scene.GetElementByName("descr").SetText(IsLeaderboardLoaded() && lbi.locale_strings.Count > 0?lbi.locale_strings["description"] + str : GJL.L("LB_LOADING"));
 
-			if(status == GameLeaderboards2.SUBMIT_STATUS_SCORE_SUCCESS)
+			if(status == 1)
 			{
 				ShowWaitingCircle(false);
 
 				MainGame.player.leaderbords.waitingToSubmitScore = false;
 					SwitchTab(TAB_ORDERS);
 			}
-			else if(status == GameLeaderboards2.SUBMIT_STATUS_SCORE_ERROR)
+			else if(status == 2)
 			{
 
 
@@ -446,7 +446,7 @@ public class LeaderboardDialog : BigDialog
 	void OnMainButttonPressed() {
 		Debug.Log("[LeaderboardDialog]:OnMainButttonPressed()");
 
-		if (MainGame.player.leaderbords.cur_state == GameLeaderboards2.LEADERBORD_STATE_SHOW_ORDERS
+		if (MainGame.player.leaderbords.cur_state == Leaderboards.ST_WAIT_TO_START_LEADERBORD
 				|| MainGame.player.leaderbords.cur_leaderbord == null) {
 			// Before joining, the button asks for a nickname, with at most one keyboard open.
 			if(keyboard == null) ShowKeyboard();
@@ -471,7 +471,7 @@ public class LeaderboardDialog : BigDialog
 
 	void RedrawLeaderboardParticipateButton() {
 		Debug.Log("[LeaderboardDialog]:RedrawLeaderboardParticipateButton()");
-		if (MainGame.player.leaderbords.cur_state == GameLeaderboards2.LEADERBORD_STATE_SHOW_ORDERS
+		if (MainGame.player.leaderbords.cur_state == Leaderboards.ST_WAIT_TO_START_LEADERBORD
 				|| MainGame.player.leaderbords.cur_leaderbord == null)
 		{
 			scene.GetElementByName("btn_take_part_txt").SetText(GJL.L("LB_TAKE_PART"));
@@ -519,7 +519,7 @@ public class LeaderboardDialog : BigDialog
 		SwitchPrizesList(current_rew_list);
 		// The reward list buttons stay hidden until the player has joined. SwitchPrizesList above
 		// still runs when hiding.
-		if (MainGame.player.leaderbords.cur_state == GameLeaderboards2.LEADERBORD_STATE_SHOW_ORDERS
+		if (MainGame.player.leaderbords.cur_state == Leaderboards.ST_WAIT_TO_START_LEADERBORD
 				|| MainGame.player.leaderbords.cur_leaderbord == null) {
 			scene.SetGroupVisible("reward_btns", false);
 		}
@@ -1173,7 +1173,7 @@ public class LeaderboardDialog : BigDialog
 		Debug.Log("OnOrderExchangePressed: " + i);
 		LeaderOrder order = GetLeaderOrderByID(MainGame.player.leaderbords.cur_leaderbord.cur_orders[i]);
 
-		MainGame.player.quests.CheckQuestObjective(Quest.CT_LEADERBORD_ORDER_DONE, order.id);
+		MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_MAKEORDER_LEADER, order.id);
 
 		MainGame.player.leaderbords.AddScore(order.rew_tokens, order, i);
 			ShowWaitingCircle(true);
@@ -1183,7 +1183,7 @@ public class LeaderboardDialog : BigDialog
 			// returns to orders, or an error status, which closes the dialog.
 			MainGame.player.leaderbords.waitingToSubmitScore = true;
 
-			UpdateLBDescription(GameLeaderboards2.SUBMIT_STATUS_NULL);
+			UpdateLBDescription(0);
 			SwitchTab(current_tab);
 	}
 

@@ -11,8 +11,8 @@ using UniSeks.Commons;
 using UniSeks.Utilities;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using FourChars.FourChars.FortuneWheel;
-using FourChars.FourChars.Sound;
+//using FourChars.FourChars.FortuneWheel;
+//using FourChars.FourChars.Sound;
 
 [Serializable]
 public class MainGame : GJGameEngine
@@ -819,7 +819,7 @@ public class MainGame : GJGameEngine
 					}
 				}
 				currentMap.ver = Player.start_map.ver;
-				currentMap.ReinitExpansionsFromId(Player.start_map, 20, is_edit_mode: false);
+				currentMap.ReinitExpansionsFromId(Player.start_map, 20, false);
 			}
 		}
 		yield return null;
@@ -1111,7 +1111,7 @@ public class MainGame : GJGameEngine
 			}
 			else if (IfGlobalStateIs(6))
 			{
-				res = new GameRes(building_object.data.all_id + 10000 + 10000 * build_from_inv_phase);
+				res = new GameRes(building_object.data.all_id + 10000 + 10000 * build_from_inv_phase, 1);
 				Debug.Log("FinishBuilding 2");
 				player.SpendRes((StatCriSpend)null, res, OnFinishBuildSucceed);
 			}
@@ -1125,7 +1125,7 @@ public class MainGame : GJGameEngine
 		{
 			if ((co_type == 2 || co_type == 1) && build_from_inv_phase != 0)
 			{
-				res = new GameRes(building_object.data.all_id + 10000 + 10000 * build_from_inv_phase);
+				res = new GameRes(building_object.data.all_id + 10000 + 10000 * build_from_inv_phase, 1);
 				Debug.Log("FinishBuilding 3");
 				player.SpendRes((StatCriSpend)null, res, OnFinishBuildSucceed);
 			}
@@ -1173,7 +1173,7 @@ public class MainGame : GJGameEngine
 				if (IfGlobalStateIs(6))
 				{
 					player.FinishObjectForBuild();
-					if (player.resources.IsEnough(new GameRes(all_id + 10000 + 10000 * build_from_inv_phase)))
+					if (player.resources.IsEnough(new GameRes(all_id + 10000 + 10000 * build_from_inv_phase, 1)))
 					{
 						SetGlobalState(6);
 						build_from_inventory = true;
@@ -1402,7 +1402,7 @@ public class MainGame : GJGameEngine
 		}
 		Dictionary<int, COProduct> productsByTime = new Dictionary<int, COProduct>();
 		List<int> leftTimes = new List<int>();
-		foreach (var product in player.GetCurrentMap().map_product)
+		foreach (COProduct product in player.GetCurrentMap().map_product)
 		{
 			if (product.is_craft)
 			{
@@ -1425,7 +1425,7 @@ public class MainGame : GJGameEngine
 				leftTimes.Add(productionLeftTime);
 			}
 		}
-		foreach (var farm in player.GetCurrentMap().map_farm)
+		foreach (COProduct farm in player.GetCurrentMap().map_farm)
 		{
 			if (farm.is_build_ready && farm.product_in_progress)
 			{

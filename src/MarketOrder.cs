@@ -168,7 +168,7 @@ public class MarketOrder {
 	}
 	
 	// Даем новый заказ
-	public void GetNewOrder(List<MarketOrderPrice> order_prices, List<MarketOrderPrice> garant_prices) {
+	public void GetNewOrder(List<MarketOrderPrice> order_prices, List<MarketOrderPrice> garant_prices = null) {
 		// Guaranteed orders win and are taken from the front of the caller's list, which shrinks.
 		// With both lists empty the slot becomes empty (order_id -1).
 		if(garant_prices == null || garant_prices.Count == 0) {

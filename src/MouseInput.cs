@@ -146,7 +146,7 @@ public class MouseInput : GJIsoMouseInput {
 
 		CheckMouseUnderObject(x,y);
 
-		if(MainGame.IfGlobalStateIs(SGS.Buildings,SGS.Moving,SGS.Decorations) )
+		if(MainGame.IfGlobalStateIs(MainGame.GSTATE_OBJ_BUILDING,MainGame.GSTATE_MAP_EDITING,MainGame.GSTATE_INV_BUILDING) )
 		{
 			// The building moves only if the press began on it and no modal window is up.
 			if(GJIsoMouseInput.is_mouse_down && !GJGUIEngine.IsModal() && MainGame.building_object != null && mouse_down_over_building_obj)
@@ -154,7 +154,7 @@ public class MouseInput : GJIsoMouseInput {
 				OnBuildingMoved(x/MainGame.prefs.cam_size_divider,y/MainGame.prefs.cam_size_divider);
 			}
 		}
-		else if(MainGame.IfGlobalStateIs(SGS.Roads)) {
+		else if(MainGame.IfGlobalStateIs(MainGame.GSTATE_OBJ_BUILDING_ROAD)) {
 			float zoom_factor = GJIsoEngine.GetZoomFactor();
 			Vector2 mouse_iso_road_coord = GJIsoEngine.GetMe().ConvertToIsoCoords(x*zoom_factor+Mathf.Floor(Camera.main.transform.position.x)-GlobalPrefs.screen_width/2*zoom_factor,-1*y*zoom_factor - Mathf.Floor(Camera.main.transform.position.y) + GlobalPrefs.screen_height/2*zoom_factor);
 			
@@ -183,11 +183,11 @@ public class MouseInput : GJIsoMouseInput {
 		
 		// With no building selected the view pans freely; with one, it pans only if the press
 		// missed the building, since that drag moves the building instead.
-		if(MainGame.IfGlobalStateIs(SGS.Initial,SGS.FreeMoving,SGS.Buildings,SGS.Shop) && MainGame.building_object == null)
+		if(MainGame.IfGlobalStateIs(MainGame.GSTATE_MAIN,MainGame.GSTATE_MAP_EDITING,MainGame.GSTATE_OBJ_BUILDING,MainGame.GSTATE_OBJ_BUILDING) && MainGame.building_object == null)
 		{
 			base.OnMouseOffset(dx, dy);
 			
-		} else if(!mouse_down_over_building_obj && MainGame.building_object != null && MainGame.IfGlobalStateIs(SGS.Buildings,SGS.Decorations,SGS.Moving)) {
+		} else if(!mouse_down_over_building_obj && MainGame.building_object != null && MainGame.IfGlobalStateIs(MainGame.GSTATE_OBJ_BUILDING,MainGame.GSTATE_INV_BUILDING,MainGame.GSTATE_MAP_EDITING)) {
 			base.OnMouseOffset(dx, dy);
 			
 			GameGUI.MoveObjectManipulationInterface(MainGame.building_object);
@@ -274,10 +274,10 @@ public class MouseInput : GJIsoMouseInput {
 		
 		QuestBar.OnMouseUp();
 
-		if(!MainGame.IfGlobalStateIs(SGS.Initial) && MainGame.building_object != null) {
+		if(!MainGame.IfGlobalStateIs(MainGame.GSTATE_MAIN) && MainGame.building_object != null) {
 			if(!click_on_moving_interface && mouse_down_over_building_obj)
 			{
-				if(!MainGame.IfGlobalStateIs(SGS.FreeMoving))
+				if(!MainGame.IfGlobalStateIs(MainGame.GSTATE_MAP_EDITING))
 				{
 					Vector2 pos = GJGUIEngine.MousePos();
 					// GUI y runs from the top, so it is flipped against screen_height.
@@ -294,7 +294,7 @@ public class MouseInput : GJIsoMouseInput {
 		// If the object does not fit, try 1 then 2 cells: -x, +x, -y, +y, then the four diagonals;
 		// the first fit wins. It is applied to prev_mouse_iso_road_coord, so this must run before
 		// that reset below.
-		if(MainGame.IfGlobalStateIs(SGS.Buildings,SGS.Decorations,SGS.Moving) && !MainGame.building_object_can_be_built && MainGame.building_object != null)
+		if(MainGame.IfGlobalStateIs(MainGame.GSTATE_OBJ_BUILDING,MainGame.GSTATE_INV_BUILDING,MainGame.GSTATE_MAP_EDITING) && !MainGame.building_object_can_be_built && MainGame.building_object != null)
 		{
 			PlayerMap m = MainGame.player.GetCurrentMap();
 			Rect fake_rect = new Rect(0,0,0,0);
@@ -404,7 +404,7 @@ public class MouseInput : GJIsoMouseInput {
 		// Captured at press time; dragging and the mouse-up placement depend on it.
 		mouse_down_over_building_obj = (cursor_is_over_building_obj);
 
-		if(MainGame.IfGlobalStateIs(SGS.Roads)) {
+		if(MainGame.IfGlobalStateIs(MainGame.GSTATE_OBJ_BUILDING_ROAD)) {
 			if(MainGame.player.GetCurrentMap().CanMakeRoadTo((int)mouse_iso_road_coord.x,(int)mouse_iso_road_coord.y))
 				MainGame.player.GetCurrentMap().road_builder.StartNewRoad((int)mouse_iso_road_coord.x,(int)mouse_iso_road_coord.y);
 		}

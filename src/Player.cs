@@ -6,8 +6,8 @@ using System.IO;
 
 using UnityEngine;
 
-using GJCommons;
-using GJ_IsoEngine;
+using static GJCommons;
+//using GJ_IsoEngine;
 using UniSeks.Utilities;
 
 [Serializable]
@@ -1789,10 +1789,10 @@ public class Player {
     }
 
     public void CancelObjectForBuild() {
-        if (MainGame.IfGlobalStateIs(MainGame.b_BUILD_OBJ_INIT_STATE) ||
-            MainGame.IfGlobalStateIs(MainGame.b_BUILD_DWARF_STATE)) {
+        if (MainGame.IfGlobalStateIs(MainGame.GSTATE_OBJ_BUILDING) ||
+            MainGame.IfGlobalStateIs(MainGame.GSTATE_INV_BUILDING)) {
             this.FinishObjectForBuild(false); // kill floating city object
-        } else if (MainGame.IfGlobalStateIs(MainGame.b_MOVING_OBJ_INIT_STATE)) { // cancel move in progress
+        } else if (MainGame.IfGlobalStateIs(MainGame.GSTATE_MAP_EDITING)) { // cancel move in progress
             FinishObjectForMove(false);
             MainGame.build_from_inventory = false;
         }
@@ -1844,7 +1844,7 @@ public class Player {
         PlayerPrefs.SetString("player_short_id", ConvertToShortID(unique_id));
     }
 
-    public void SerializeAndSave(SaveType saveType) {
+    public void SerializeAndSave(SaveType saveType = SaveType.LOCAL) {
         SerializeAndSave(true, saveType);
     }
 
@@ -1987,7 +1987,7 @@ public class Player {
         }
     }
 
-    public void TryStorage(GameRes res, Action on_enough_stor_func, Action on_full_stor_func) {
+    public void TryStorage(GameRes res, Action on_enough_stor_func, Action on_full_stor_func = null) {
         TryStorage(res, on_enough_stor_func, on_full_stor_func, false);
     }
 
@@ -2014,7 +2014,7 @@ public class Player {
 
 
     public void SpendRes(StatCriSpend pay_desc, GameRes res, Action on_enough_func,
-        bool spend_res, bool cross_spend_res, Vector2 pos, Action on_cacel_, SimpleWindow win) {
+        bool spend_res, bool cross_spend_res, Vector2 pos, Action on_cacel_, SimpleWindow win = null) {
         if (IsEnoughRes(res)) {
             if (res.IsCriOnly() && res.cri > 50) {
                 if (pay_desc != null && pay_desc.classificator.Contains("buytotalfreespin")) {
@@ -2100,7 +2100,7 @@ public class Player {
         if (do_build) {
             CityObject co;
 
-            if (MainGame.IfGlobalStateIs(MainGame.b_BUILD_DWARF_STATE)) {
+            if (MainGame.IfGlobalStateIs(MainGame.GSTATE_INV_BUILDING)) {
                 co = GetCurrentMap().PlaceBuilding(MainGame.building_object.data, new Vector3(MainGame.building_object.x, MainGame.building_object.y, MainGame.building_object.rotation), true, MainGame.build_from_inv_phase);
                 if (co.build_step >= co.data.all_build_step) {
                     co.is_build_ready = true;
@@ -2111,7 +2111,7 @@ public class Player {
                 co = GetCurrentMap().PlaceBuilding(MainGame.building_object.data, new Vector3(MainGame.building_object.x, MainGame.building_object.y, MainGame.building_object.rotation));
             }
             co.need_to_play_finish_build_effect = true;
-            if (co.has_dwarf_build_phase && ! MainGame.IfGlobalStateIs(MainGame.b_BUILD_DWARF_STATE))
+            if (co.has_dwarf_build_phase && ! MainGame.IfGlobalStateIs(MainGame.GSTATE_INV_BUILDING))
                 co.SetVisible(false);
             if (MainGame.player.GetCurrentMap().road_builder != null) {
                 MainGame.player.GetCurrentMap().road_builder.BuildAllRoads();
@@ -2138,17 +2138,17 @@ public class Player {
 
         BuildGrid.Hide();
         MainGame.SetBuildingObject(null);
-        MainGame.SetGlobalState(MainGame.b_NO_GLOBAL_STATE);
+        MainGame.SetGlobalState(MainGame.GSTATE_MAIN);
         GetCurrentMap().FillGridMap();
         GJIsoEngine.Sort();
         GJIsoEngine._SetZCoordsAfterSort();
     }
 
     public void FinishObjectForBuild() {
-        if (MainGame.IfGlobalStateIs(MainGame.b_BUILD_OBJ_INIT_STATE) ||
-            MainGame.IfGlobalStateIs(MainGame.b_BUILD_DWARF_STATE)) {
+        if (MainGame.IfGlobalStateIs(MainGame.GSTATE_OBJ_BUILDING) ||
+            MainGame.IfGlobalStateIs(MainGame.GSTATE_INV_BUILDING)) {
             this.FinishObjectForBuild(true);
-        } else if (MainGame.IfGlobalStateIs(MainGame.b_MOVING_OBJ_INIT_STATE)) {
+        } else if (MainGame.IfGlobalStateIs(MainGame.GSTATE_MAP_EDITING)) {
             FinishObjectForMove(true);
             BonusGrid.Hide();
         }

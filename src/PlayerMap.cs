@@ -740,7 +740,7 @@ public class PlayerMap
 
             foreach (var rect in rects)
             {
-                GJIsoObjectPlaced pl_obj = new GJIsoObjectPlaced(decor_id[base_id.IndexOf((int)rect.width)], MainGame.BASE_BLOCK, (int)rect.x + ex.x, (int)rect.y + ex.y);
+                GJIsoObjectPlaced pl_obj = new GJIsoObjectPlaced(decor_id[base_id.IndexOf((int)rect.width)], CityObject.T_TERR_EXPANSION, (int)rect.x + ex.x, (int)rect.y + ex.y);
                 pl_obj.exp_id = ex.id;
                 PlaceObject(pl_obj, -1, do_reinit_saved);
             }
@@ -751,12 +751,12 @@ public class PlayerMap
             // both loops.
             for (int d_x = 0; d_x < ex.width; d_x += 2)
             {
-                GJIsoObjectPlaced e_bus_1 = new GJIsoObjectPlaced(1046, MainGame.BASE_UNTYPED_CO, ex.x + d_x, ex.y);
+                GJIsoObjectPlaced e_bus_1 = new GJIsoObjectPlaced(1046, CityObject.T_UNTYPED, ex.x + d_x, ex.y);
                 e_bus_1.exp_id = ex.id;
                 e_bus_1.rotation = 0;
                 PlaceObject(e_bus_1, -1, do_reinit_saved);
 
-                e_bus_1 = new GJIsoObjectPlaced(1046, MainGame.BASE_UNTYPED_CO, ex.x + d_x, ex.y + ex.height - 2);
+                e_bus_1 = new GJIsoObjectPlaced(1046, CityObject.T_UNTYPED, ex.x + d_x, ex.y + ex.height - 2);
                 e_bus_1.exp_id = ex.id;
                 e_bus_1.rotation = 2;
                 PlaceObject(e_bus_1, -1, do_reinit_saved);
@@ -764,12 +764,12 @@ public class PlayerMap
 
             for (int d_y = 0; d_y < ex.height; d_y += 2)
             {
-                GJIsoObjectPlaced e_bus_1 = new GJIsoObjectPlaced(1046, MainGame.BASE_UNTYPED_CO, ex.x, ex.y + d_y);
+                GJIsoObjectPlaced e_bus_1 = new GJIsoObjectPlaced(1046, CityObject.T_UNTYPED, ex.x, ex.y + d_y);
                 e_bus_1.exp_id = ex.id;
                 e_bus_1.rotation = 3;
                 PlaceObject(e_bus_1, -1, do_reinit_saved);
 
-                e_bus_1 = new GJIsoObjectPlaced(1046, MainGame.BASE_UNTYPED_CO, ex.x + ex.width - 2, ex.y + d_y);
+                e_bus_1 = new GJIsoObjectPlaced(1046, CityObject.T_UNTYPED, ex.x + ex.width - 2, ex.y + d_y);
                 e_bus_1.exp_id = ex.id;
                 e_bus_1.rotation = 1;
                 PlaceObject(e_bus_1, -1, do_reinit_saved);
@@ -1350,37 +1350,37 @@ public class PlayerMap
 
         // The type must be one of these cases; any other value leaves objList null.
         switch(type){
-            case MainGame.BASE_HOUSE:
+            case CityObject.T_HOUSE:
                 objList = cos_house;
                 break;
-            case MainGame.BASE_PRODUCT:
+            case CityObject.T_PRODUCT:
                 objList = cos_product;
                 break;
-            case MainGame.BASE_FARM:
+            case CityObject.T_FARM:
                 objList = cos_farm;
                 break;
-            case MainGame.BASE_DECOR:
+            case CityObject.T_DECOR:
                 objList = cos_decor;
                 break;
-            case MainGame.BASE_JUNK:
+            case CityObject.T_JUNK:
                 objList = cos_junk;
                 break;
-            case MainGame.BASE_BLOCK:
+            case CityObject.T_TERR_EXPANSION:
                 objList = cos_block;
                 break;
-            case MainGame.BASE_ROAD:
+            case CityObject.T_ROAD:
                 objList = cos_road;
                 break;                  
-            case MainGame.BASE_POPHOUSE:
+            case CityObject.T_POPHOUSE:
                 objList = cos_pophouse;
                 break;  
-            case MainGame.BASE_UNTYPED_CO:
+            case CityObject.T_UNTYPED:
                 objList = cos_untyped;
                 break;  
-            case MainGame.BASE_DUMMY:
+            case CityObject.T_DUMMY:
                 objList = cos_dummy;
                 break;  
-            case MainGame.BASE_MARKET:
+            case CityObject.T_MARKET:
                 objList = cos_market;
                 break;   
              // -2 searches every list except untyped, block and road. list_of_ids must be non-null
@@ -1627,7 +1627,7 @@ public class PlayerMap
                     pl_obj = obj_to_add_junk;
 
                 break;
-                case MainGame.BASE_ROAD:
+                case CityObject.T_ROAD:
                     CORoad obj_to_add_road = (CityObject.CreateCObyType(o) as CORoad);
                     obj_to_add_road.build_step = build_phase == -1 ? o.def_phase : build_phase;
                     map_road.Add(obj_to_add_road);
@@ -1640,7 +1640,7 @@ public class PlayerMap
                     pl_obj = obj_to_add_road;
                 break;
 
-                case MainGame.BASE_BLOCK:
+                case CityObject.T_TERR_EXPANSION:
 
                     // With particle fog off, data id 9104 is swapped for the configured fog CO id
                     // before the object is created. This writes the field on the CityObjectData
@@ -1753,58 +1753,58 @@ public class PlayerMap
         co_obj.RemUsingFr();
         switch (co_obj.co_type)
         {
-            case MainGame.BASE_HOUSE:
+            case CityObject.T_HOUSE:
                 map_house.Remove(co_obj as COHouse);
                 // Variant removal runs after the list removal, so GetObjectCountOnMap no longer
                 // sees this object and the id is dropped when it was the last one.
                 TryRemBuildingVariant(co_obj.data.all_id);
                 cos_house.SetDirty();
                 break;
-            case MainGame.BASE_POPHOUSE:
+            case CityObject.T_POPHOUSE:
                 map_pophouse.Remove(co_obj as COPopHouse);
                 // Population is recomputed only after the pophouse has left its list.
                 MainGame.player.OnPopulationChange();
                 TryRemBuildingVariant(co_obj.data.all_id);
                 cos_pophouse.SetDirty();
                 break;
-            case MainGame.BASE_PRODUCT:
+            case CityObject.T_PRODUCT:
                 map_product.Remove(co_obj as COProduct);
                 TryRemBuildingVariant(co_obj.data.all_id);
                 cos_product.SetDirty();
                 break;
-            case MainGame.BASE_MARKET:
+            case CityObject.T_MARKET:
                 map_market.Remove(co_obj as COMarket);
                 TryRemBuildingVariant(co_obj.data.all_id);
                 cos_market.SetDirty();
                 break;
-            case MainGame.BASE_FARM:
+            case CityObject.T_FARM:
                 map_farm.Remove(co_obj as COFarm);
                 TryRemBuildingVariant(co_obj.data.all_id);
                 cos_farm.SetDirty();
                 break;
-            case MainGame.BASE_JUNK:
+            case CityObject.T_JUNK:
                 map_junk.Remove(co_obj as COJunk);
                 cos_junk.SetDirty();
                 break;
-            case MainGame.BASE_UNTYPED_CO:
+            case CityObject.T_UNTYPED:
                 map_untyped.Remove(co_obj);
                 cos_untyped.SetDirty();
                 break;
-             case MainGame.BASE_BLOCK:       
+             case CityObject.T_TERR_EXPANSION:       
                 map_block.Remove(co_obj);
                 cos_block.SetDirty();
                 break;
-            case MainGame.BASE_DECOR:
+            case CityObject.T_DECOR:
                 map_decor.Remove(co_obj);
                 TryRemBuildingVariant(co_obj.data.all_id);
                 cos_decor.SetDirty();
                 break;
-            case MainGame.BASE_DUMMY:
+            case CityObject.T_DUMMY:
                 map_dummy.Remove(co_obj);
                 TryRemBuildingVariant(co_obj.data.all_id);
                 cos_dummy.SetDirty();
                 break;
-            case MainGame.BASE_ROAD:
+            case CityObject.T_ROAD:
                 // The cell is cleared in the road map first, so the neighbours' new masks no
                 // longer join this cell.
                 road_byte_map.RemRoadAtCoord((int)co_obj.x, (int)co_obj.y);
@@ -1876,7 +1876,7 @@ public class PlayerMap
         
         switch (cod.all_type)
         {
-            case MainGame.BASE_HOUSE:
+            case CityObject.T_HOUSE:
                 foreach (COHouse col in map_house)
                 {
                     if (col.id == id)
@@ -1903,7 +1903,7 @@ public class PlayerMap
                 }
                 break;
 
-            case MainGame.BASE_POPHOUSE:
+            case CityObject.T_POPHOUSE:
                 foreach (COPopHouse col in map_pophouse)
                 {
                     if (col.id == id)
@@ -1930,7 +1930,7 @@ public class PlayerMap
                 }
                 break;
 
-            case MainGame.BASE_PRODUCT:
+            case CityObject.T_PRODUCT:
                 foreach (COProduct col in map_product)
                 {
                     if (col.id == id)
@@ -1958,7 +1958,7 @@ public class PlayerMap
                 }
                 break;
 
-            case MainGame.BASE_FARM:
+            case CityObject.T_FARM:
                 foreach (COFarm col in map_farm)
                 {
                     if (col.id == id)
@@ -1986,7 +1986,7 @@ public class PlayerMap
                 }
                 break;
 
-            case MainGame.BASE_DECOR:
+            case CityObject.T_DECOR:
                 foreach (CODecoration col in map_decor)
                 {
                     if (col.id == id)
@@ -1996,7 +1996,7 @@ public class PlayerMap
                 }
                 break;   
                          
-             case MainGame.BASE_MARKET:
+             case CityObject.T_MARKET:
                 foreach (COMarket col in map_market)
                 {
                     if (col.id == id)
@@ -2006,7 +2006,7 @@ public class PlayerMap
                 }
                 break;
 
-            case MainGame.BASE_DUMMY:
+            case CityObject.T_DUMMY:
                 foreach (CODummy col in map_dummy)
                 {
                     if (col.id == id)
@@ -2023,7 +2023,7 @@ public class PlayerMap
                 }
                 break;
 
-            case MainGame.BASE_JUNK:
+            case CityObject.T_JUNK:
                 foreach (COJunk col in map_junk)
                 {
                     if (only_phase != -1)
@@ -2067,7 +2067,7 @@ public class PlayerMap
         building_obj.Create();
         building_obj.SwitchToBuildingAnimation();
 
-		if (cod.all_type == MainGame.BASE_DECOR)
+		if (cod.all_type == CityObject.T_DECOR)
 		{
             BonusGrid.Show();  //включаем сетку декораций
 			BonusGrid.SetBonusRange(cod.decor_rad);
@@ -2431,7 +2431,7 @@ public class PlayerMap
 
                 if (cData == null)
                 {
-                    var newPlObj = new GJIsoObjectPlaced(new_id, MainGame.BASE_UNTYPED_CO, (int)cx, (int)cy);
+                    var newPlObj = new GJIsoObjectPlaced(new_id, CityObject.T_UNTYPED, (int)cx, (int)cy);
                     // A rotation the new object lacks falls back to 0. For example, rotation 3
                     // with only two rotations becomes 0.
                     cr = cr >= newObj.rotations.Count ? 0 : cr;

@@ -29,7 +29,7 @@ public class PopupText
 		Init(txt, x, y, is_income);
 	}
 	
-	public static PopupText DrawPopUp( string txt , float x , float y , bool is_income )
+	public static PopupText DrawPopUp( string txt , float x , float y , bool is_income = false )
 	{
 		PopupText ptext = new PopupText (txt, x, y, is_income);
 

@@ -118,7 +118,7 @@ public class ProgressBar
 	/// Only Create adds the bar to bars. A bar built with the constructor alone never gets OnUpdate
 	/// from Update.
 	/// </summary>
-	public static ProgressBar Create(CityObject co, float time_seconds, Action on_done_listener)
+	public static ProgressBar Create(CityObject co, float time_seconds, Action on_done_listener = null)
 	{
 		co.showing_progressbar = true;
 		ProgressBar bar = new ProgressBar(co, time_seconds, on_done_listener);

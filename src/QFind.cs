@@ -44,7 +44,7 @@ public class QFind
 						return;
 					}
 
-					co = pm.FindObjectOfType(CityObject.TYPE_POP_HOUSE, p.hint_on_co, CheckForCOsWithMinievent);
+					co = pm.FindObjectOfType(CityObject.T_POPHOUSE, p.hint_on_co, CheckForCOsWithMinievent);
 					if (co != null)
 					{
 						was_found = true;
@@ -68,8 +68,8 @@ public class QFind
 				switch (p.hint_type)
 				{
 					// 1. Show hint on highlight in shop this and only this special type of building
-					case QuestObjectiveHint.HINT_TYPE_SHOP_SPECIAL_CO:
-						co = pm.FindObjectOfType(CityObject.TYPE_HOME, p.hint_on_co); // No tier check
+					case QuestObjectiveHint.HINT_TYPE_CO:
+						co = pm.FindObjectOfType(CityObject.T_ANY_TYPE, p.hint_on_co); // No tier check
 						if (co == null)
 						{
 							GameGUI.ShowTutorialArrowShop(p.hint_on_co);
@@ -89,7 +89,7 @@ public class QFind
 						}
 						break;
 					// 3. Try to execute local branch by ID (could be used for soft-coded dialogs and quests, like missions, special tasks)
-					case QuestObjectiveHint.HINT_TYPE_LOCAL_BRANCH:
+					case QuestObjectiveHint.HINT_TYPE_RUN_SCRIPT:
 						GameScriptEngine.ExecuteScriptByID(p.hint_id);
 						GameScriptEngine.Update();
 						// A local branch never ends the loop. Its script runs and the next hint is
@@ -97,7 +97,7 @@ public class QFind
 						break_cycle = false;
 						break;
 					// 4. Show the tutorial pointer on special offer
-					case QuestObjectiveHint.HINT_TYPE_SPECIAL_OFFER:
+					case QuestObjectiveHint.HINT_TYPE_OFFER:
 						if (p.hint_sub_tid != "") // If we need to check is this offer as what we want or not:
 						{
 							SpecialOffer current_special_offer = MainGame.game_data.GetCurrentSpecialOffer();
@@ -115,28 +115,28 @@ public class QFind
 						SpecialOfferDialog.default_soffer_id = p.hint_tid;
 						break;
 					// 5. Achievments
-					case QuestObjectiveHint.HINT_TYPE_ACHIEVMENT:
+					case QuestObjectiveHint.HINT_TYPE_ACHIEVEMENT:
 						Achievements.qfind_arrow_at_ach = p.hint_id;
 						new Achievements(p.hint_id);
 						break;
 					// 6. Depracated
-					case QuestObjectiveHint.HINT_TYPE_WEBSITE:
+					case QuestObjectiveHint.HINT_TYPE_URL:
 						MainGame.player.quests.DelayQuestObjective(71);
 						Application.OpenURL(p.hint_tid);
 						break;
 
 					// 8. Show arrow on the building BUYING UI
-					case QuestObjectiveHint.HINT_TYPE_SHOP_CO:
+					case QuestObjectiveHint.HINT_TYPE_CO_SHOP:
 						GameGUI.ShowTutorialArrowShop(p.hint_on_co);
 						GameGUI.ShowShop();
 						break;
 
 					// 7. Show arrow on ready co
-					case QuestObjectiveHint.HINT_TYPE_COMPLETED_CO:
+					case QuestObjectiveHint.HINT_TYPE_CO_MAPONLY:
 					// Minievent hints reach this case when the first pass found nothing. They are
 					// then searched as plain homes by hint_on_co.
 					case QuestObjectiveHint.HINT_TYPE_CO_MINIEVENT:
-						co = pm.FindObjectOfType(CityObject.TYPE_HOME, p.hint_on_co); // No tier check
+						co = pm.FindObjectOfType(CityObject.T_ANY_TYPE, p.hint_on_co); // No tier check
 						if (co == null)
 						{
 							// Not just show to the user, we need to wait until that happens
@@ -156,49 +156,49 @@ public class QFind
 			{
 				switch (qo.type)
 				{
-				case QuestObjective.TYPE_INVENTORY_SHOW_ITEM:
+				case QuestObjective.ACT_USE_ITEM:
 					if (target_id.Count > 0)
 					{
 						GameGUI.ShowInventory(target_id[0]);
 					}
 					break;
-				case QuestObjective.TYPE_SPAWN_CAT: // It doesn't matter which co to find when arrow is set to cat
-					co = pm.FindObjectOfType(CityObject.TYPE_CAT, target_id, CheckForOnlyUnlockedCOs);
+				case QuestObjective.ACT_COLLECT_HOUSE_RENT: // It doesn't matter which co to find when arrow is set to cat
+					co = pm.FindObjectOfType(CityObject.T_HOUSE, target_id, CheckForOnlyUnlockedCOs);
 					break;
 
-				case QuestObjective.TYPE_SPAWN_HOME:
+				case QuestObjective.ACT_SUPPLY_BUSINESS:
 					co = pm.FindObjectOfType(2, target_id);
 					break;
 
-				case QuestObjective.TYPE_SPAWN_SPLASH:
-					co = pm.FindObjectOfType(CityObject.TYPE_SPLASH);
+				case QuestObjective.ACT_TAP_JUNK:
+					co = pm.FindObjectOfType(CityObject.T_JUNK);
 					break;
 
-				case QuestObjective.TYPE_SPAWN_DECO:
-					co = pm.FindObjectOfType(CityObject.TYPE_DECO, target_id);
+				case QuestObjective.ACT_PLACE_DECOR:
+					co = pm.FindObjectOfType(CityObject.T_DECOR, target_id);
 					break;
 
-				case QuestObjective.TYPE_SPAWN_TREE:
-					co = pm.FindObjectOfType(CityObject.TYPE_TREE, target_id);
+				case QuestObjective.ACT_REMOVE_JUNK:
+					co = pm.FindObjectOfType(CityObject.T_JUNK, target_id);
 					break;
 
-				case QuestObjective.TYPE_EDIT_CO_CONTAINS: // Edit existing one
-				case QuestObjective.TYPE_EDIT_CO_CONTAINS_IN_MAP: // Edit existing one
+				case QuestObjective.ACT_ROTATE: // Edit existing one
+				case QuestObjective.ACT_PLACE_BUILDING: // Edit existing one
 					// These cases read target_id[0] and need at least one target id.
 					GameGUI.edit_and_rotate_coid = target_id[0];
 					GameGUI.ShowTutorialArrowGUI("edit_and_rotate");
 					break;
 
 				
-				case QuestObjective.TYPE_USE_RESOURCE:
-					co = pm.FindObjectOfType(CityObject.TYPE_HOME, target_id, CheckForOnlyCharmedCOs);
+				case QuestObjective.ACT_UNCHARM:
+					co = pm.FindObjectOfType(CityObject.T_ANY_TYPE, target_id, CheckForOnlyCharmedCOs);
 					break;
 
-				case QuestObjective.TYPE_MOVE_CO:
+				case QuestObjective.ACT_MOVE:
 					break;
 
-				case QuestObjective.TYPE_FINISH_CO_CONSTRUCTION:
-					co = pm.FindObjectOfType(CityObject.TYPE_HOME, target_id, CheckForOnlyNotFinishedCOs);
+				case QuestObjective.ACT_FINISH_BUILD:
+					co = pm.FindObjectOfType(CityObject.T_ANY_TYPE, target_id, CheckForOnlyNotFinishedCOs);
 					if (co == null)
 					{
 						GameGUI.ShowTutorialArrowShop(target_id[0]);
@@ -206,28 +206,28 @@ public class QFind
 					}
 					break;
 
-				case QuestObjective.TYPE_GUI_HELP:
+				case QuestObjective.ACT_PLANT:
 					shop_reqs.Add(814);
 					co = pm.FindObjectOfType(5, shop_reqs);
 					break;
 				// show add dragon arrow to shop
-				case QuestObjective.TYPE_HAVE_CO:
+				case QuestObjective.ACT_HAVE_BUILDING:
 					GameGUI.ShowTutorialArrowShop(-1);
 					break;
 
-				case QuestObjective.TYPE_OPEN_BANK:
+				case QuestObjective.ACT_PURCHASE:
 					new BankWindowNew();
 					break;
 
-				case QuestObjective.TYPE_CONSTRUCT_TERRAIN:
-				case QuestObjective.TYPE_CONSTRUCT_TERRAIN_AMOUNT:
-				case QuestObjective.TYPE_TERRAIN_SPAWN_COLLECION:
+				case QuestObjective.ACT_BUY_EXPANSION:
+				case QuestObjective.ACT_BUILD_N_BUILDING:
+				case QuestObjective.ACT_PLACE_DUMMY:
 					GameGUI.ShowTutorialArrowShop(target_id[0]);
 					GameGUI.ShowShop();
 					break;
 
-				case QuestObjective.TYPE_OPEN_INVENTORY:
-				case QuestObjective.TYPE_INVENTORY_HAVE:
+				case QuestObjective.ACT_COLLECT_ITEM:
+				case QuestObjective.ACT_HAVE_ITEM:
 				{
 					GameItem item = MainGame.game_data.GetItem(target_id[0]);
 					if (item != null)
@@ -238,38 +238,38 @@ public class QFind
 				}
 
 
-				case QuestObjective.TYPE_NOT_ENOUGH_RESOURCES:
+				case QuestObjective.ACT_HAVE_COINS:
 					GameGUI.ShowNotEnoughResDialog(null);
 					break;
 				
-				case QuestObjective.TYPE_ADD_RESOURCE:
+				case QuestObjective.ACT_COLLECT_TAX:
 					GameGUI.ShowTutorialArrowGUI("castle_tax");
-					co = pm.FindObjectOfType(CityObject.TYPE_HOME, 15);
+					co = pm.FindObjectOfType(CityObject.T_ANY_TYPE, 15);
 					break;
 
-				case QuestObjective.TYPE_SHOW_ACHIEVMENT:
+				case QuestObjective.ACT_FINISH_COLLECTION:
 					CollectionsDialog.qfind_arrow_at_collection = target_id[0];
 
 					new CollectionsDialog(target_id[0]);
 					break;
 
-				case QuestObjective.TYPE_OPEN_QUEST:
+				case QuestObjective.ACT_HAVE_CASTLE_LVL:
 					QuestDescription quest_desc = MainGame.game_data.GetQuest(target_id[0]);
 					break;
 
-				case QuestObjective.TYPE_LEADERBOARD_VISITING:
-				case QuestObjective.TYPE_MAP_VISITING:
+				case QuestObjective.ACT_TAKEPART_LEADER:
+				case QuestObjective.ACT_TAKEPLACE_LEADER:
 					if (GameGUI.leaderboard_icon_visible == true)
 						new LeaderboardDialog();
 					break;
 
-				case QuestObjective.TYPE_HELP_X_FRIEND_MAPS:
+				case QuestObjective.ACT_MAKEORDER_LEADER:
 					if (GameGUI.leaderboard_icon_visible == true)
 						(new LeaderboardDialog()).OpenOrdersTab();
 					break;
 
-				case QuestObjective.TYPE_SHOW_WHEEL_FORTUNE:
-				case QuestObjective.TYPE_WHEEL_FORTUNE:
+				case QuestObjective.ACT_SPIN:
+				case QuestObjective.ACT_CROWN:
 					GameGUI.ShowFortuneWheel();
 					break;
 				
@@ -284,13 +284,13 @@ public class QFind
 			co.ShowTutorialArrow();
 		}
 	
-		if (qo != null && qo.type == QuestObjective.TYPE_OPEN_QUEST && qo.icon_tid == "castle")
+		if (qo != null && qo.type == QuestObjective.ACT_HAVE_CASTLE_LVL && qo.icon_tid == "castle")
 		{
 			GameGUI.ShowTutorialArrowGUI("castle_up");
 			CastleBook.show_tutorial_arrow_after_open = "castle_up_button";
 		}
 
-		if (qo != null && qo.type == QuestObjective.TYPE_OPEN_INVENTORY_CATEGORY)
+		if (qo != null && qo.type == QuestObjective.ACT_HAVE_STORAGE)
 		{
 			GameGUI.ShowTutorialArrowGUI("storage_up");
 			CastleBook.show_tutorial_arrow_after_open = "storage_up_button";

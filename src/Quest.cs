@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System;
 using System.Text;
-using GJCommands;
+//using GJCommands;
 using AppServer;
 using NorteNia.Utilities;
 

@@ -193,7 +193,7 @@ public class QuestBar
 			
 			icon.tag = new QuestIconTag(icon);
 			
-			if (icon.quest.description.is_main == QuestDescription.IS_SQUEST)
+			if (icon.quest.description.is_main == 2)
 			{
 				// Superquests go to the front so they are drawn in the top row.
 				icons.Insert(0, icon);
@@ -405,7 +405,7 @@ public class QuestBar
 				icon.is_on_screen = true;
 			}
 
-			Vector2 extra_offset = (icon.quest.description.is_main == QuestDescription.IS_SQUEST) ? SUPERQUEST_BACK_OFFSET : Vector2.zero;
+			Vector2 extra_offset = (icon.quest.description.is_main == 2) ? SUPERQUEST_BACK_OFFSET : Vector2.zero;
 
 			// Applying displacement:
 			icon.back_spr.cachedTransform.position = icon.spr.cachedTransform.position + new Vector3(extra_offset.x, extra_offset.y);

@@ -64,7 +64,7 @@ public class QuestCompleteDialog : BigDialog
 			scene.GetElementByName("txt_share").SetText(GJL.L("SHARE"));
 			quest.reward.DrawOnDialog(scene);
 			Sound.Play(8);
-			InitSharingButtons(Showbut: false);
+			InitSharingButtons(false);
 			GJGUIElement elementByName = scene.GetElementByName("btn_share");
 			visible = true;
 			scene.GetElementByName("txt_reward").visible = visible;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using GJCommands;
+//using GJCommands;
 using NorteNia.Utilities;
 
 /// <summary>

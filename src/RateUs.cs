@@ -1,5 +1,5 @@
 using System;
-using ObjectModel;
+//using ObjectModel;
 
 /// <summary>
 /// Rate prompt. The static me points to the open dialog until CloseDone.

@@ -6,7 +6,7 @@ using Facebook.Unity;
 using Tasks;
 using UniSeks.Utilities;
 using UnityEngine;
-using FairyGarden.Utils;
+//using FairyGarden.Utils;
 
 public class RefFactory
 {
@@ -1737,7 +1737,7 @@ public class RefFactory
     MakeCall(key, proc);
   }
 
-  public void FailedIcomeAccept(string[] ids, int current)
+  public void FailedIcomeAccept(string[] ids, int current = 0)
   {
     string key = "failedIncome" + ids[current];
     Action proc = () =>

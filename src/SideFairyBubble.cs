@@ -12,7 +12,7 @@ public class SideFairyBubble
     protected string main_txt;
     protected GJGUIScene scene;
 
-    public SideFairyBubble(string txt, string icon, string button_text, Action button_listener, bool is_down_fairy)
+    public SideFairyBubble(string txt, string icon, string button_text, Action button_listener, bool is_down_fairy = false)
     {
         if (me != null)
         {

@@ -90,7 +90,7 @@ public class SimpleWindow : MonoBehaviour
         }
     }
 
-	public SimpleWindow(string header, string main_text, string button_text, System.Action<SimpleWindow> button_listener)
+	public SimpleWindow(string header, string main_text, string button_text, System.Action<SimpleWindow> button_listener = null)
     	:this(header, main_text, button_text, button_listener, false)
     {
     }

@@ -466,7 +466,7 @@ public class SpecialOfferDialog : BigDialog
 	}
 	private static void ProcessCoinPriceOffer(SpecialOfferItem offer_item)
 	{
-		MainGame.player.SpendRes(new StatCriSpend("specialoffer_" + offer_item.id, 1), new GameRes(offer_item.price), delegate ()
+		MainGame.player.SpendRes(new StatCriSpend("specialoffer_" + offer_item.id, 1), new GameRes(offer_item.price, 0, 0, 0), delegate ()
 		{
 			OnProcessCriPriceOffer(offer_item);
 		});

@@ -21,7 +21,7 @@ public class StatCriSpend {
 		value = _value;
 	}
 
-	public StatCriSpend(string ga, string cls, int _value) {
+	public StatCriSpend(string ga, string cls, int _value = 1) {
 		classificator = cls;
 		value = _value;
 		ga_type = ga;

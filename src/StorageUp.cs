@@ -65,7 +65,7 @@ public class StorageUp : BigDialog
         MainGame.player.cur_storage_lvl++;
         BackToCastle();
         // Runs after the increment, so the quest sees the new level.
-        MainGame.player.quests.CheckQuestObjective(QuestObjectiveTypes.StorageLevel, MainGame.player.cur_storage_lvl);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_STORAGE, MainGame.player.cur_storage_lvl);
     }
 
 	private void BackToCastle ()

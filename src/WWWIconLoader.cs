@@ -17,7 +17,7 @@ public class WWWIconLoader : MonoBehaviour {
 	public Action on_loaded;
 	protected float _scale = 1;
 	
-	public static WWWIconLoader Create(string url, GJGUIElement pic, Action update_circle_pos, float scale) {
+	public static WWWIconLoader Create(string url, GJGUIElement pic, Action update_circle_pos, float scale = 1f) {
 		Debug.Log("WWWIconLoader " + url);
 		WWWIconLoader ifw = new GameObject("WWWIconLoader").AddComponent<WWWIconLoader>();
 		ifw.www = new WWW(url);

@@ -16,7 +16,7 @@ public class GJTextField {
 	[NonSerialized] public GameObject go;
 	[NonSerialized] public exSpriteFont spr;
 
-	public GJTextField(GJGUIElement gui_element, Vector3 pos, float rotation)
+	public GJTextField(GJGUIElement gui_element, Vector3 pos, float rotation = 0)
 	{
 		el = gui_element;
 		

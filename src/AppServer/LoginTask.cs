@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Commons;
-using STM.Security;
+//using STM.Security;
 using MRGS;
 using NorteNia.Utilities;
 

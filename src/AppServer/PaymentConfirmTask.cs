@@ -1,5 +1,4 @@
 using UnityEngine;
-using Commons = Commons;
 using System.Collections.Generic;
 
 namespace AppServer

@@ -78,7 +78,7 @@ namespace AppServer
 		 * Changing game currency
 		 * @param int userLevel Player experience level
 		 */
-		public static void RegisterGameAttribute (int userLevel, string itemType, string itemId, int qty, string currency, int value)
+		public static void RegisterGameAttribute (int userLevel, string itemType, string itemId, int qty, string currency = null, int value = 0)
 		{
 			var msg = BuildBaseStatMsg (StatMsgType.NEW_ATTRIBUTE);
 			msg ["itemType"] = itemType;

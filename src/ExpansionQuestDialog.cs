@@ -1,0 +1,37 @@
+/// <summary>
+/// Quest dialog (scene "quest") for one quest outside the quest wheel: the quest that unlocks a
+/// fog-of-war plot (GameGUI.ShowExpansionDialog) and, through UpgradeCastleDialog, the castle
+/// upgrade quest. Completing the quest gives the plot or the castle level (Quest.GiveReward).
+/// </summary>
+public class ExpansionQuestDialog : QuestDialog
+{
+	public ExpansionQuestDialog (Quest quest) : base (new QuestIcon { quest = quest })
+	{
+		if (scene != null && scene.IsElementPresent ("txt_header"))
+			scene.GetElementByName ("txt_header").SetText (GJL.L ("EXPAND_HDR"));
+	}
+
+	// Runs inside the base constructor, before the wheel is set up and the quest is drawn.
+	protected override void OnConstructed ()
+	{
+		use_quest_wheel = false;
+		quest.description.maskot = -2;
+	}
+
+	protected override void FillQuestWithCur ()
+	{
+		FillDialogWithQuest ();
+	}
+
+	/// <summary>Redraws the quest and keeps the header a subclass has set.</summary>
+	protected override void Refresh ()
+	{
+		if (scene == null)
+			return;
+		GJGUIElement hdr = scene.IsElementPresent ("txt_header") ? scene.GetElementByName ("txt_header") : null;
+		string text = hdr != null && hdr.txt != null ? hdr.txt.text : null;
+		FillDialogWithQuest ();
+		if (text != null)
+			hdr.SetText (text);
+	}
+}

@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Pool of GUI game objects by prefab. An object destroyed with a reuse id (>= 0) is only hidden and
+/// goes back to the pool of its prefab; creating from that prefab takes a pooled object before a new
+/// one is instantiated. AddDummyObjects fills a pool in advance. Ids come from global_id_counter.
+/// </summary>
+public class GJReusableGameObjects
+{
+	public static int global_id_counter = 0;
+
+	private static Dictionary<GameObject, Stack<GameObject>> pools = new Dictionary<GameObject, Stack<GameObject>>();
+	private static Dictionary<GameObject, GameObject> prefab_of = new Dictionary<GameObject, GameObject>();
+
+	public static void AddDummyObjects(GameObject prefab, int count)
+	{
+		if (prefab == null) return;
+		for (int i = 0; i < count; i++)
+		{
+			GameObject go = (GameObject)Object.Instantiate(prefab, new Vector3(-99999f, -99999f, 0f), Quaternion.identity);
+			prefab_of[go] = prefab;
+			Keep(go, prefab);
+		}
+	}
+
+	public static GameObject Instantiate(GameObject prefab, Vector3 pos, Vector3 rotation, int id)
+	{
+		Stack<GameObject> pool;
+		if (pools.TryGetValue(prefab, out pool))
+		{
+			while (pool.Count > 0)
+			{
+				GameObject old = pool.Pop();
+				if (old == null) continue;
+				old.transform.position = pos;
+				old.transform.rotation = Quaternion.Euler(rotation);
+				old.SetActive(true);
+				return old;
+			}
+		}
+		GameObject go = (GameObject)Object.Instantiate(prefab, pos, Quaternion.Euler(rotation));
+		prefab_of[go] = prefab;
+		return go;
+	}
+
+	public static void Destroy(GameObject go, int id)
+	{
+		if (go == null) return;
+		GameObject prefab;
+		if (id >= 0 && prefab_of.TryGetValue(go, out prefab))
+		{
+			Keep(go, prefab);
+			return;
+		}
+		prefab_of.Remove(go);
+		Object.Destroy(go);
+	}
+
+	private static void Keep(GameObject go, GameObject prefab)
+	{
+		go.SetActive(false);
+		Stack<GameObject> pool;
+		if (!pools.TryGetValue(prefab, out pool)) pools[prefab] = pool = new Stack<GameObject>();
+		if (!pool.Contains(go)) pool.Push(go);
+	}
+}

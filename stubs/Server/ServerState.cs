@@ -1,0 +1,85 @@
+// Stand-in for the game's server: the plain in-memory state behind ServerStandIn (users and sessions, storage
+// buckets, leaderboard scores, gifts, incomes, social requests, links, referral codes, offers, payments) and the
+// lists and files it serves. Tests read and fill it through ServerStandIn.State; lock State.Lock while changing it.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace Server
+{
+	public class User
+	{
+		public string Id, Pass, Token, DeviceInfo, Lang, Name, Country = "US", InviteRefcode, ForceLoadStorageId, Parent, SocialData, Email;
+		public int Sessions, Coins, Crystals, Level, InvalidPayments;
+		public List<JsonObject> Incomes = new List<JsonObject>();                  // {id, type, msg, attributes{}, items{}}
+		public Dictionary<string, List<string>> ReferralIncomes = new Dictionary<string, List<string>>(); // reftype -> users who used my codes
+		public Dictionary<string, int> OffersBought = new Dictionary<string, int>(); // offerId -> use count
+		public Dictionary<string, string> OffersUsed = new Dictionary<string, string>(); // offerId -> day (yyyy-MM-dd) last used
+		public Dictionary<string, int> DailyExclusives = new Dictionary<string, int>();
+	}
+
+	public class Storage
+	{
+		public string Id, Owner;
+		public double Updated; // ms since 1970
+		public Dictionary<string, string> Buckets = new Dictionary<string, string>();
+	}
+
+	public class Score { public string UserId, Name; public int Value; public bool Rewarded; }
+
+	public class Gift { public string From, To, GiftId, Day; }
+
+	public class Payment { public string Id, UserId, OrderId, ProductId, From; public int? OfferId; public bool Confirmed; }
+
+	public class RefCode { public string Code, Reftype, Source, Target, Owner; public List<string> UsedBy = new List<string>(); }
+
+	public class SocialRequest { public string Id, Owner; public List<string> Accepted = new List<string>(); } // social ids
+
+	public class ServerState
+	{
+		public readonly object Lock = new object();
+		public readonly Dictionary<string, User> Users = new Dictionary<string, User>();
+		public readonly List<Storage> Storages = new List<Storage>();                    // oldest first
+		public readonly Dictionary<string, string> Links = new Dictionary<string, string>(); // "linkType:socialId" -> userId
+		public readonly Dictionary<int, List<Score>> Scores = new Dictionary<int, List<Score>>(); // leaderboard (or pvp) id -> scores
+		public readonly List<Gift> Gifts = new List<Gift>();
+		public readonly List<Payment> Payments = new List<Payment>();
+		public readonly HashSet<string> PaidOrders = new HashSet<string>();             // order ids the store recorded as paid
+		public readonly Dictionary<string, RefCode> RefCodes = new Dictionary<string, RefCode>();
+		public readonly Dictionary<string, SocialRequest> SocialRequests = new Dictionary<string, SocialRequest>();
+		public readonly List<JsonNode> Stats = new List<JsonNode>();                      // stat messages received by /batch
+		public readonly List<JsonNode> Logs = new List<JsonNode>();                       // bodies received by /log
+		public readonly List<string> Calls = new List<string>();                          // paths called, in order
+		// Lists served as they are (SpecialOffer, GamePreset, RefData, LeaderBoardInfo entries); empty unless a test adds some.
+		public readonly List<JsonObject> Exclusives = new List<JsonObject>(), Presets = new List<JsonObject>(),
+			Reftypes = new List<JsonObject>(), Leaderboards = new List<JsonObject>();
+		public readonly Dictionary<string, int> Prices = new Dictionary<string, int>();    // productId -> price in cents
+		public int GiftsPerDay = 10;
+		// products_new2.txt: the Google part between the 1st and 2nd '#', entries type:count:bonus:prod_id (0 coins, 1 crystals).
+		public string ProductsFile;
+		// versions_new_3.txt: empty means no bundles, so nothing is downloaded and the local resources are used.
+		public string VersionsFile = "";
+		int next = 1000;
+
+		public ServerState()
+		{
+			int[] cri = { 10, 55, 120, 250, 650 }, coin = { 1000, 5500, 12000, 25000, 65000 }, cents = { 199, 999, 1999, 3999, 9999 };
+			var sb = new System.Text.StringBuilder("#");
+			for (int i = 0; i < 5; i++) sb.Append($"1:{cri[i]}:{i * 5}:crystal_pack_{i + 1}|");
+			for (int i = 0; i < 5; i++) sb.Append($"0:{coin[i]}:{i * 5}:coin_pack_{i + 1}|");
+			ProductsFile = sb.ToString().TrimEnd('|') + "#";
+			for (int i = 0; i < 5; i++) { Prices["crystal_pack_" + (i + 1)] = cents[i]; Prices["coin_pack_" + (i + 1)] = cents[i]; }
+		}
+
+		public string NewId(string prefix = "") { return prefix + (next++); }
+
+		public static string Today { get { return DateTime.UtcNow.ToString("yyyy-MM-dd"); } }
+
+		public List<Score> Board(int id)
+		{
+			if (!Scores.TryGetValue(id, out var list)) Scores[id] = list = new List<Score>();
+			list.Sort((a, b) => b.Value.CompareTo(a.Value));
+			return list;
+		}
+	}
+}

@@ -1,0 +1,39 @@
+// Stand-in for the Unity engine (UnityEngine.AssetBundle, AssetBundleRequest): a downloaded bundle is a JSON
+// object mapping asset names to assets written as in Resources.cs; anything else is not a bundle (null).
+using System;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+	public class AssetBundle : Object
+	{
+		JsonElement assets;
+
+		internal static AssetBundle FromBytes(byte[] data)
+		{
+			try
+			{
+				JsonElement root = JsonDocument.Parse(data).RootElement;
+				return root.ValueKind == JsonValueKind.Object ? new AssetBundle { assets = root } : null;
+			}
+			catch (JsonException) { return null; }
+		}
+
+		public bool Contains(string name) => assets.TryGetProperty(name, out _);
+		public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
+		public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
+		public Object LoadAsset(string name, Type type)
+		{
+			if (!assets.TryGetProperty(name, out JsonElement j)) return null;
+			Object o = Resources.FromJson(j, type, name);
+			return type.IsInstanceOfType(o) ? o : null;
+		}
+		public AssetBundleRequest LoadAssetAsync(string name, Type type) => new AssetBundleRequest { asset = LoadAsset(name, type) };
+		public void Unload(bool unloadAllLoadedObjects) { }
+	}
+
+	public class AssetBundleRequest : AsyncOperation
+	{
+		public Object asset { get; internal set; }
+	}
+}

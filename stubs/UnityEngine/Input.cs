@@ -1,0 +1,31 @@
+// Stand-in for the Unity engine (UnityEngine.Input): the mouse and keys the host feeds through PlayerLoopHost;
+// "Fire1" is the left button; no touches (touchCount 0).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Input
+	{
+		internal static Vector3 mouse;
+		internal static bool left_next, left, left_prev;
+		internal static readonly HashSet<KeyCode> keys_next = new HashSet<KeyCode>(), keys = new HashSet<KeyCode>();
+
+		internal static void BeginFrame()
+		{
+			left_prev = left; left = left_next;
+			keys.Clear(); keys.UnionWith(keys_next); keys_next.Clear();
+		}
+		internal static void Reset() { mouse = Vector3.zero; left_next = left = left_prev = false; keys.Clear(); keys_next.Clear(); }
+
+		public static Vector3 mousePosition => mouse;
+		public static bool GetMouseButton(int button) => button == 0 && left;
+		public static bool GetMouseButtonDown(int button) => button == 0 && left && !left_prev;
+		public static bool GetMouseButtonUp(int button) => button == 0 && !left && left_prev;
+		public static bool GetButton(string name) => name == "Fire1" && left;
+		// A key pressed by the host is down for one frame.
+		public static bool GetKey(KeyCode key) => keys.Contains(key);
+		public static bool GetKeyDown(KeyCode key) => keys.Contains(key);
+		public static int touchCount => 0;
+		public static Touch GetTouch(int index) => throw new System.ArgumentException("Index out of bounds.");
+	}
+}

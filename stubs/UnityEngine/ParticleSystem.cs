@@ -1,0 +1,34 @@
+// Stand-in for the Unity engine (UnityEngine.ParticleSystem, legacy ParticleEmitter and Particle): components the game
+// looks up and switches; particles are kept as data, none is drawn or moved.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public sealed class ParticleSystem : Component { }
+
+	public struct Particle
+	{
+		public Vector3 position { get; set; }
+		public Vector3 velocity { get; set; }
+		public float energy { get; set; }
+		public float size { get; set; }
+		public Color color { get; set; }
+	}
+
+	public class ParticleEmitter : Component
+	{
+		bool disabled, no_emit;        // zero values: enabled and emitting, as a new emitter is
+		List<Particle> live;
+		List<Particle> L => live ?? (live = new List<Particle>());
+
+		public bool enabled { get => !disabled; set => disabled = !value; }
+		public bool emit { get => !no_emit; set => no_emit = !value; }
+		public int particleCount => L.Count;
+		public Particle[] particles { get => L.ToArray(); set => live = new List<Particle>(value); }
+
+		public void ClearParticles() => L.Clear();
+		// one new particle at the emitter's position
+		public void Emit() => L.Add(new Particle { position = transform.position, size = 1f, energy = 1f, color = Color.white });
+		public void Simulate(float deltaTime) { }
+	}
+}
