@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Orders of a craft building (scene "craft", one "craft_item" row per craft order, scrolled by
+/// Orders of a craft building (scene "craft", one "craft_obj_1" row per craft order, scrolled by
 /// dragging). A row's "button" starts its order (paying order_cost) or, once it is ready, collects
 /// its drop; a running order shows its time left.
 /// </summary>
@@ -35,7 +35,7 @@ public class CraftWindow : BigDialog
 		me = this;
 		visible = true;
 		if (item_prefab == null)
-			item_prefab = GJGUIEngine.GetSceneByName ("craft_item");
+			item_prefab = GJGUIEngine.GetSceneByName ("craft_obj_1");
 		orders.AddRange (co.production_list.Values);
 		GJGUIElement back = scene.GetElementByName ("back");
 		x0 = back.x + ITEMS_X;

@@ -1,5 +1,5 @@
 /// <summary>
-/// Shows what a daily offer gives (scene "daily_offer_items": header, text and the reward icons
+/// Shows what a daily offer gives (scene "daily_offer": header, text and the reward icons
 /// icon_N/n_N/name_N/iback_N drawn by GameRes.DrawOnDialog). The reward itself is given by the
 /// caller (SpecialOfferItem.GiveDailyReward).
 /// </summary>
@@ -12,9 +12,7 @@ public class DailyOfferItemsDialog : BigDialog
 
 	public DailyOfferItemsDialog (SpecialOfferItem offer)
 	{
-		DrawScene ("daily_offer_items", false);
-		if (scene == null)
-			return;
+		DrawScene ("daily_offer", false);
 		scene.AddListener ("ok", Close);
 		scene.GetElementByName ("txt_header").SetText (GJL.L (offer.name));
 		scene.GetElementByName ("txt").SetText (GJL.L (offer.description));

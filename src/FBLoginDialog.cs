@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Offers to connect Facebook (scene "fb_login"): "login" starts the SDK and its login
+/// Offers to connect Facebook (scene "fb_connect"): "login" starts the SDK and its login
 /// (GJSocial.InitializeFBSDK), "close" declines. It is offered at most once per SHOW_PERIOD.
 /// </summary>
 public class FBLoginDialog : BigDialog
@@ -32,9 +32,7 @@ public class FBLoginDialog : BigDialog
 	{
 		shown_this_session = true;
 		PlayerPrefs.SetInt (PREF_KEY, GJCommon.current_timestamp);
-		DrawScene ("fb_login");
-		if (scene == null)
-			return;
+		DrawScene ("fb_connect");
 		scene.AddListener ("login", OnLogin);
 		scene.GetElementByName ("txt_header").SetText (GJL.L ("FB_LOGIN_HDR"));
 		scene.GetElementByName ("txt").SetText (GJL.L ("FB_LOGIN_TXT"));

@@ -9,13 +9,9 @@ namespace UnityEngine
 		readonly string class_name;
 		public AndroidJavaObject(string className, params object[] args) { class_name = className; }
 		public void Call(string methodName, params object[] args) { }
-		public T Call<T>(string methodName, params object[] args) => default;
 		public void CallStatic(string methodName, params object[] args) { }
 		public T CallStatic<T>(string methodName, params object[] args) => default;
-		public T Get<T>(string fieldName) => default;
 		public T GetStatic<T>(string fieldName) => default;
-		public void Set<T>(string fieldName, T value) { }
-		public void SetStatic<T>(string fieldName, T value) { }
 		public void Dispose() { }
 		public override string ToString() => "AndroidJavaObject " + class_name;
 	}

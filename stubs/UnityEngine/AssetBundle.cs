@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.AssetBundle, AssetBundleRequest): a downloaded bundle is a JSON
+// Stand-in for the Unity engine (UnityEngine.AssetBundle): a downloaded bundle is a JSON
 // object mapping asset names to assets written as in Resources.cs; anything else is not a bundle (null).
 using System;
 using System.Text.Json;
@@ -20,7 +20,6 @@ namespace UnityEngine
 		}
 
 		public bool Contains(string name) => assets.TryGetProperty(name, out _);
-		public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
 		public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 		public Object LoadAsset(string name, Type type)
 		{
@@ -28,12 +27,5 @@ namespace UnityEngine
 			Object o = Resources.FromJson(j, type, name);
 			return type.IsInstanceOfType(o) ? o : null;
 		}
-		public AssetBundleRequest LoadAssetAsync(string name, Type type) => new AssetBundleRequest { asset = LoadAsset(name, type) };
-		public void Unload(bool unloadAllLoadedObjects) { }
-	}
-
-	public class AssetBundleRequest : AsyncOperation
-	{
-		public Object asset { get; internal set; }
 	}
 }

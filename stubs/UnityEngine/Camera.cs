@@ -9,37 +9,16 @@ namespace UnityEngine
 
 	public sealed class Camera : Behaviour
 	{
-		// The object model may create engine components without running constructors, so defaults (enabled
-		// included) are filled on first use when no constructor did it.
-		bool inited, ortho;
-		float ortho_size, fov, near, far, cam_depth, aspect_set;
-		Rect view_rect;
-		int culling;
-		CameraClearFlags clear;
-		Color bg;
+		float aspect_set = -1f;
 
-		public Camera() { I(); }
-		void I()
-		{
-			if (inited) return;
-			inited = true;
-			enabled_flag = true;
-			ortho_size = 5f; fov = 60f; near = 0.3f; far = 1000f; aspect_set = -1f;
-			view_rect = new Rect(0f, 0f, 1f, 1f); culling = -1; clear = CameraClearFlags.Skybox;
-			bg = new Color(0.192156866f, 0.301960796f, 0.4745098f, 0f);
-		}
-
-		public bool orthographic { get { I(); return ortho; } set { I(); ortho = value; } }
-		public float orthographicSize { get { I(); return ortho_size; } set { I(); ortho_size = value; } }
-		public float fieldOfView { get { I(); return fov; } set { I(); fov = value; } }
-		public float nearClipPlane { get { I(); return near; } set { I(); near = value; } }
-		public float farClipPlane { get { I(); return far; } set { I(); far = value; } }
-		public float depth { get { I(); return cam_depth; } set { I(); cam_depth = value; } }
-		public int cullingMask { get { I(); return culling; } set { I(); culling = value; } }
-		public CameraClearFlags clearFlags { get { I(); return clear; } set { I(); clear = value; } }
-		public Color backgroundColor { get { I(); return bg; } set { I(); bg = value; } }
+		public bool orthographic { get; set; }
+		public float orthographicSize { get; set; } = 5f;
+		public float fieldOfView { get; set; } = 60f;
+		public float depth { get; set; }
+		public int cullingMask { get; set; } = -1;
+		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		// viewport rectangle in normalised screen coordinates
-		public Rect rect { get { I(); return view_rect; } set { I(); view_rect = value; } }
+		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 		public Rect pixelRect
 		{
 			get { Rect r = rect; return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height); }
@@ -49,10 +28,9 @@ namespace UnityEngine
 		public int pixelHeight => (int)pixelRect.height;
 		public float aspect
 		{
-			get { I(); if (aspect_set > 0f) return aspect_set; Rect p = pixelRect; return p.height > 0f ? p.width / p.height : 1f; }
-			set { I(); aspect_set = value; }
+			get { if (aspect_set > 0f) return aspect_set; Rect p = pixelRect; return p.height > 0f ? p.width / p.height : 1f; }
+			set => aspect_set = value;
 		}
-		public void ResetAspect() { I(); aspect_set = -1f; }
 
 		// camera space: x right, y up, z forward (distance in front of the camera)
 		Vector3 ToCamera(Vector3 w) => Quaternion.Inverse(transform.rotation) * (w - transform.position);
@@ -87,7 +65,7 @@ namespace UnityEngine
 		public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
 		public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
-		bool Usable { get { I(); return enabled && gameObject != null && gameObject.activeInHierarchy; } }
+		bool Usable => enabled && gameObject != null && gameObject.activeInHierarchy;
 		static Camera main_cache;
 		static int main_frame = -1;
 
@@ -117,6 +95,5 @@ namespace UnityEngine
 				return l.ToArray();
 			}
 		}
-		public static int allCamerasCount => allCameras.Length;
 	}
 }

@@ -21,14 +21,6 @@ namespace UnityEngine
 		public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
 		public static Color clear => new Color(0f, 0f, 0f, 0f);
 
-		public float this[int i]
-		{
-			get { switch (i) { case 0: return r; case 1: return g; case 2: return b; case 3: return a; default: throw new IndexOutOfRangeException("Invalid Color index(" + i + ")!"); } }
-			set { switch (i) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException("Invalid Color index(" + i + ")!"); } }
-		}
-		public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-		public float maxColorComponent => Math.Max(r, Math.Max(g, b));
-
 		public static Color Lerp(Color x, Color y, float t) => LerpUnclamped(x, y, Mathf.Clamp01(t));
 		public static Color LerpUnclamped(Color x, Color y, float t) => new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
 

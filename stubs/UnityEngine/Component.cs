@@ -30,7 +30,8 @@ namespace UnityEngine
 		internal override void DestroyNow()
 		{
 			if (destroyed) return;
-			if (go == null || this is Transform) { destroyed = true; return; }
+			if (this is Transform) return;  // Unity refuses to destroy a Transform alone
+			if (go == null) { destroyed = true; return; }
 			PlayerLoop.Destroyed(this);
 			go.components.Remove(this);
 			destroyed = true;

@@ -17,11 +17,11 @@ namespace UnityEngine
 		public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args), null);
 		public static void LogWarning(object message) => Write(LogType.Warning, message, null);
 		public static void LogWarning(object message, Object context) => Write(LogType.Warning, message, null);
-		public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), null);
 		public static void LogError(object message) => Write(LogType.Error, message, null);
 		public static void LogError(object message, Object context) => Write(LogType.Error, message, null);
-		public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args), null);
-		public static void LogException(Exception e) => Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace ?? "", true);
+		// The stack trace stops where the player loop's reflective call begins, as Unity's stops at the engine.
+		public static void LogException(Exception e) => Write(LogType.Exception, e.GetType().Name + ": " + e.Message,
+			string.Join("\n", Array.FindAll((e.StackTrace ?? "").Split('\n'), l => !l.TrimStart().StartsWith("at System.Reflection.") && !l.Contains("UnityEngine.PlayerLoop."))), true);
 		public static void LogException(Exception e, Object context) => LogException(e);
 
 		// The printed line of an exception ends with the frame that threw.

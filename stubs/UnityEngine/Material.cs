@@ -40,6 +40,5 @@ namespace UnityEngine
 		public int GetInt(string name) => (int)Get(name, 0f);
 		public void SetTexture(string name, Texture value) => P[name] = value;
 		public Texture GetTexture(string name) => Get<Texture>(name, null);
-		public void CopyPropertiesFromMaterial(Material m) { props = m.props != null ? new Dictionary<string, object>(m.props) : null; }
 	}
 }

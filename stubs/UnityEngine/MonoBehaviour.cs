@@ -8,11 +8,8 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine, null);
-		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-		public Coroutine StartCoroutine(string methodName, object value) => PlayerLoop.StartCoroutine(this, PlayerLoop.Call(this, methodName, value) as IEnumerator, methodName);
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
 		public void StopCoroutine(IEnumerator routine) => PlayerLoop.StopCoroutines(this, c => c.Holds(routine));
-		public void StopCoroutine(string methodName) => PlayerLoop.StopCoroutines(this, c => c.method == methodName);
 		public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this, c => true);
 
 		public void Invoke(string methodName, float time) => PlayerLoop.AddInvoke(this, methodName, time, -1f);

@@ -17,18 +17,15 @@ namespace UnityEngine
 
 	public class ParticleEmitter : Component
 	{
-		bool disabled, no_emit;        // zero values: enabled and emitting, as a new emitter is
-		List<Particle> live;
-		List<Particle> L => live ?? (live = new List<Particle>());
+		List<Particle> live = new List<Particle>();
 
-		public bool enabled { get => !disabled; set => disabled = !value; }
-		public bool emit { get => !no_emit; set => no_emit = !value; }
-		public int particleCount => L.Count;
-		public Particle[] particles { get => L.ToArray(); set => live = new List<Particle>(value); }
+		public bool enabled { get; set; } = true;
+		public bool emit { get; set; } = true;
+		public Particle[] particles { get => live.ToArray(); set => live = new List<Particle>(value); }
 
-		public void ClearParticles() => L.Clear();
+		public void ClearParticles() => live.Clear();
 		// one new particle at the emitter's position
-		public void Emit() => L.Add(new Particle { position = transform.position, size = 1f, energy = 1f, color = Color.white });
+		public void Emit() => live.Add(new Particle { position = transform.position, size = 1f, energy = 1f, color = Color.white });
 		public void Simulate(float deltaTime) { }
 	}
 }

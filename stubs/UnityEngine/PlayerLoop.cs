@@ -246,12 +246,13 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
+			Application.ResetCallbacks();
+			Debug.main_thread = -1;  // known again at the next frame
 			foreach (GameObject g in roots.ToArray()) g.DestroyNow();
 			roots.Clear(); behaviours.Clear(); awoken.Clear(); started.Clear(); enabled_sent.Clear();
 			coroutines.Clear(); timers.Clear(); doomed.Clear();
 			Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Resources.Clear(); TouchScreenKeyboard.open_one = null;
 			Screen.w = 1280; Screen.h = 720;
-			Application.ResetCallbacks();
 		}
 	}
 }

@@ -32,7 +32,6 @@ namespace UnityEngine
 
 		public static bool HasKey(string key) { lock (gate) return S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key); }
 		public static void DeleteKey(string key) { lock (gate) { S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key); } }
-		public static void DeleteAll() { lock (gate) store = new Store(); }
 
 		public static int GetInt(string key) => GetInt(key, 0);
 		public static int GetInt(string key, int defaultValue) { lock (gate) return S.ints.TryGetValue(key, out int v) ? v : defaultValue; }

@@ -10,14 +10,6 @@ namespace UnityEngine
 
 		public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-		public float this[int i]
-		{
-			get { switch (i) { case 0: return x; case 1: return y; case 2: return z; case 3: return w; default: throw new IndexOutOfRangeException("Invalid Quaternion index!"); } }
-			set { switch (i) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; case 3: w = value; break; default: throw new IndexOutOfRangeException("Invalid Quaternion index!"); } }
-		}
-
-		public void Set(float nx, float ny, float nz, float nw) { x = nx; y = ny; z = nz; w = nw; }
-
 		static Quaternion Axis(int axis, float deg)
 		{
 			double h = deg * Mathf.Deg2Rad * 0.5; float s = (float)Math.Sin(h), c = (float)Math.Cos(h);
@@ -70,11 +62,6 @@ namespace UnityEngine
 			double th = Math.Acos(d), sn = Math.Sin(th);
 			float wa = (float)(Math.Sin((1 - t) * th) / sn), wb = (float)(Math.Sin(t * th) / sn);
 			return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
-		}
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegrees)
-		{
-			float a = Angle(from, to);
-			return a == 0f ? to : SlerpUnclamped(from, to, Math.Min(1f, maxDegrees / a));
 		}
 
 		public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(

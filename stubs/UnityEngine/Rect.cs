@@ -11,8 +11,6 @@ namespace UnityEngine
 		public Rect(Rect r) : this(r.x, r.y, r.width, r.height) { }
 
 		public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-		public void Set(float x, float y, float width, float height) { m_x = x; m_y = y; m_w = width; m_h = height; }
 
 		public float x { get => m_x; set => m_x = value; }
 		public float y { get => m_y; set => m_y = value; }
@@ -31,11 +29,7 @@ namespace UnityEngine
 
 		public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
 		public bool Contains(Vector3 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-		// allowInverse: a negative width or height counts as the same area
-		public bool Contains(Vector3 p, bool allowInverse) => allowInverse ? Positive(this).Contains(p) : Contains(p);
 		public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
-		public bool Overlaps(Rect o, bool allowInverse) => allowInverse ? Positive(this).Overlaps(Positive(o)) : Overlaps(o);
-		static Rect Positive(Rect r) => MinMaxRect(Math.Min(r.xMin, r.xMax), Math.Min(r.yMin, r.yMax), Math.Max(r.xMin, r.xMax), Math.Max(r.yMin, r.yMax));
 
 		public static bool operator ==(Rect a, Rect b) => a.m_x == b.m_x && a.m_y == b.m_y && a.m_w == b.m_w && a.m_h == b.m_h;
 		public static bool operator !=(Rect a, Rect b) => !(a == b);

@@ -5,27 +5,18 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		bool disabled;                // zero value = enabled, as a new renderer is
 		Material[] shared;
 		Material[] owned;             // per-renderer copies made by `material`/`materials`
 
-		public bool enabled { get => !disabled; set => disabled = !value; }
+		public bool enabled { get; set; } = true;
 		public bool isVisible => enabled && gameObject != null && gameObject.activeInHierarchy;
-		public int sortingOrder { get; set; }
-		public bool castShadows { get; set; }
-		public bool receiveShadows { get; set; }
-		public string sortingLayerName { get; set; }
-		public int sortingLayerID { get; set; }
+		public bool castShadows { get; set; } = true;
+		public bool receiveShadows { get; set; } = true;
 
 		public Material sharedMaterial
 		{
 			get => shared != null && shared.Length > 0 ? shared[0] : null;
 			set { shared = new[] { value }; owned = null; }
-		}
-		public Material[] sharedMaterials
-		{
-			get => shared != null ? (Material[])shared.Clone() : new Material[0];
-			set { shared = (Material[])value.Clone(); owned = null; }
 		}
 		// Like Unity, the first read copies the shared material for this renderer (a blank one when there is none).
 		public Material material
@@ -57,9 +48,6 @@ namespace UnityEngine
 		public Vector3[] normals { get; set; } = new Vector3[0];
 		public Vector2[] uv { get; set; } = new Vector2[0];
 		public int[] triangles { get; set; } = new int[0];
-		public Color[] colors { get; set; } = new Color[0];
-		public int vertexCount => vertices.Length;
-		public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; colors = new Color[0]; }
 		public void RecalculateBounds() { }
 		// flat normals: each triangle's face normal, averaged per vertex
 		public void RecalculateNormals()

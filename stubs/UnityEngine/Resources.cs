@@ -11,7 +11,7 @@
 //    "position":[x,y,z], "rotation":[ex,ey,ez], "scale":[x,y,z],       (local; rotation as Euler degrees)
 //    "components":[{"type":"ClassName", "enabled":true, "field":value, ...}],
 //    "children":[{...a GameObject like this one...}]}
-//   Component types are looked up by class name in all loaded assemblies; engine and plug-in stand-in types
+//   Component types are looked up by class name (or full name) in the loaded non-framework assemblies; engine and plug-in stand-in types
 //   (Camera, exSprite...) take their public or [SerializeField] fields and settable public properties by name.
 // A field holding an engine object: "Some/Path" loads that resource with the field's type; {"ref":"Child/Sub"}
 //   is an object of the same prefab by path from its root ("" = the root), giving the GameObject, or its
@@ -36,31 +36,38 @@ namespace UnityEngine
 
 		public static Object Load(string path) => Load(path, typeof(Object));
 		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+		// An asset read from a file is kept by its path, a placeholder by path and type. Asked for a component
+		// type, a prefab answers with its root's component.
 		public static Object Load(string path, Type type)
 		{
 			string key = path + "|" + type.FullName;
+			Object Pick(Object o) => o is GameObject g && typeof(Component).IsAssignableFrom(type) ? g.GetComponent(type) : type.IsInstanceOfType(o) ? o : null;
 			lock (cache)
-				if (cache.TryGetValue(key, out Object hit) && hit) return hit;
-			Object o = Read(path, type);
-			if (o != null && !type.IsInstanceOfType(o)) o = null;
-			lock (cache) if (o != null) cache[key] = o;
-			return o;
+			{
+				if (cache.TryGetValue(path, out Object hit) && hit && Pick(hit) != null) return Pick(hit);
+				if (cache.TryGetValue(key, out hit) && hit) return hit;
+			}
+			Object o = Read(path, type, out bool file);
+			lock (cache) if (o != null) cache[file ? path : key] = o;
+			return o == null ? null : Pick(o);
 		}
 
 		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
 		internal static void Clear() { lock (cache) cache.Clear(); }
 
-		static Object Read(string path, Type type)
+		static Object Read(string path, Type type, out bool from_file)
 		{
 			string file = Path.Combine(Root, path);
 			string name = Path.GetFileName(path);
+			from_file = false;
 			if (typeof(TextAsset).IsAssignableFrom(type))
 			{
 				foreach (string ext in new[] { ".txt", ".json", ".bytes", ".xml", ".csv" })
 					if (File.Exists(file + ext)) return new TextAsset(File.ReadAllBytes(file + ext)) { name = name };
 				return new TextAsset(new byte[0]) { name = name };
 			}
-			if (!File.Exists(file + ".json"))
+			from_file = File.Exists(file + ".json");
+			if (!from_file)
 			{
 				bool art = type.Assembly == typeof(Object).Assembly ? type != typeof(Object) && type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type) && type != typeof(ScriptableObject)
 					: type.Assembly.GetName().Name == "Plugins";
@@ -96,12 +103,15 @@ namespace UnityEngine
 				if (types.TryGetValue(name, out Type t)) return t;
 				foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
 				{
+					string an = a.GetName().Name;
+					if (an.StartsWith("System") || an.StartsWith("Microsoft") || an == "netstandard" || an == "mscorlib") continue;
 					Type[] all;
 					try { all = a.GetTypes(); } catch (ReflectionTypeLoadException e) { all = Array.FindAll(e.Types, x => x != null); }
 					foreach (Type x in all) if (x.Name == name || x.FullName == name) { t = x; break; }
 					if (t != null) break;
 				}
-				return types[name] = t;
+				if (t != null) types[name] = t;  // not found: maybe its assembly is not loaded yet
+				return t;
 			}
 		}
 
@@ -159,7 +169,6 @@ namespace UnityEngine
 	{
 		readonly byte[] data;
 		public TextAsset() : this(new byte[0]) { }
-		public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text)) { }
 		internal TextAsset(byte[] data) { this.data = data; }
 		public string text => Encoding.UTF8.GetString(data);
 		public byte[] bytes => data;

@@ -4,7 +4,6 @@ using System;
 namespace UnityEngine
 {
 	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, ETC_RGB4 = 34, ETC2_RGBA8 = 47 }
 
 	public class Texture : Object
@@ -13,8 +12,6 @@ namespace UnityEngine
 		public virtual int width { get => w; set => w = value; }
 		public virtual int height { get => h; set => h = value; }
 		public FilterMode filterMode { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
-		public int anisoLevel { get; set; }
 		public Texture() { }
 	}
 
@@ -22,7 +19,6 @@ namespace UnityEngine
 	{
 		Color[] pixels;
 		public TextureFormat format { get; private set; }
-		public int mipmapCount => 1;
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) { w = width; h = height; this.format = format; }
@@ -40,24 +36,12 @@ namespace UnityEngine
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < w && y < h) Px[y * w + x] = c; }
 		public Color[] GetPixels() => (Color[])Px.Clone();
 		public Color[] GetPixels(int miplevel) => GetPixels();
-		public Color[] GetPixels(int x, int y, int bw, int bh)
-		{
-			var r = new Color[bw * bh];
-			for (int j = 0; j < bh; j++) for (int i = 0; i < bw; i++) r[j * bw + i] = Px[(y + j) * w + x + i];
-			return r;
-		}
 		public void SetPixels(Color[] colors)
 		{
 			if (colors == null || colors.Length < w * h) throw new ArgumentException("Texture2D.SetPixels: size of data to be filled was larger than the size of data passed");
 			Array.Copy(colors, Px, w * h);
 		}
 		public void SetPixels(Color[] colors, int miplevel) => SetPixels(colors);
-		public void SetPixels(int x, int y, int bw, int bh, Color[] colors)
-		{
-			for (int j = 0; j < bh; j++) for (int i = 0; i < bw; i++) Px[(y + j) * w + x + i] = colors[j * bw + i];
-		}
-		public Color32[] GetPixels32() => Array.ConvertAll(Px, c => (Color32)c);
-		public void SetPixels32(Color32[] colors) => SetPixels(Array.ConvertAll(colors, c => (Color)c));
 
 		// raw bytes in the texture's format; Alpha8 is one alpha byte a pixel, RGBA32 four bytes, others keep blank pixels
 		public void LoadRawTextureData(byte[] data)
@@ -73,8 +57,6 @@ namespace UnityEngine
 		}
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-		public bool Resize(int width, int height) { w = width; h = height; pixels = null; return true; }
 
 		// Takes the image's size from a PNG header (JPEG and others keep the current size); pixels stay blank.
 		public bool LoadImage(byte[] data)

@@ -30,8 +30,6 @@ namespace UnityEngine
 		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 		public Vector3 lossyScale => parent_tr == null ? local_scale : Vector3.Scale(parent_tr.lossyScale, local_scale);
 		public Vector3 up => rotation * Vector3.up;
-		public Vector3 right => rotation * Vector3.right;
-		public Vector3 forward => rotation * Vector3.forward;
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
@@ -45,11 +43,9 @@ namespace UnityEngine
 			return new Vector3(Div(v.x, local_scale.x), Div(v.y, local_scale.y), Div(v.z, local_scale.z));
 		}
 		static float Div(float a, float b) => b == 0f ? 0f : a / b;
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
 		public void Rotate(Vector3 eulers) => local_rot = local_rot * Quaternion.Euler(eulers);
 		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-		public void Translate(Vector3 d) => position = position + rotation * d;
 
 		public Transform parent { get => parent_tr; set => SetParent(value, true); }
 		public void SetParent(Transform p) => SetParent(p, true);
@@ -73,9 +69,7 @@ namespace UnityEngine
 
 		public int childCount => children.Count;
 		public Transform GetChild(int i) => children[i];
-		public Transform root => parent_tr == null ? this : parent_tr.root;
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-		public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null); }
 
 		// Finds a child by name, or by a "a/b/c" path of names below this transform.
 		public Transform Find(string n)

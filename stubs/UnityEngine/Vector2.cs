@@ -15,18 +15,10 @@ namespace UnityEngine
 		public static Vector2 left => new Vector2(-1f, 0f);
 		public static Vector2 right => new Vector2(1f, 0f);
 
-		public float this[int i]
-		{
-			get { switch (i) { case 0: return x; case 1: return y; default: throw new IndexOutOfRangeException("Invalid Vector2 index!"); } }
-			set { switch (i) { case 0: x = value; break; case 1: y = value; break; default: throw new IndexOutOfRangeException("Invalid Vector2 index!"); } }
-		}
-
 		public float sqrMagnitude => x * x + y * y;
 		public float magnitude => (float)Math.Sqrt(x * x + y * y);
 		public Vector2 normalized { get { Vector2 v = this; v.Normalize(); return v; } }
 		public void Normalize() { float m = magnitude; if (m > 1e-5f) this = this / m; else this = zero; }
-		public void Set(float nx, float ny) { x = nx; y = ny; }
-		public void Scale(Vector2 s) { x *= s.x; y *= s.y; }
 
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t); }
 		public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
@@ -44,10 +36,6 @@ namespace UnityEngine
 			if (den < 1e-15f) return 0f;
 			return (float)Math.Acos(Mathf.Clamp(Dot(from, to) / den, -1f, 1f)) * Mathf.Rad2Deg;
 		}
-		public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-		public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
-		public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
-		public static Vector2 ClampMagnitude(Vector2 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
 
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);

@@ -12,11 +12,6 @@ namespace UnityEngine
 
 		public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
 		public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
-		public float this[int i]
-		{
-			get { switch (i) { case 0: return x; case 1: return y; case 2: return z; case 3: return w; default: throw new IndexOutOfRangeException("Invalid Vector4 index!"); } }
-			set { switch (i) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; case 3: w = value; break; default: throw new IndexOutOfRangeException("Invalid Vector4 index!"); } }
-		}
 		public float sqrMagnitude => x * x + y * y + z * z + w * w;
 		public float magnitude => (float)Math.Sqrt(sqrMagnitude);
 		public static Vector4 Lerp(Vector4 a, Vector4 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }

@@ -84,7 +84,6 @@ namespace UnityEngine
 		public AssetBundle assetBundle => bundle ?? (done && err == null ? bundle = AssetBundle.FromBytes(body) : null);
 
 		public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
-		public static string EscapeURL(string s) => Uri.EscapeDataString(s);
 		public void Dispose() { }
 	}
 

@@ -27,8 +27,5 @@ namespace UnityEngine
 	{
 		internal System.Func<bool> done_check;
 		public bool isDone => done_check == null || done_check();
-		public float progress => isDone ? 1f : 0f;
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 }

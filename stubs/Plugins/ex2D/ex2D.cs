@@ -19,8 +19,10 @@ public class exAtlas : ScriptableObject
 	[System.Serializable]
 	public class Element { public string name; public Rect coords; public int originalWidth, originalHeight; }
 	public List<Element> elements = new List<Element>();
-	public Texture2D texture;
+	// an atlas asset comes with its texture and the material drawing it (blank here)
+	public Texture2D texture = new Texture2D(1, 1);
 	public Material material;
+	public exAtlas() { material = new Material(Shader.Find("ex2D/Alpha Blended")) { mainTexture = texture }; }
 
 	// A placeholder atlas knows every sprite it is asked for: an unknown name is added as a blank sprite.
 	public int GetIndexByName(string name)
