@@ -101,7 +101,7 @@ namespace UnityEngine
 			lock (types)
 			{
 				if (types.TryGetValue(name, out Type t)) return t;
-				foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+				foreach (Assembly a in System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(Resources).Assembly).Assemblies)  // this app's load
 				{
 					string an = a.GetName().Name;
 					if (an.StartsWith("System") || an.StartsWith("Microsoft") || an == "netstandard" || an == "mscorlib") continue;
