@@ -1,6 +1,7 @@
 // Unity's part of the start: the scene the game runs in (the objects MainGame and the other behaviours find by name
 // or hold in inspector fields), the data folder, the screen and the server stand-in the game's HTTP goes to.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -9,6 +10,7 @@ public static class HostScene
 	public const int GUI_LAYER = 10;
 	public static Camera gui_camera, map_camera;
 	public static int server_port;     // the server stand-in started by Boot, 0 when an address was given
+	public static readonly List<string> exceptions = new List<string>();  // logged since Boot
 	static bool server_started;
 
 	// server: "http://127.0.0.1:PORT" of a running server, or null to start the stand-in on a free port.
@@ -24,6 +26,8 @@ public static class HostScene
 			server = "http://127.0.0.1:" + server_port;
 		}
 		Environment.SetEnvironmentVariable("HTTP_PROXY", server);
+		exceptions.Clear();
+		Application.logMessageReceived += (c, st, t) => { if (t == LogType.Exception) exceptions.Add(c + "\n" + st); };
 		return BuildScene();
 	}
 

@@ -44,7 +44,10 @@ static class Program
 					{
 						if (t.parent != null && t.parent.GetComponent<GJSprite>() != null && t.GetComponent<tk2dBaseSprite>() != null) continue;  // a sprite's inner parts
 						Vector3 p = HostScene.ScreenPos(t.gameObject);
-						Console.WriteLine($"  {t.gameObject.name} ({p.x:0},{p.y:0})");
+						tk2dBaseSprite spr = t.GetComponent<GJSprite>()?.spr;  // a game sprite: its picture's name too
+						var defs = spr?.Collection?.spriteDefinitions;
+						string pic = defs != null && spr.spriteId >= 0 && spr.spriteId < defs.Length ? " " + defs[spr.spriteId].name : "";
+						Console.WriteLine($"  {t.gameObject.name}{pic} ({p.x:0},{p.y:0})");
 					}
 					break;
 				case "quit": PlayerLoopHost.SendQuit(); HostScene.StopServer(); return 0;

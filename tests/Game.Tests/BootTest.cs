@@ -1,0 +1,29 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// The start: a new player reaches the main map (start resources, registered and logged in on the server stand-in,
+// the HUD drawn); quit saves; the next start finds that player.
+public class BootTest
+{
+	[Fact] public void BootTest_NewPlayer_SavedAndLoaded() => Play.Isolated(FirstStart, SecondStart);
+
+	static string Saved(Player p) => p.unique_id + " " + p.coins + " " + p.cri + " " + p.xp + " " + p.GetCurrentMap().map_house.Count;
+
+	static void FirstStart()
+	{
+		Play.Boot();
+		Assert.Equal(MainGame.game_data.start_res.coins, Play.P.coins);
+		Assert.Equal(MainGame.game_data.start_res.cri, Play.P.cri);
+		Assert.Contains("/register", Server.ServerStandIn.State.Calls);
+		Assert.True(Play.Shown("game_scene") && GameGUI.scene_main.GetElementByName("shop").spr.gameObject.activeInHierarchy);
+		Play.Quit();
+		AppContext.SetData("BootTest.saved", Saved(Play.P));  // process-wide: the next start has new statics
+	}
+
+	static void SecondStart()
+	{
+		Play.Boot();
+		Assert.Equal(AppContext.GetData("BootTest.saved"), Saved(Play.P));
+	}
+}
