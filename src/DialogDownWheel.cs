@@ -47,8 +47,13 @@ public class DialogDownWheel
 		vertical = true;
 	}
 
-	/// <summary>Sets the category at once and tells the listener.</summary>
+	/// <summary>Sets the wheel at once and tells the listener. A vertical wheel's position runs two steps ahead of its category.</summary>
 	public void SwitchCategory (int c)
+	{
+		Select (vertical ? (c + n - 3) % n + 1 : c);
+	}
+
+	private void Select (int c)
 	{
 		cur = c;
 		pos.SetPosImmidiate (QUANT * (c - 1));
@@ -78,7 +83,7 @@ public class DialogDownWheel
 			turning = false;
 			int c = (int)Mathf.Repeat (Mathf.Round (pos.pos / QUANT), n) + 1;
 			if (c != cur)
-				SwitchCategory (c);
+				Select (c);
 		}
 		return false;
 	}

@@ -69,7 +69,7 @@ public class DropObject : GJGameObject
 			if (ic != null && ic.count > 0) Add(GameResDescription.T_ITEM, new GameRes(ic.item.id, ic.count), x, y);
 	}
 
-	// Icons only (e.g. population, which the player's counters already hold): count icons of type.
+	// Icons only (e.g. population, counted when collected): count icons of type.
 	public static void AddDrop(int type, int count, float x, float y)
 	{
 		for (int i = 0; i < count; i++) Add(type, null, x, y);
@@ -128,6 +128,13 @@ public class DropObject : GJGameObject
 		{
 			total_drops.Substract(res);
 			MainGame.player.AddRes(res);
+		}
+		else if (type == GameResDescription.T_POPULATION)
+		{
+			// Each population icon adds one resident; a new chest level may follow.
+			int prev = MainGame.player.population++;
+			MainGame.player.IsChestLevelUp(prev);
+			MainGame.player.SetDirty();
 		}
 		fly_from = ConvertDropObjectCoordsToScreen(go.transform.position);
 		fly_start = Time.time;

@@ -18,6 +18,12 @@ public class ExpansionQuestDialog : QuestDialog
 		quest.description.maskot = -2;
 	}
 
+	// The bottom button shows once the objectives pass; it completes the quest (the plot opens in Quest.GiveReward).
+	protected override void OnBottomButtonPressed ()
+	{
+		TryToCompleteQuest ();
+	}
+
 	protected override void FillQuestWithCur ()
 	{
 		FillDialogWithQuest ();

@@ -223,7 +223,7 @@ public class GJInertia
 			if ((int)qres - qres == 0) {
 				span_sign = 0;
 			} else {
-				span_sign = (qres < 0.5f) ? (-1) : (+1);
+				span_sign = (qres - Mathf.Floor(qres) < 0.5f) ? (-1) : (+1);
 			}
 		}
 	}

@@ -47,6 +47,7 @@ namespace Server
 			app.MapGet("/products_new2.txt", () => Results.Text(State.ProductsFile));
 			app.MapGet("/versions_new_3.txt", () => Results.Text(State.VersionsFile));
 			app.MapGet("/bundles/{**name}", () => Results.NotFound()); // no bundles are listed, so none is served
+			app.MapGet("/{**path}", (HttpContext c) => { lock (State.Lock) return State.Files.TryGetValue(c.Request.Path.Value, out var f) ? Results.Bytes(f) : Results.NotFound(); });
 			app.MapPost("/batch", async (HttpContext c) => { var n = JsonNode.Parse(await Body(c)); lock (State.Lock) { State.Calls.Add("/batch"); foreach (var m in n.AsArray()) State.Stats.Add(m?.DeepClone()); } return Results.Text("OK"); });
 			app.MapPost("/log", async (HttpContext c) => { var n = JsonNode.Parse(await Body(c)); lock (State.Lock) { State.Calls.Add("/log"); State.Logs.Add(n); } return Results.Text("OK"); });
 			app.MapPost("/{**path}", async (HttpContext c) =>

@@ -59,6 +59,8 @@ namespace Server
 		public string ProductsFile;
 		// versions_new_3.txt: empty means no bundles, so nothing is downloaded and the local resources are used.
 		public string VersionsFile = "";
+		// Other files served by path on any host (banner and offer pictures); none unless a test puts some.
+		public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
 		int next = 1000;
 
 		public ServerState()

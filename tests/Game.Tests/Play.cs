@@ -154,4 +154,31 @@ public static class Play
 		Assert.True(at.HasValue, "object " + o + " can't be tapped");
 		Click(at.Value);
 	}
+
+	// Taps an element of one given scene (e.g. one row among clones of the same name), as Tap does.
+	public static void TapIn(GJGUIScene s, string element)
+	{
+		Frames(80);
+		GJGUIElement el = s.GetElementByName(element);
+		Assert.True(el != null, "no element " + element + " in " + s.scene_name);
+		Vector2? at = Find(p => GuiUnder(p) == el);
+		Assert.True(at.HasValue, "element " + element + " of " + s.scene_name + " can't be tapped");
+		Click(at.Value);
+	}
+
+	// Taps a city object where the map gives the tap to it: no GUI there and it is the front one (lowest my_z, as
+	// GJIsoEngine.OnMouseClick picks) of the objects under the point.
+	public static void TapObjectInFront(GJIsoCityObject o)
+	{
+		Frames(30);
+		Vector2? at = Find(p =>
+		{
+			if (GuiUnder(p) != null) return false;
+			Vector3 w = Camera.main.ScreenToWorldPoint(new Vector3(p.x, p.y, 1));
+			List<GJIsoCityObject> objs = GJIsoEngine.GetObjectsUnderXY(new Vector2(w.x, w.y), true);
+			return objs.Count > 0 && objs.OrderBy(x => x.my_z).First() == o;
+		});
+		Assert.True(at.HasValue, "object " + o + " can't be tapped");
+		Click(at.Value);
+	}
 }
