@@ -66,7 +66,9 @@ public class DialogDownWheel
 		if (c == cur)
 			return;
 		turning = true;
-		pos.KickToPos (QUANT * (c - 1));
+		// Shortest way round; with the decay of 0.9 the speeds sum to about d, and the snap ends on c.
+		float d = Mathf.Repeat (QUANT * (c - 1) - pos.pos + QUANT * n / 2, QUANT * n) - QUANT * n / 2;
+		pos.Kick (d / 9f);
 	}
 
 	/// <summary>Moves the wheel; true while it turns. When it stops, the category in front is chosen.</summary>

@@ -1,0 +1,422 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Server;
+using Xunit;
+
+// Social jobs: social window, referral codes, Facebook, gifts and incomes, friend requests, leaderboards, PVP,
+// Instagram, cloud save and device link.
+public class SocialTests
+{
+	static User OtherUser(string id)
+	{
+		lock (ServerStandIn.State.Lock)
+		{
+			var u = new User { Id = id, InviteRefcode = "CODE" + id, Token = "t" };
+			ServerStandIn.State.Users[id] = u;
+			ServerStandIn.State.RefCodes[u.InviteRefcode] = new RefCode { Code = u.InviteRefcode, Reftype = "invite", Owner = id };
+			return u;
+		}
+	}
+
+	// Closes the windows of that scene until none is left (the stacker may have queued several).
+	static void CloseAll(string scene, string button = "close")
+	{
+		for (int i = 0; i < 12 && Play.Shown(scene); i++) { Play.Tap(scene, button); Play.Frames(150); }
+		Assert.False(Play.Shown(scene));
+	}
+
+	static void OpenSocial()
+	{
+		Play.Tap("game_scene", "main_2");
+		Play.Until(() => Play.Shown("social_dialog"), "social window");
+	}
+
+	[Fact] public void Social_OpenWindow_ShowsOwnCode() => Play.Isolated(OpenWindow);
+	static void OpenWindow()
+	{
+		Play.Boot();
+		OpenSocial();
+		Play.Until(() => Play.P.ref_code != "", "own code from the server");
+		Assert.Equal(Play.ServerUser().InviteRefcode, Play.P.ref_code);
+		string support = null;
+		UnityEngine.Application.logMessageReceived += (c, st, t) => { if (c.StartsWith("[GGSupport] Load ")) support = c; };
+		Play.Tap("social_dialog", "btn_mail");
+		Assert.Equal("[GGSupport] Load http://support-widget.example/knowledge/" + (int)GGSupportNS.GameIdentificator.FableKingdom, support);
+		Play.Tap("social_dialog", "close");
+		Play.Until(() => !Play.Shown("social_dialog"), "closed");
+	}
+
+	static readonly JsonObject invite = new JsonObject { ["id"] = "invite", ["useReward"] = new JsonObject { ["c"] = 77 }, ["ownerReward"] = new JsonObject { ["cr"] = 3 } };
+
+	// Types a code into the code tab's keyboard.
+	static void EnterCode(string code)
+	{
+		OpenSocial();
+		Play.Until(() => Play.P.ref_code != "", "own code");
+		Play.Tap("social_dialog", "btn_ok");
+		UnityEngine.PlayerLoopHost.TypeText(code);
+	}
+
+	[Fact] public void RefCode_EnterFriendsCode_GivesUseReward() => Play.Isolated(RefCode);
+	static void RefCode()
+	{
+		lock (ServerStandIn.State.Lock) ServerStandIn.State.Reftypes.Add(invite);
+		try
+		{
+			User friend = OtherUser("friend-ref");
+			Play.Boot();
+			int coins = Play.P.coins;
+			EnterCode(friend.InviteRefcode);
+			Play.Until(() => Play.Shown("simple_window"), "reward window");
+			Play.Tap("simple_window", "button");
+			Play.Until(() => Play.P.coins == coins + 77, "reward coins");
+			lock (ServerStandIn.State.Lock) Assert.Contains(Play.P.unique_id, ServerStandIn.State.RefCodes[friend.InviteRefcode].UsedBy);
+		}
+		finally { lock (ServerStandIn.State.Lock) ServerStandIn.State.Reftypes.Remove(invite); }
+	}
+
+	[Fact] public void RefCode_EnterOwnCode_ErrorAndNoReward() => Play.Isolated(OwnCode);
+	static void OwnCode()
+	{
+		lock (ServerStandIn.State.Lock) ServerStandIn.State.Reftypes.Add(invite);
+		try
+		{
+			Play.Boot();
+			Play.Until(() => Play.P.ref_code != "", "own code");
+			int coins = Play.P.coins, uses = ServerStandIn.State.Calls.Count(c => c == "/ref-code/use");
+			EnterCode(Play.P.ref_code);
+			Play.Until(() => { lock (ServerStandIn.State.Lock) return ServerStandIn.State.Calls.Count(c => c == "/ref-code/use") > uses; }, "code sent");
+			Play.Until(() => Play.Shown("simple_window"), "error window");
+			Play.Tap("simple_window", "close");
+			Play.Wait(8);
+			Assert.Equal(coins, Play.P.coins);
+			lock (ServerStandIn.State.Lock) Assert.Empty(ServerStandIn.State.RefCodes[Play.P.ref_code].UsedBy);
+		}
+		finally { lock (ServerStandIn.State.Lock) ServerStandIn.State.Reftypes.Remove(invite); }
+	}
+
+	// A friend used my code while I was away: on the next start I get the owner's reward once.
+	[Fact] public void RefCode_MyCodeUsedByFriend_OwnerRewardOnce() => Play.Isolated(CodeUsed, OwnerReward);
+	static void CodeUsed()
+	{
+		Play.Boot();
+		lock (ServerStandIn.State.Lock) Play.ServerUser().ReferralIncomes["invite"] = new List<string> { "friend-ref" };
+		Play.Quit();
+	}
+	static void OwnerReward()
+	{
+		lock (ServerStandIn.State.Lock) ServerStandIn.State.Reftypes.Add(invite);
+		try
+		{
+			Play.Boot();
+			int cri = Play.P.cri;
+			Play.Until(() => Play.Shown("simple_window"), "owner reward window");
+			Play.Tap("simple_window", "button");
+			Play.Until(() => Play.ServerUser().ReferralIncomes.Count == 0, "reward accepted");
+			Play.Until(() => Play.P.cri == cri + 3, "owner reward");
+			Play.Wait(8);
+			Assert.Equal(cri + 3, Play.P.cri);
+		}
+		finally { lock (ServerStandIn.State.Lock) ServerStandIn.State.Reftypes.Remove(invite); }
+	}
+
+	const string FB_USER = "{\"id\":\"100\",\"name\":\"Ann\",\"friends\":[{\"id\":\"101\",\"name\":\"Bob\",\"installed\":true},{\"id\":\"102\",\"name\":\"Cy\",\"installed\":false}]}";
+
+	// Runs the bodies with the Facebook stand-in signing in as Ann (friends Bob, who plays, and Cy).
+	static void WithFacebook(params Action[] bodies)
+	{
+		Environment.SetEnvironmentVariable("FB_LOCAL_USER", FB_USER);
+		try { Play.Isolated(bodies); }
+		finally { Environment.SetEnvironmentVariable("FB_LOCAL_USER", null); }
+	}
+
+	// The server forgets links and requests of Ann's Facebook id left by earlier tests (one server for all).
+	static void ForgetAnn()
+	{
+		lock (ServerStandIn.State.Lock)
+		{
+			ServerStandIn.State.Links.Remove("facebook:100");
+			foreach (var r in ServerStandIn.State.SocialRequests.Values.Where(r => r.Owner == "100").ToList()) ServerStandIn.State.SocialRequests.Remove(r.Id);
+		}
+	}
+
+	// Bob plays on his own device, linked to his Facebook id 101.
+	static User Bob()
+	{
+		User bob = OtherUser("bob-" + Guid.NewGuid().ToString("N"));
+		lock (ServerStandIn.State.Lock) { bob.SocialData = bob.Id + ",Bob,"; ServerStandIn.State.Links["facebook:101"] = bob.Id; }
+		return bob;
+	}
+
+	static void ConnectFacebook()
+	{
+		OpenSocial();
+		Play.Until(() => Play.P.ref_code != "", "own code");
+		Play.Tap("social_dialog", "btn_share");
+		Play.Until(() => Play.P.unistorage.GetIntValueOrDefault("fb_have_conected", 0) == 1, "facebook connected");
+	}
+
+	[Fact] public void Facebook_Connect_LinksAccountAndLoadsFriends() => WithFacebook(FbConnect);
+	static void FbConnect()
+	{
+		ForgetAnn();
+		User bob = Bob();
+		Play.Boot();
+		int cri = Play.P.cri;
+		ConnectFacebook();
+		Play.Until(() => GJSocial.fb_playing_friends.ToList().Count == 1, "friends list");
+		Play.Until(() => Play.ServerUser().SocialData != null, "social context");
+		Play.Until(() => { lock (ServerStandIn.State.Lock) return ServerStandIn.State.Links.GetValueOrDefault("facebook:100") == Play.P.unique_id; }, "link");
+		CloseAll("social_dialog");
+		Play.Until(() => Play.P.cri == cri + MainGame.game_data.fb_con_rew.cri, "connect reward " + cri + " -> " + Play.P.cri);
+		Assert.StartsWith(Play.P.unique_id + ",Ann", Play.ServerUser().SocialData);
+		Assert.True(Play.P.fb_friends_playing.Contains("101"));
+	}
+
+	[Fact] public void Facebook_ConnectWithoutLocalUser_IsCancelled() => Play.Isolated(FbCancel);
+	static void FbCancel()
+	{
+		Play.Boot();
+		int cri = Play.P.cri;
+		OpenSocial();
+		Play.Until(() => Play.P.ref_code != "", "own code");
+		Play.Tap("social_dialog", "btn_share");
+		Play.Wait(3);
+		Assert.Equal(0, Play.P.unistorage.GetIntValueOrDefault("fb_have_conected", 0));
+		Assert.Equal(cri, Play.P.cri);
+		Assert.False(GJSocial.fb_enabled);
+	}
+
+	// The friends tab opens where the tutorial points at the Facebook login (the window has no tab buttons).
+	static void OpenFriendsTab()
+	{
+		GameGUI.ShowTutorialArrowGUI("social_window_fb_login");
+		OpenSocial();
+		Play.Until(() => Play.Scene("social_dialog").GetElementByName("send_btn").visible, "friends tab with gifts");
+	}
+
+	[Fact] public void Gift_SendToPlayingFriend_BecomesTheirIncome() => WithFacebook(GiftSend);
+	static void GiftSend()
+	{
+		ForgetAnn();
+		User bob = Bob();
+		Play.Boot();
+		ConnectFacebook();
+		Play.Until(() => GJSocial.fb_playing_friends.ToList().Count == 1 && GJSocial.fb_playing_friends.friends[0].ingame_id == bob.Id, "Bob plays");
+		CloseAll("social_dialog");
+		OpenFriendsTab();
+		Play.Tap("social_dialog", "send_btn");
+		Play.Until(() => Play.Shown("giftitems"), "gifts");
+		var slots = (List<GJGUIScene>)typeof(GiftItemsDialog).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GiftItemsDialog.me);
+		Play.TapIn(slots[0], "send_gift");
+		Play.Until(() => Play.Shown("friendselection"), "friend selection");
+		Play.Tap("gift_friend", "btn_donate");
+		Play.Until(() => { lock (ServerStandIn.State.Lock) return bob.Incomes.Count == 1; }, "gift on the server");
+		lock (ServerStandIn.State.Lock)
+		{
+			Assert.Equal("gift", bob.Incomes[0]["type"].ToString());
+			Assert.Contains(ServerStandIn.State.Gifts, g => g.From == Play.P.unique_id && g.To == bob.Id);
+		}
+	}
+
+	[Fact] public void Income_GiftAndResources_AcceptedOnNextStart() => Play.Isolated(IncomeSent, IncomeAccept);
+	static void IncomeSent()
+	{
+		Play.Boot();
+		lock (ServerStandIn.State.Lock)
+		{
+			Play.ServerUser().Incomes.Add(new JsonObject { ["id"] = "in-res", ["type"] = "res", ["msg"] = "", ["attributes"] = new JsonObject(), ["items"] = new JsonObject { ["coins"] = 40 } });
+			Play.ServerUser().Incomes.Add(new JsonObject { ["id"] = "in-gift", ["type"] = "gift", ["msg"] = "",
+				["attributes"] = new JsonObject { ["gift_id"] = "2", ["socialdata"] = "bob-1,Bob," }, ["items"] = new JsonObject() });
+		}
+		Play.Quit();
+	}
+	static void IncomeAccept()
+	{
+		Play.Boot();
+		int coins = Play.P.coins, gems = Play.P.resources.GetItemsCount(1005);
+		Play.Until(() => Play.Shown("friendselection"), "received gift");
+		Play.Tap("gift_friend", "btn_donate");
+		Play.Until(() => Play.ServerUser().Incomes.Count(x => x["id"].ToString() == "in-gift") == 0, "gift accepted");
+		CloseAll("friendselection");
+		Play.Until(() => Play.Shown("simple_window"), "income window");
+		Play.Tap("simple_window", "button");
+		Play.Until(() => Play.ServerUser().Incomes.Count == 0, "income accepted");
+		Play.Until(() => Play.P.coins == coins + 40 && Play.P.resources.GetItemsCount(1005) == gems + 1, "income given");
+	}
+
+	[Fact] public void Leaderboard_TakePartAndExchangeOrder_SubmitsScore() => Play.Isolated(Leaderboard);
+	static void Leaderboard()
+	{
+		var lb = new JsonObject { ["id"] = 7, ["sinceStartedMillis"] = 1000, ["durationMillis"] = 86400000, ["action"] = "orders", ["target"] = 0,
+			["localizedStrings"] = new JsonObject(), ["attributes"] = new JsonObject { ["orders_id"] = "1,2,3,4", ["rewards_id"] = "1,1;10,2" } };
+		lock (ServerStandIn.State.Lock) ServerStandIn.State.Leaderboards.Add(lb);
+		try { Play.Boot(); LeaderboardPlay(); }
+		finally { lock (ServerStandIn.State.Lock) ServerStandIn.State.Leaderboards.Remove(lb); }
+	}
+	static void LeaderboardPlay()
+	{
+		Play.Until(() => Play.P.leaderbords.GetLiveLeaderbord() != null, "leaderboard list");
+		GameGUI.ShowLeaderboard(); // what the HUD crown (from level 20) and the banner open
+		Play.Until(() => Play.Shown("leaderboard"), "leaderboard");
+		Play.Tap("leaderboard", "btn_take_part");
+		UnityEngine.PlayerLoopHost.TypeText("Anna");
+		Play.Until(() => Play.P.leaderbords.cur_leaderbord?.nick_name == "Anna", "taking part");
+		Play.Tap("leaderboard", "btn_3");
+		int items = Play.P.resources.GetItemsCount(1003);
+		var orders = (List<GJGUIScene>)typeof(LeaderboardDialog).GetField("orders_items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LeaderboardDialog.me);
+		Play.TapIn(orders[0], "button");
+		Play.Until(() => { lock (ServerStandIn.State.Lock) return ServerStandIn.State.Board(7).Any(x => x.UserId == Play.P.unique_id && x.Value == 5 && x.Name == "Anna"); }, "score on the server");
+		Assert.Equal(items - 1, Play.P.resources.GetItemsCount(1003));
+	}
+
+	// Runs a server task to its end (the PVP league has no caller in src: its tasks are the job).
+	static T Run<T>(T task) where T : AppServer.AbstractClientTask
+	{
+		bool done = false, ok = false;
+		task.taskComplete += t => done = ok = true;
+		task.taskFault += t => done = true;
+		task.start();
+		Play.Until(() => done, task.GetType().Name);
+		Assert.True(ok, task.GetType().Name + " faulted");
+		return task;
+	}
+
+	[Fact] public void Pvp_ScoreLeagueRenameReward_AgainstServer() => Play.Isolated(Pvp);
+	static void Pvp()
+	{
+		Play.Boot();
+		int pvp = 900 + new Random().Next(99);
+		lock (ServerStandIn.State.Lock)
+		{
+			ServerStandIn.State.Board(pvp).Add(new Score { UserId = OtherUser("pvp-rival").Id, Name = "Rival", Value = 50 });
+			ServerStandIn.State.Board(pvp).Add(new Score { UserId = Play.P.unique_id, Name = "Anna", Value = 20 });
+		}
+		var mine = Run(new AppServer.PVPScoreTask(pvp, "Anna")).positionInfo;
+		Assert.Equal((2, 20, true), (mine.position, mine.score, mine.isOwner));
+		Run(new AppServer.PVPRenameTask("Zed"));
+		var league = Run(new AppServer.PVPLeagueTask(pvp, "Zed")).Users;
+		Assert.Equal(new[] { "Rival", "Zed" }, league.Select(x => x.name));
+		Assert.True(league[1].isOwner && !league[0].isOwner);
+		Run(new AppServer.PVPRewardTask(pvp));
+		lock (ServerStandIn.State.Lock) Assert.True(ServerStandIn.State.Board(pvp).Single(x => x.UserId == Play.P.unique_id).Rewarded);
+	}
+
+	// The quest buttons' handlers (QuestDialog objectives 79 and 80; no quest of that kind in the data): the token
+	// comes back from the server as an income; the follow call to api.instagram.com can't be reached here.
+	[Fact] public void Instagram_TokenFromIncome_FollowFailsWithoutNetwork() => Play.Isolated(Instagram);
+	static void Instagram()
+	{
+		Play.Boot();
+		lock (ServerStandIn.State.Lock)
+			Play.ServerUser().Incomes.Add(new JsonObject { ["id"] = "in-ig", ["type"] = "instagram", ["msg"] = "", ["attributes"] = new JsonObject { ["accessToken"] = "tok" }, ["items"] = new JsonObject() });
+		GJInstagram.check_login = true;
+		GJInstagram.Login();
+		Play.Until(() => GJInstagram.instagram_token == "tok" && Play.ServerUser().Incomes.Count == 0, "token income");
+		Assert.Equal("tok", UnityEngine.PlayerPrefs.GetString("instagram_token"));
+		string error = null;
+		UnityEngine.Application.logMessageReceived += (c, st, t) => { if (c.StartsWith("Instagram error")) error = c; };
+		GJInstagram.Save();
+		GJInstagram.FollowIG();
+		Play.Until(() => error != null, "follow request failed");
+		Play.Wait(6);
+		Assert.False(GJInstagram.check_folow);
+	}
+
+	// Ann's Facebook id is linked to another player X whose cloud save has more xp: connecting shows the choice.
+	static User LinkedElsewhere()
+	{
+		User x = OtherUser("x-" + Guid.NewGuid().ToString("N"));
+		Play.Until(() => { lock (ServerStandIn.State.Lock) return ServerStandIn.State.Storages.Any(s => s.Owner == Play.P.unique_id); }, "own cloud save");
+		lock (ServerStandIn.State.Lock)
+		{
+			Storage mine = ServerStandIn.State.Storages.Last(s => s.Owner == Play.P.unique_id);
+			var theirs = new Storage { Id = ServerStandIn.State.NewId("st"), Owner = x.Id, Updated = mine.Updated + 1, Buckets = new Dictionary<string, string>(mine.Buckets) };
+			theirs.Buckets["xp"] = "100";
+			ServerStandIn.State.Storages.Add(theirs);
+			ServerStandIn.State.Links["facebook:100"] = x.Id;
+		}
+		ConnectFacebook();
+		CloseAll("social_dialog");
+		Play.Until(() => Play.Shown("storage_dialog"), "local or cloud save");
+		return x;
+	}
+
+	[Fact] public void CloudSave_KeepLocal_LinksFacebookToThisPlayer() => WithFacebook(CloudLocal);
+	static void CloudLocal()
+	{
+		ForgetAnn();
+		Play.Boot();
+		LinkedElsewhere();
+		Play.Tap("storage_dialog", "button_local");
+		Play.Until(() => { lock (ServerStandIn.State.Lock) return ServerStandIn.State.Links["facebook:100"] == Play.P.unique_id; }, "link to this player");
+		Play.Wait(2);
+		Assert.False(Player.player_save_disabled);
+		Assert.False(Play.Shown("simple_window"));
+	}
+
+	[Fact] public void CloudSave_TakeRemote_SavesItAndAsksRestart() => WithFacebook(CloudRemote);
+	static void CloudRemote()
+	{
+		ForgetAnn();
+		Play.Boot();
+		User x = LinkedElsewhere();
+		Play.Tap("storage_dialog", "button_remote");
+		Play.Until(() => Play.Shown("simple_window") && Player.player_save_disabled, "restart asked");
+		lock (ServerStandIn.State.Lock) Assert.Equal(x.Id, ServerStandIn.State.Links["facebook:100"]);
+	}
+
+	// Friend requests ride on the friends-build switch, which the code keeps off (GJSocial.FRIENDS_BUILD_ON).
+	[Fact]
+	public void FriendRequest_AcceptIncoming_AndDropAnsweredOneWithoutBuilding()
+	{
+		Environment.SetEnvironmentVariable("FB_LOCAL_USER", FB_USER.TrimEnd('}') + ",\"apprequests\":[{\"id\":\"r1\",\"data\":\"1@5\",\"from\":{\"id\":\"101\",\"name\":\"Bob\"},\"to\":{\"id\":\"100\"}}]}");
+		try { Play.Isolated(FriendRequest); }
+		finally { Environment.SetEnvironmentVariable("FB_LOCAL_USER", null); }
+	}
+	static void FriendRequest()
+	{
+		ForgetAnn();
+		Bob();
+		var answered = new SocialRequest { Id = "r9_101", Owner = "100", Accepted = { "101" } };
+		lock (ServerStandIn.State.Lock) ServerStandIn.State.SocialRequests[answered.Id] = answered;
+		Play.Boot();
+		GJSocial.FRIENDS_BUILD_ON = true;
+		ConnectFacebook();
+		Play.Until(() => { lock (ServerStandIn.State.Lock) return answered.Accepted.Count == 0; }, "answered request for no building removed");
+		CloseAll("social_dialog");
+		Play.Until(() => Play.Shown("friend_request_confirm"), "incoming request");
+		Play.Tap("friend_request_confirm", "btn_invite");
+		Play.Until(() => { lock (ServerStandIn.State.Lock) return ServerStandIn.State.SocialRequests.TryGetValue("r1", out var r) && r.Accepted.Contains("100"); }, "accepted on the server");
+		Assert.True(Play.P.accepted_requests.HasRequestWithId("r1"));
+	}
+
+	// Ann invites her friends who don't play (Cy); once Cy plays he counts as a friend brought in (the reward strip
+	// of the friends tab is kept hidden by SocialWindow.ShowAllFriendElement, so its get_N can't be tapped).
+	[Fact] public void Facebook_InvitedFriendInstalls_CountsAsBroughtFriend() => WithFacebook(Invite, InvitedPlays);
+	static void Invite()
+	{
+		ForgetAnn();
+		Play.Boot();
+		ConnectFacebook();
+		CloseAll("social_dialog");
+		OpenFriendsTab();
+		Play.Tap("social_dialog", "fr_btn_fb");
+		Play.Until(() => Play.P.fb_friends_invited.Contains("102"), "Cy invited");
+		Play.Quit();
+	}
+	static void InvitedPlays()
+	{
+		Environment.SetEnvironmentVariable("FB_LOCAL_USER", FB_USER.Replace("false", "true"));
+		Play.Boot();
+		OpenFriendsTab(); // signs in to Facebook again
+		Play.Until(() => Play.P.fb_friends_playing.Contains("102"), "Cy plays");
+		Play.Frames(30);
+		Assert.Equal(1, Play.P.unistorage.GetIntValueOrDefault("friends_count", 0));
+		Assert.False(Play.P.fb_friends_invited.Contains("102"));
+		Assert.False(Play.Scene("social_dialog").GetElementByName("get_1").visible);
+	}
+}

@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+// Settings, notifications, tutorial scripts, ambient life, updates, deep links, statistics and the server session.
+public class SystemTests
+{
+	static Server.ServerState S => Server.ServerStandIn.State;
+	static List<string> JavaCalls(string method) { lock (AndroidJavaObject.calls) return AndroidJavaObject.calls.Where(c => c.Contains(method)).ToList(); }
+
+	// J48: the sound and music switches on the HUD options go to PlayerPrefs game_options and hold after a restart.
+	[Fact] public void Options_SoundAndMusicOff_SurviveRestart() => Play.Isolated(SwitchOff, StaysOff);
+	static void SwitchOff()
+	{
+		Play.Boot();
+		Play.Tap("game_scene", "options");
+		Play.Tap("game_scene", "b_snd");
+		Play.Tap("game_scene", "b_music");
+		Assert.False(Sound.sound_on);
+		Assert.False(Sound.music_on);
+		Assert.StartsWith("0,0,", PlayerPrefs.GetString("game_options"));
+		Play.Quit();
+	}
+	static void StaysOff()
+	{
+		Play.Boot();
+		Assert.False(Sound.sound_on);
+		Assert.False(Sound.music_on);
+		Assert.True(GameGUI.scene_main.GetElementByName("sound_off").visible);
+		Play.Tap("game_scene", "options");
+		Play.Tap("game_scene", "music_off");
+		Assert.True(Sound.music_on);
+	}
+
+	// J49: going to the background schedules local notifications (the 48 h reminder when it falls in the day
+	// hours), coming back clears them; OneSignal is initialised with consent and gives a push id.
+	[Fact] public void Pause_SchedulesLocalNotifications_ResumeClearsThem() => Play.Isolated(Notifications);
+	static void Notifications()
+	{
+		Play.Boot();
+		Assert.NotNull(OneSignal.builder);
+		Assert.NotEmpty(GJPushNotifications.GetPushID());
+		var ids = (List<int>)typeof(MainGame).GetField("notificationIDs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainGame.instance);
+		PlayerLoopHost.SendPause(true);
+		Play.Frames(2);
+		int h = DateTime.Now.AddSeconds(172800).Hour;
+		if (h >= 9 && h < 23) Assert.Contains(JavaCalls("setNotification"), c => c.Contains("," + 172800000L + ","));
+		Assert.Equal(JavaCalls("setNotification").Count, ids.Count);
+		PlayerLoopHost.SendPause(false);
+		Play.Frames(2);
+		Assert.Empty(ids);
+		Assert.NotEmpty(JavaCalls("clearNotifications"));
+	}
+
+	// J50: a new player runs the data's tutorial script 1000, which ends the tutorial; the end is saved, so the
+	// next start neither runs it again nor shows the tutorial.
+	[Fact] public void Tutorial_Script1000_EndsTutorialForGood() => Play.Isolated(TutorialEnds, TutorialStaysOff);
+	static void TutorialEnds()
+	{
+		Play.Boot();
+		Assert.False(Play.P.tutorial_active);
+		Assert.Empty(GameScriptEngine.running);
+		Play.Quit();
+	}
+	static void TutorialStaysOff()
+	{
+		Play.Boot();
+		Assert.False(Play.P.tutorial_active);
+		Assert.Empty(GameScriptEngine.running);
+		Assert.Equal(2, Play.P.session_count);
+	}
+
+	// J52: the server's versions file is read at start; a "newVersion" preset newer than the build opens the
+	// new-version window, whose button sends the player to the store; a forced one can't be closed.
+	[Fact] public void NewVersion_ServerPreset_OpensWindowAndStore() => Play.Isolated(NewVersion);
+	[Fact] public void NewVersion_Forced_WindowStays() => Play.Isolated(ForcedVersion);
+	static void NewVersion() => VersionPrompt(false);
+	static void ForcedVersion() => VersionPrompt(true);
+	static void VersionPrompt(bool forced)
+	{
+		lock (S.Lock)
+		{
+			S.VersionsFile = "|||99.0.0|http://store.example/fk";
+			S.Presets.Add(new JsonObject { ["id"] = 7, ["sinceStartedMillis"] = 0, ["durationMillis"] = -1,
+				["attributes"] = new JsonObject { ["type"] = "newVersion", ["data"] = "{\"version\":\"99.0.0\",\"forced\":" + (forced ? "true" : "false") + "}" } });
+		}
+		try
+		{
+			Play.Boot();
+			Assert.Equal(MainGame.VersionToFloat("99.0.0"), AssetsVer.LAST_BUILD_VERSION);
+			Play.Until(() => Play.Shown("simple_window"), "new version window");
+			Assert.Equal(!forced, Play.Scene("simple_window").GetElementByName("close").visible);
+			Play.Tap("simple_window", "button");
+			Assert.Contains(PlayerLoopHost.OpenedUrls, u => u.Contains("play.google.com"));
+			if (!forced) { Play.Tap("simple_window", "close"); Play.Until(() => !Play.Shown("simple_window"), "closed"); }
+		}
+		finally { lock (S.Lock) { S.VersionsFile = ""; S.Presets.Clear(); } }
+	}
+
+	// J53: a launch link ".../bank" opens the crystal bank; ".../refcode/CODE" uses the friend's code on the server.
+	[Fact] public void DeepLink_BankLink_OpensBank() => Play.Isolated(BankLink);
+	static void BankLink()
+	{
+		AndroidJavaObject.answers["com.valnelin.utils.GameHelper.getLaunchUri"] = "fk://game/bank";
+		Play.Boot();
+		Play.Until(() => Play.Shown("bank_new"), "bank");
+	}
+
+	[Fact] public void DeepLink_RefcodeLink_UsesCode() => Play.Isolated(RefLink);
+	static void RefLink()
+	{
+		lock (S.Lock) S.RefCodes["DLCODE"] = new Server.RefCode { Code = "DLCODE", Reftype = "invite", Owner = "dl-friend" };
+		AndroidJavaObject.answers["com.valnelin.utils.GameHelper.getLaunchUri"] = "fk://game/refcode/DLCODE";
+		Play.Boot();
+		Play.Until(() => { lock (S.Lock) return S.RefCodes["DLCODE"].UsedBy.Contains(Play.P.unique_id); }, "code used");
+		Assert.Equal("DLCODE", PlayerPrefs.GetString("deep_link"));
+	}
+
+	// An unknown launch link opens nothing; the error is reported to the server's /log.
+	[Fact] public void DeepLink_UnknownLink_ReportedOnly() => Play.Isolated(UnknownLink);
+	static void UnknownLink()
+	{
+		AndroidJavaObject.answers["com.valnelin.utils.GameHelper.getLaunchUri"] = "fk://game/castle";
+		Play.Boot();
+		Play.Until(() => { lock (S.Lock) return S.Logs.Any(l => ((string)l?["log"] ?? "").Contains("Unknown link: fk://game/castle")); }, "error at /log");
+		Assert.False(Play.Shown("bank_new"));
+	}
+
+	// J54: the stats batch reaches the stats server with SESSION_STARTED (and SESSION_CLOSED on pause); a logged
+	// exception is posted to /log, once.
+	[Fact] public void Stats_SessionStartedAndCrashReport_ReachServer() => Play.Isolated(Stats);
+	static void Stats()
+	{
+		int n0;
+		lock (S.Lock) n0 = S.Stats.Count;
+		bool Sent(string type) { lock (S.Lock) return S.Stats.Skip(n0).Any(m => (string)m?["type"] == type); }
+		Play.Boot();
+		Play.Until(() => Sent("SESSION_STARTED"), "SESSION_STARTED at /batch");
+		Debug.LogException(new InvalidOperationException("j6 crash report"));
+		Play.Until(() => { lock (S.Lock) return S.Logs.Any(l => ((string)l?["log"] ?? "").Contains("j6 crash report")); }, "report at /log");
+		lock (S.Lock) Assert.Equal(Play.P.unique_id, (string)S.Logs.Last()["userId"]);
+		Debug.LogException(new InvalidOperationException("j6 crash report")); // the same report is sent once
+		Play.Wait(5);
+		lock (S.Lock) Assert.Single(S.Logs, l => ((string)l?["log"] ?? "").Contains("j6 crash report"));
+		HostScene.exceptions.RemoveAll(e => e.Contains("j6 crash report"));
+		Assert.False(Sent("SESSION_CLOSED"));
+		PlayerLoopHost.SendPause(true);
+		Play.Until(() => Sent("SESSION_CLOSED"), "SESSION_CLOSED at /batch");
+	}
+
+	// Part 2 login / ping: the first start registers and logs in, then pings the app server.
+	[Fact] public void Session_FirstStart_RegistersLogsInAndPings() => Play.Isolated(Online);
+	static void Online()
+	{
+		int n0;
+		lock (S.Lock) n0 = S.Calls.Count;
+		bool Called(string path) { lock (S.Lock) return S.Calls.Skip(n0).Contains(path); }
+		Play.Boot();
+		Assert.True(Called("/register") && Called("/login"));
+		Play.Until(() => Called("/ping") && RefFactory.CurrentNetworkStatus == RefFactory.NetworkStatus.Up, "ping");
+		Assert.Equal(1, Play.ServerUser().Sessions);
+	}
+
+	// The server forgets the session: the next call is refused (SESSION_NOT_FOUND), the game logs in again.
+	[Fact] public void Session_Expired_LogsInAgain() => Play.Isolated(Expired);
+	static void Expired()
+	{
+		Play.Boot();
+		Server.User u = Play.ServerUser();
+		lock (S.Lock) u.Token = "expired";
+		Play.Until(() => { lock (S.Lock) return u.Sessions == 2 && u.Token != "expired"; }, "a new login", 12000);
+		Play.Until(() => RefFactory.CurrentNetworkStatus == RefFactory.NetworkStatus.Up, "online");
+	}
+
+	// The server lost the account (unknown user at login): the game registers the player anew and logs in.
+	[Fact] public void Session_AccountLost_RegistersAgain() => Play.Isolated(FirstOnline, AccountLost);
+	static void AccountLost()
+	{
+		Application.persistentDataPath = Play.dir;
+		string old = PlayerPrefs.GetString("player_id");
+		lock (S.Lock) Assert.True(S.Users.Remove(old));
+		Play.Boot();
+		Assert.NotEqual(old, Play.P.unique_id);
+		Assert.Equal(1, Play.ServerUser().Sessions);
+	}
+
+	// With the server down the game still starts (after a first start online) and plays offline.
+	[Fact] public void Session_ServerDown_GamePlaysOffline() => Play.Isolated(FirstOnline, Offline);
+	static void FirstOnline() { Play.Boot(); Play.Quit(); }
+	static void Offline()
+	{
+		HostScene.Boot(Play.dir, "http://127.0.0.1:1");
+		Play.Until(() => MainGame.game_fully_started, "offline start");
+		Play.Wait(20);
+		Assert.NotEqual(RefFactory.NetworkStatus.Up, RefFactory.CurrentNetworkStatus);
+		Assert.Equal(1, Play.ServerUser().Sessions);
+		Play.Tap("game_scene", "shop");
+		Play.Until(() => Play.Shown("scene_shop"), "shop offline");
+	}
+
+	// J51: the pophouse's foundation phase brings a builder who works at the site and leaves when it is built; the
+	// finished house gets a resident who comes out beside it, walks the streets, goes home and disappears there.
+	[Fact] public void Ambient_PopHouse_BuilderThenResidentWalksHome() => Play.Isolated(Residents);
+	static void Residents()
+	{
+		Play.Boot();
+		Play.Tap("game_scene", "shop");
+		Play.Until(() => Play.Shown("scene_shop"), "shop");
+		var items = (List<GJGUIScene>)typeof(GameShop).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameShop.me);
+		GJGUIScene cell = null;
+		for (int c = 1; c <= 8 && (cell = items.FirstOrDefault(i => i.temp_id == 3 && i.visible)) == null; c++) Play.Tap("scene_shop", "cat_" + c);
+		Play.TapIn(cell, "button");
+		Play.Tap("move_co", "ok");
+		PlayerMap map = Play.P.GetCurrentMap();
+		Play.Until(() => map.map_pophouse.Count == 1 && MainGame.IfGlobalStateIs(0), "pophouse placed");
+		var house = (COPopHouse)map.map_pophouse[0];
+		Play.Until(() => house.character is CharBuilder, "a builder at the site");
+		CharWalker builder = house.character;
+		for (int i = 0; i < 6 && !house.is_build_ready; i++)
+		{
+			Play.Frames(30);
+			if (Play.Shown("achievement_new")) { Play.Tap("achievement_new", "btn_share"); Play.Frames(60); }
+			if (house.build_is_in_progress) house.build_phase_start_time -= house.phase_build_time; // the phase's time passes
+			Play.Until(() => !house.build_is_in_progress && !house.waiting_for_swap_sprites && !house.IsObjectInChangingPhase(), "build phase done");
+			if (house.is_build_ready) break;
+			for (int t = 0; t < 3 && !Play.Shown("build_co"); t++) { Play.TapObject(house); Play.Frames(30); } // a tap during an animation is lost
+			Play.Tap("build_co", "build");
+		}
+		Assert.True(house.is_build_ready, "house built");
+		Play.Until(() => Play.Shown("chest_up"), "chest level up (population)");
+		Play.Tap("chest_up", "ok");
+		Assert.Null(house.character);
+		Assert.Empty(builder.spr);
+		CharWonderer w = null;
+		Play.Until(() => (w = map.map_moving_objs.OfType<CharWonderer>().FirstOrDefault()) != null, "a resident comes out", 6000);
+		Assert.Equal(1, WalkingChars.total_chars[2]);
+		var tiles = new HashSet<Vector2>();
+		Vector2 last = default;
+		Play.Until(() => { if (w.spr.Count == 0) return true; tiles.Add(last = new Vector2((int)w.x, (int)w.y)); return false; }, "the resident went home", 20000);
+		Assert.True(tiles.Count >= 10, "walked " + tiles.Count + " tiles");
+		Assert.True(Vector2.Distance(last, new Vector2(house.x, house.y)) <= 4, "ended at " + last + ", house at " + house.x + "," + house.y);
+	}
+}
