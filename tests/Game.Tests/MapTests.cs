@@ -208,8 +208,9 @@ public class MapTests
 		Assert.Equal(items + 1, Play.P.resources.GetItemsCount(item));
 	}
 
-	[Fact] public void Road_FromShopDragAndApprove_LaysPaidRoads() => Play.Isolated(Roads);
-	static void Roads()
+	// Road 1016 from the shop, dragged over a few cells: pending roads laid. Returns the map and the road count and
+	// coins before.
+	static (PlayerMap, int, int) DragRoads()
 	{
 		Play.Boot();
 		PlayerMap map = Play.P.GetCurrentMap();
@@ -222,6 +223,13 @@ public class MapTests
 		Play.Frames(80);
 		Drag(new Vector2(400, 250), new Vector2(560, 250), 16);
 		Assert.True(map.map_road.Count >= roads + 2, "roads laid");
+		return (map, roads, coins);
+	}
+
+	[Fact] public void Road_FromShopDragAndApprove_LaysPaidRoads() => Play.Isolated(Roads);
+	static void Roads()
+	{
+		(PlayerMap map, int roads, int coins) = DragRoads();
 		Play.Tap("move_menu", "move");
 		Play.Until(() => MainGame.IfGlobalStateIs(0), "road mode closed");
 		int laid = map.map_road.Count - roads;
@@ -296,17 +304,7 @@ public class MapTests
 	[Fact] public void Road_Cancelled_TakesPendingRoadsAwayFree() => Play.Isolated(RoadCancel);
 	static void RoadCancel()
 	{
-		Play.Boot();
-		PlayerMap map = Play.P.GetCurrentMap();
-		int roads = map.map_road.Count, coins = Play.P.coins;
-		Play.Tap("game_scene", "shop");
-		Play.Until(() => Play.Shown("scene_shop"), "shop");
-		Play.Tap("scene_shop", "cat_7");
-		Play.TapIn(ShopCell(1016), "back");
-		Play.Until(() => MainGame.IfGlobalStateIs(4) && Play.Shown("move_menu"), "road mode");
-		Play.Frames(80);
-		Drag(new Vector2(400, 250), new Vector2(560, 250), 16);
-		Assert.True(map.map_road.Count >= roads + 2, "roads laid");
+		(PlayerMap map, int roads, int coins) = DragRoads();
 		Play.Tap("move_menu", "remove");
 		Play.Until(() => MainGame.IfGlobalStateIs(0), "road mode closed");
 		Assert.Equal(roads, map.map_road.Count);

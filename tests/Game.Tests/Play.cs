@@ -132,24 +132,21 @@ public static class Play
 	public static void Tap(string scene, string element)
 	{
 		Until(() => Scene(scene) != null && !Scene(scene).is_moving, "scene " + scene, 600);
-		Frames(80);
-		GJGUIElement el = Scene(scene).GetElementByName(element);
-		Assert.True(el != null, "no element " + element + " in " + scene);
-		Vector2? at = Find(p => GuiUnder(p) == el);
-		Assert.True(at.HasValue, "element " + element + " of " + scene + " can't be tapped");
-		Click(at.Value);
+		TapIn(Scene(scene), element);
 	}
 
 	// Taps a city object on the map where no GUI element and no other object takes the tap.
-	public static void TapObject(GJIsoCityObject o)
+	public static void TapObject(GJIsoCityObject o) => TapMap(o, objs => objs.Count == 1 && objs[0] == o);
+
+	// Taps a map point with no GUI there where takes(the objects under the point) holds.
+	static void TapMap(GJIsoCityObject o, Func<List<GJIsoCityObject>, bool> takes)
 	{
 		Frames(30);
 		Vector2? at = Find(p =>
 		{
 			if (GuiUnder(p) != null) return false;
 			Vector3 w = Camera.main.ScreenToWorldPoint(new Vector3(p.x, p.y, 1));
-			List<GJIsoCityObject> objs = GJIsoEngine.GetObjectsUnderXY(new Vector2(w.x, w.y), true);
-			return objs.Count == 1 && objs[0] == o;
+			return takes(GJIsoEngine.GetObjectsUnderXY(new Vector2(w.x, w.y), true));
 		});
 		Assert.True(at.HasValue, "object " + o + " can't be tapped");
 		Click(at.Value);
@@ -168,17 +165,5 @@ public static class Play
 
 	// Taps a city object where the map gives the tap to it: no GUI there and it is the front one (lowest my_z, as
 	// GJIsoEngine.OnMouseClick picks) of the objects under the point.
-	public static void TapObjectInFront(GJIsoCityObject o)
-	{
-		Frames(30);
-		Vector2? at = Find(p =>
-		{
-			if (GuiUnder(p) != null) return false;
-			Vector3 w = Camera.main.ScreenToWorldPoint(new Vector3(p.x, p.y, 1));
-			List<GJIsoCityObject> objs = GJIsoEngine.GetObjectsUnderXY(new Vector2(w.x, w.y), true);
-			return objs.Count > 0 && objs.OrderBy(x => x.my_z).First() == o;
-		});
-		Assert.True(at.HasValue, "object " + o + " can't be tapped");
-		Click(at.Value);
-	}
+	public static void TapObjectInFront(GJIsoCityObject o) => TapMap(o, objs => objs.Count > 0 && objs.OrderBy(x => x.my_z).First() == o);
 }
