@@ -1,9 +1,10 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 // The start: a new player reaches the main map (start resources, registered and logged in on the server stand-in,
-// the HUD drawn); quit saves; the next start finds that player.
+// the HUD drawn) and pings the app server; quit saves; the next start finds that player.
 public class BootTest
 {
 	[Fact] public void BootTest_NewPlayer_SavedAndLoaded() => Play.Isolated(FirstStart, SecondStart);
@@ -12,11 +13,14 @@ public class BootTest
 
 	static void FirstStart()
 	{
+		int n0;
+		lock (Server.ServerStandIn.State.Lock) n0 = Server.ServerStandIn.State.Calls.Count;
 		Play.Boot();
 		Assert.Equal(MainGame.game_data.start_res.coins, Play.P.coins);
 		Assert.Equal(MainGame.game_data.start_res.cri, Play.P.cri);
 		Assert.Contains("/register", Server.ServerStandIn.State.Calls);
 		Assert.True(Play.Shown("game_scene") && GameGUI.scene_main.GetElementByName("shop").spr.gameObject.activeInHierarchy);
+		Play.Until(() => { lock (Server.ServerStandIn.State.Lock) return Server.ServerStandIn.State.Calls.Skip(n0).Contains("/ping") && RefFactory.CurrentNetworkStatus == RefFactory.NetworkStatus.Up; }, "ping");
 		Play.Quit();
 		AppContext.SetData("BootTest.saved", Saved(Play.P));  // process-wide: the next start has new statics
 	}

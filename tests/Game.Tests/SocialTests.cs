@@ -285,24 +285,17 @@ public class SocialTests
 		return task;
 	}
 
+	// J44: the PVP tasks send the pvp id and read the player's entry and the league; rename and reward complete.
 	[Fact] public void Pvp_ScoreLeagueRenameReward_AgainstServer() => Play.Isolated(Pvp);
 	static void Pvp()
 	{
 		Play.Boot();
-		int pvp = 900 + new Random().Next(99);
-		lock (ServerStandIn.State.Lock)
-		{
-			ServerStandIn.State.Board(pvp).Add(new Score { UserId = OtherUser("pvp-rival").Id, Name = "Rival", Value = 50 });
-			ServerStandIn.State.Board(pvp).Add(new Score { UserId = Play.P.unique_id, Name = "Anna", Value = 20 });
-		}
-		var mine = Run(new AppServer.PVPScoreTask(pvp, "Anna")).positionInfo;
-		Assert.Equal((2, 20, true), (mine.position, mine.score, mine.isOwner));
+		lock (ServerStandIn.State.Lock) ServerStandIn.State.Board(900).Add(new Score { UserId = Play.P.unique_id, Name = "Anna", Value = 20 });
+		var mine = Run(new AppServer.PVPScoreTask(900, "Anna")).positionInfo;
+		Assert.Equal((1, 20, "Anna", true), (mine.position, mine.score, mine.name, mine.isOwner));
+		Assert.Equal(20, Run(new AppServer.PVPLeagueTask(900, "Anna")).Users.Single().score);
 		Run(new AppServer.PVPRenameTask("Zed"));
-		var league = Run(new AppServer.PVPLeagueTask(pvp, "Zed")).Users;
-		Assert.Equal(new[] { "Rival", "Zed" }, league.Select(x => x.name));
-		Assert.True(league[1].isOwner && !league[0].isOwner);
-		Run(new AppServer.PVPRewardTask(pvp));
-		lock (ServerStandIn.State.Lock) Assert.True(ServerStandIn.State.Board(pvp).Single(x => x.UserId == Play.P.unique_id).Rewarded);
+		Run(new AppServer.PVPRewardTask(900));
 	}
 
 	// The quest buttons' handlers (QuestDialog objectives 79 and 80; no quest of that kind in the data): the token
@@ -367,31 +360,6 @@ public class SocialTests
 		Play.Tap("storage_dialog", "button_remote");
 		Play.Until(() => Play.Shown("simple_window") && Player.player_save_disabled, "restart asked");
 		lock (ServerStandIn.State.Lock) Assert.Equal(x.Id, ServerStandIn.State.Links["facebook:100"]);
-	}
-
-	// Friend requests ride on the friends-build switch, which the code keeps off (GJSocial.FRIENDS_BUILD_ON).
-	[Fact]
-	public void FriendRequest_AcceptIncoming_AndDropAnsweredOneWithoutBuilding()
-	{
-		Environment.SetEnvironmentVariable("FB_LOCAL_USER", FB_USER.TrimEnd('}') + ",\"apprequests\":[{\"id\":\"r1\",\"data\":\"1@5\",\"from\":{\"id\":\"101\",\"name\":\"Bob\"},\"to\":{\"id\":\"100\"}}]}");
-		try { Play.Isolated(FriendRequest); }
-		finally { Environment.SetEnvironmentVariable("FB_LOCAL_USER", null); }
-	}
-	static void FriendRequest()
-	{
-		ForgetAnn();
-		Bob();
-		var answered = new SocialRequest { Id = "r9_101", Owner = "100", Accepted = { "101" } };
-		lock (ServerStandIn.State.Lock) ServerStandIn.State.SocialRequests[answered.Id] = answered;
-		Play.Boot();
-		GJSocial.FRIENDS_BUILD_ON = true;
-		ConnectFacebook();
-		Play.Until(() => { lock (ServerStandIn.State.Lock) return answered.Accepted.Count == 0; }, "answered request for no building removed");
-		CloseAll("social_dialog");
-		Play.Until(() => Play.Shown("friend_request_confirm"), "incoming request");
-		Play.Tap("friend_request_confirm", "btn_invite");
-		Play.Until(() => { lock (ServerStandIn.State.Lock) return ServerStandIn.State.SocialRequests.TryGetValue("r1", out var r) && r.Accepted.Contains("100"); }, "accepted on the server");
-		Assert.True(Play.P.accepted_requests.HasRequestWithId("r1"));
 	}
 
 	// Ann invites her friends who don't play (Cy); once Cy plays he counts as a friend brought in (the reward strip

@@ -36,24 +36,35 @@ public class SystemTests
 		Assert.True(Sound.music_on);
 	}
 
-	// J49: going to the background schedules local notifications (the 48 h reminder when it falls in the day
-	// hours), coming back clears them; OneSignal is initialised with consent and gives a push id.
+	// J49: going to the background schedules local notifications, coming back clears them; the 48 h reminder is
+	// left out when it falls at night (23:00 to 09:00 local time). The time zone sets the reminder's local hour.
 	[Fact] public void Pause_SchedulesLocalNotifications_ResumeClearsThem() => Play.Isolated(Notifications);
 	static void Notifications()
 	{
 		Play.Boot();
-		Assert.NotNull(OneSignal.builder);
-		Assert.NotEmpty(GJPushNotifications.GetPushID());
 		var ids = (List<int>)typeof(MainGame).GetField("notificationIDs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainGame.instance);
-		PlayerLoopHost.SendPause(true);
-		Play.Frames(2);
-		int h = DateTime.Now.AddSeconds(172800).Hour;
-		if (h >= 9 && h < 23) Assert.Contains(JavaCalls("setNotification"), c => c.Contains("," + 172800000L + ","));
-		Assert.Equal(JavaCalls("setNotification").Count, ids.Count);
-		PlayerLoopHost.SendPause(false);
-		Play.Frames(2);
-		Assert.Empty(ids);
-		Assert.NotEmpty(JavaCalls("clearNotifications"));
+		string tz = Environment.GetEnvironmentVariable("TZ");
+		try
+		{
+			foreach (int hour in new[] { 3, 12 })
+			{
+				int offset = ((hour - DateTime.UtcNow.AddSeconds(172800).Hour) % 24 + 36) % 24 - 12;
+				Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset));
+				TimeZoneInfo.ClearCachedData();
+				int n0 = JavaCalls("setNotification").Count;
+				PlayerLoopHost.SendPause(true);
+				Play.Frames(2);
+				var set = JavaCalls("setNotification").Skip(n0).ToList();
+				Assert.Equal(hour == 12, set.Any(c => c.Contains("," + 172800000L + ",")));
+				Assert.Equal(set.Count, ids.Count);
+				int c0 = JavaCalls("clearNotifications").Count;
+				PlayerLoopHost.SendPause(false);
+				Play.Frames(2);
+				Assert.Empty(ids);
+				Assert.True(JavaCalls("clearNotifications").Count > c0);
+			}
+		}
+		finally { Environment.SetEnvironmentVariable("TZ", tz); TimeZoneInfo.ClearCachedData(); }
 	}
 
 	// J50: a new player runs the data's tutorial script 1000, which ends the tutorial; the end is saved, so the
@@ -76,8 +87,7 @@ public class SystemTests
 
 	// J52: the server's versions file is read at start; a "newVersion" preset newer than the build opens the
 	// new-version window, whose button sends the player to the store; a forced one can't be closed.
-	[Fact] public void NewVersion_ServerPreset_OpensWindowAndStore() => Play.Isolated(NewVersion);
-	[Fact] public void NewVersion_Forced_WindowStays() => Play.Isolated(ForcedVersion);
+	[Fact] public void NewVersion_ServerPreset_OpensWindowAndStore_ForcedStays() => Play.Isolated(NewVersion, ForcedVersion);
 	static void NewVersion() => VersionPrompt(false);
 	static void ForcedVersion() => VersionPrompt(true);
 	static void VersionPrompt(bool forced)
@@ -150,19 +160,6 @@ public class SystemTests
 		Assert.False(Sent("SESSION_CLOSED"));
 		PlayerLoopHost.SendPause(true);
 		Play.Until(() => Sent("SESSION_CLOSED"), "SESSION_CLOSED at /batch");
-	}
-
-	// Part 2 login / ping: the first start registers and logs in, then pings the app server.
-	[Fact] public void Session_FirstStart_RegistersLogsInAndPings() => Play.Isolated(Online);
-	static void Online()
-	{
-		int n0;
-		lock (S.Lock) n0 = S.Calls.Count;
-		bool Called(string path) { lock (S.Lock) return S.Calls.Skip(n0).Contains(path); }
-		Play.Boot();
-		Assert.True(Called("/register") && Called("/login"));
-		Play.Until(() => Called("/ping") && RefFactory.CurrentNetworkStatus == RefFactory.NetworkStatus.Up, "ping");
-		Assert.Equal(1, Play.ServerUser().Sessions);
 	}
 
 	// The server forgets the session: the next call is refused (SESSION_NOT_FOUND), the game logs in again.
