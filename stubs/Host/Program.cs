@@ -1,8 +1,10 @@
 // The start of the game: the host of Unity's player loop. Builds the scene (HostScene), then reads commands one a line
 // from --script FILE or standard input and runs frames; the game's log lines are the output.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 static class Program
@@ -16,7 +18,8 @@ static class Program
 				case "--data": data = args[i + 1]; break;
 				case "--script": script = args[i + 1]; break;
 				case "--server": server = args[i + 1]; break;
-				default: Console.Error.WriteLine("usage: Host [--data DIR] [--script FILE] [--server URL]"); return 2;
+				case "--link": AndroidJavaObject.answers["com.valnelin.utils.GameHelper.getLaunchUri"] = args[i + 1]; break;  // the launch link DeepLinking reads
+				default: Console.Error.WriteLine("usage: Host [--data DIR] [--script FILE] [--server URL] [--link URI]"); return 2;
 			}
 		HostScene.Boot(data, server);
 		TextReader input = script != null ? new StreamReader(script) : Console.In;
@@ -36,21 +39,41 @@ static class Program
 					for (int s = 1; s <= 10; s++) Mouse(F(1) + (F(3) - F(1)) * s / 10f, F(2) + (F(4) - F(2)) * s / 10f, true, 1);
 					Mouse(F(3), F(4), false, 1);
 					break;
+				case "pinch":  // two fingers 200 px apart around (X, Y), moving to 200 x FACTOR px apart over ten frames, then lifted
+					for (int s = 0; s <= 11; s++)
+					{
+						float d = 100f + 100f * (F(3) - 1f) * Math.Min(s, 10) / 10f, prev = 100f + 100f * (F(3) - 1f) * Math.Max(s - 1, 0) / 10f;
+						TouchPhase phase = s == 0 ? TouchPhase.Began : s == 11 ? TouchPhase.Ended : TouchPhase.Moved;
+						PlayerLoopHost.SetTouches(
+							new Touch { fingerId = 0, phase = phase, position = new Vector2(F(1) - d, F(2)), deltaPosition = new Vector2(prev - d, 0f) },
+							new Touch { fingerId = 1, phase = phase, position = new Vector2(F(1) + d, F(2)), deltaPosition = new Vector2(d - prev, 0f) });
+						Frames(1);
+					}
+					PlayerLoopHost.SetTouches();
+					Frames(1);
+					break;
+				case "type": PlayerLoopHost.TypeText(line.Trim().Substring(4).Trim()); Frames(1); break;
 				case "key": PlayerLoopHost.PressKey(Enum.Parse<KeyCode>(a[1])); Frames(1); break;
 				case "pause": PlayerLoopHost.SendPause(true); break;
 				case "resume": PlayerLoopHost.SendPause(false); break;
 				case "objects":
+					HashSet<GameObject> hidden = HiddenGui();
 					foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
 					{
 						if (t.parent != null && t.parent.GetComponent<GJSprite>() != null && t.GetComponent<tk2dBaseSprite>() != null) continue;  // a sprite's inner parts
+						Transform up = t;
+						while (up != null && !hidden.Contains(up.gameObject)) up = up.parent;
+						if (up != null) continue;
 						Vector3 p = HostScene.ScreenPos(t.gameObject);
 						tk2dBaseSprite spr = t.GetComponent<GJSprite>()?.spr;  // a game sprite: its picture's name too
 						var defs = spr?.Collection?.spriteDefinitions;
 						string pic = defs != null && spr.spriteId >= 0 && spr.spriteId < defs.Length ? " " + defs[spr.spriteId].name : "";
-						Console.WriteLine($"  {t.gameObject.name}{pic} ({p.x:0},{p.y:0})");
+						exSpriteFont label = t.GetComponent<exSpriteFont>();  // a text label: its text too
+						string text = label != null ? $" \"{label.text.Replace("\n", "\\n")}\"" : "";
+						Console.WriteLine($"  {t.gameObject.name}{pic}{text} ({p.x:0},{p.y:0})");
 					}
 					break;
-				case "quit": PlayerLoopHost.SendQuit(); HostScene.StopServer(); return 0;
+				case "quit": Quit(); return 0;
 				default: Console.Error.WriteLine("unknown command: " + line); break;
 			}
 		}
@@ -58,6 +81,32 @@ static class Program
 		return 0;
 	}
 
-	static void Frames(int n) => HostScene.Frames(n);
+	static void Quit() { PlayerLoopHost.SendQuit(); HostScene.StopServer(); }
+
+	// Frames one by one; the game's own Application.Quit ends the run after its frame, as quit does.
+	static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			HostScene.Frames(1);
+			if (PlayerLoopHost.QuitRequested) { Quit(); Environment.Exit(0); }
+		}
+	}
+
+	// The GUI items that are not shown: those of a hidden element, of a hidden scene, or of a scene not on the screen
+	// (a pooled item shown again by an element on the screen is shown).
+	static HashSet<GameObject> HiddenGui()
+	{
+		List<GJGUIScene> Scenes(string field) => (List<GJGUIScene>)typeof(GJGUIEngine).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		List<GJGUIScene> on_screen = Scenes("scenes_on_screen");
+		var hidden = new HashSet<GameObject>();
+		foreach (GJGUIScene s in Scenes("scenes").Concat(on_screen))
+			foreach (GJGUIElement el in s.elements)
+				if (el.go != null && (!el.visible || !s.visible || !on_screen.Contains(s))) hidden.Add(el.go);
+		foreach (GJGUIScene s in on_screen)
+			foreach (GJGUIElement el in s.elements)
+				if (el.go != null && el.visible && s.visible) hidden.Remove(el.go);
+		return hidden;
+	}
 	static void Mouse(float x, float y, bool down, int frames) { PlayerLoopHost.SetMouse(x, y, down); Frames(frames); }
 }

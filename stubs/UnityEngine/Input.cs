@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.Input): the mouse and keys the host feeds through PlayerLoopHost;
-// "Fire1" is the left button; no touches (touchCount 0).
+// "Fire1" is the left button; touches (a pinch) as the host sets them for each frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,13 +9,15 @@ namespace UnityEngine
 		internal static Vector3 mouse;
 		internal static bool left_next, left, left_prev;
 		internal static readonly HashSet<KeyCode> keys_next = new HashSet<KeyCode>(), keys = new HashSet<KeyCode>();
+		internal static Touch[] touches_next = new Touch[0], touches = new Touch[0];
 
 		internal static void BeginFrame()
 		{
 			left_prev = left; left = left_next;
 			keys.Clear(); keys.UnionWith(keys_next); keys_next.Clear();
+			touches = touches_next;
 		}
-		internal static void Reset() { mouse = Vector3.zero; left_next = left = left_prev = false; keys.Clear(); keys_next.Clear(); }
+		internal static void Reset() { mouse = Vector3.zero; left_next = left = left_prev = false; keys.Clear(); keys_next.Clear(); touches_next = touches = new Touch[0]; }
 
 		public static Vector3 mousePosition => mouse;
 		public static bool GetMouseButton(int button) => button == 0 && left;
@@ -25,7 +27,7 @@ namespace UnityEngine
 		// A key pressed by the host is down for one frame.
 		public static bool GetKey(KeyCode key) => keys.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => keys.Contains(key);
-		public static int touchCount => 0;
-		public static Touch GetTouch(int index) => throw new System.ArgumentException("Index out of bounds.");
+		public static int touchCount => touches.Length;
+		public static Touch GetTouch(int index) => index >= 0 && index < touches.Length ? touches[index] : throw new System.ArgumentException("Index out of bounds.");
 	}
 }

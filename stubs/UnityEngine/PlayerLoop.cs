@@ -19,6 +19,7 @@ namespace UnityEngine
 		public static void SetScreen(int width, int height) { Screen.w = width; Screen.h = height; }
 		public static void SetMouse(float x, float y, bool leftDown) { Input.mouse = new Vector3(x, y, 0f); Input.left_next = leftDown; }
 		public static void PressKey(KeyCode key) => Input.keys_next.Add(key);
+		public static void SetTouches(params Touch[] touches) => Input.touches_next = touches;  // from the next frame on
 		public static void TypeText(string text) => TouchScreenKeyboard.Type(text);  // into the open keyboard, then done
 		// Destroys every scene object (with OnDisable/OnDestroy), forgets coroutines, timers, time, input, the
 		// PlayerPrefs cache and the logMessageReceived subscribers: the next boot starts clean.
