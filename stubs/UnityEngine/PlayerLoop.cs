@@ -25,7 +25,7 @@ namespace UnityEngine
 		// PlayerPrefs cache and the logMessageReceived subscribers: the next boot starts clean.
 		public static void Reset() { PlayerLoop.Reset(); OpenedUrls.Clear(); QuitRequested = false; }
 		public static readonly List<string> OpenedUrls = new List<string>();  // Application.OpenURL calls
-		public static bool QuitRequested;                                     // set by Application.Quit
+		public static bool QuitRequested;                                     // set by Application.Quit; the host then ends the run
 	}
 
 	internal static class PlayerLoop
