@@ -63,7 +63,7 @@ static class Program
 						if (t.parent != null && t.parent.GetComponent<GJSprite>() != null && t.GetComponent<tk2dBaseSprite>() != null) continue;  // a sprite's inner parts
 						Transform up = t;
 						while (up != null && !hidden.Contains(up.gameObject)) up = up.parent;
-						if (up != null) continue;
+						if (up != null || t.GetComponent<Renderer>() is Renderer r && !r.enabled) continue;  // hidden, or drawn by nothing
 						Vector3 p = HostScene.ScreenPos(t.gameObject);
 						tk2dBaseSprite spr = t.GetComponent<GJSprite>()?.spr;  // a game sprite: its picture's name too
 						var defs = spr?.Collection?.spriteDefinitions;
