@@ -20,6 +20,7 @@ public class COProduct : CityObject
     public const int MAX_AVTOFAST = 1;
     public const int MIN_PROD_TIME_FOR_FASTEN = 5;
     public const int FAST_CHANSE = 10;
+    public const int FREE_FAST_MAX_TIME = 60; // seconds
 
     public const int FLAG_PRODUCT_IN_PROGRESS = 5; //is product running
     public const int FLAG_PRODUCT_READY = 6; //is product ready
@@ -856,17 +857,17 @@ public class COProduct : CityObject
                 // Free when the phase is long enough and little time is left, or when its price is
                 // 0.
                 return (
-                    ((GetUpgrade(cur_upgrade + 1).phase_time >= 600) && (GetUpgradeLeftTime() <= 60))
+                    ((GetUpgrade(cur_upgrade + 1).phase_time >= Player.REFAST_HINT_TIMEOUT_IN_SECONDS) && (GetUpgradeLeftTime() <= FREE_FAST_MAX_TIME))
                     || (GetUpgrade(cur_upgrade + 1).fasten_price.cri == 0)
                 );
             }
             return (
-                ((order_in_production.order_time >= 600) && (GetProductionLeftTime() <= 60))
+                ((order_in_production.order_time >= Player.REFAST_HINT_TIMEOUT_IN_SECONDS) && (GetProductionLeftTime() <= FREE_FAST_MAX_TIME))
                 || (order_in_production.fasten_price.cri == 0)
             );
         }
         return (
-            ((phase_build_time >= 600) && (GetBuildLeftTime() <= 60))
+            ((phase_build_time >= Player.REFAST_HINT_TIMEOUT_IN_SECONDS) && (GetBuildLeftTime() <= FREE_FAST_MAX_TIME))
             || (GetCurBuildPhase().fasten_price.cri == 0)
         );
     }

@@ -1,6 +1,6 @@
 /// <summary>
-/// Daily login bonus (scene "daily_bonus"): days day_1..day_5 of the current streak, the
-/// current one blinking; "take" gives today's bonus (the week bonus on the last day of the
+/// Daily login bonus (scene "daily_bonus"): days day_1..day_5 of the current streak with what each
+/// pays, the current one blinking; "take" gives today's bonus (the week bonus on the last day of the
 /// streak week) and closes the dialog.
 /// </summary>
 public class DailyBonusDialog : BigDialog
@@ -29,6 +29,10 @@ public class DailyBonusDialog : BigDialog
 			scene.GetElementByName ("txt_day_" + i).SetText (GJL.L ("DAILY_BONUS_DAY", i));
 			scene.GetElementByName ("done_" + i).visible = i < today;
 			scene.GetElementByName ("day_" + i).blinking = i == today;
+			// What the day pays: the last day of the streak week pays the week bonus, as OnTake gives it.
+			GameResDescription bonus = (i == DailyBonusData.DAY_IN_ROW ? data.GetThisWeekBonus () : data.daily_bonuses[i - 1].GetBonus ()).GetResourcesDescription ()[0];
+			scene.GetElementByName ("i_bonus_" + i).SetSprite (bonus.GetLargeIconName (), GJGUIEngine.atlas_dict);
+			scene.GetElementByName ("txt_bonus_" + i).SetText (bonus.need_amount + string.Empty);
 		}
 		scene.AddListener ("take", OnTake);
 		scene.GetElementByName ("txt_header").SetText (GJL.L ("DAILY_BONUS_HDR"));

@@ -5,8 +5,13 @@ using UnityEngine;
 /// </summary>
 public class ExitApplicationDialog
 {
+	static SimpleWindow window;
+
 	public static void Show ()
 	{
-		new SimpleWindow (GJL.L ("EXIT_HDR"), GJL.L ("EXIT_TXT"), GJL.L ("YES"), w => Application.Quit ());
+		// A second back key while the dialog is open leaves it as it is.
+		if (window != null && SimpleWindow.me == window)
+			return;
+		window = new SimpleWindow (GJL.L ("EXIT_HDR"), GJL.L ("EXIT_TXT"), GJL.L ("YES"), w => Application.Quit ());
 	}
 }

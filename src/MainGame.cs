@@ -768,6 +768,11 @@ public class MainGame : GJGameEngine
 		{
 			can_show_daily_bonus = true;
 		}
+		WindowStacker.OpenWindow(DepCrystal.CreateDialog);
+		if (player.GetCurrentMap().ask_for_junk_remove)
+		{
+			player.GetCurrentMap().ShowJunkRemoveDialog();
+		}
 		start_session_time = GJCommon.GetNowTimestamp();
 		game_fully_started = true;
 		var now = GJCommon.GetNowTimestamp();

@@ -15,6 +15,7 @@ public class Player {
     public bool is_new = true; // tag for new files or old saves
 
     private const float PLAYER_SAVE_PERIOD = 5 * 60;//seconds
+    public const int REFAST_HINT_TIMEOUT_IN_SECONDS = 10 * 60;//seconds
     public static GJIsoMap start_map;
 
     public static bool player_save_disabled;

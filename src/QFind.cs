@@ -183,7 +183,7 @@ public class QFind
 					break;
 
 				case QuestObjective.ACT_ROTATE: // Edit existing one
-				case QuestObjective.ACT_PLACE_BUILDING: // Edit existing one
+				case QuestObjective.ACT_MOVE: // Edit existing one
 					// These cases read target_id[0] and need at least one target id.
 					GameGUI.edit_and_rotate_coid = target_id[0];
 					GameGUI.ShowTutorialArrowGUI("edit_and_rotate");
@@ -194,7 +194,7 @@ public class QFind
 					co = pm.FindObjectOfType(CityObject.T_ANY_TYPE, target_id, CheckForOnlyCharmedCOs);
 					break;
 
-				case QuestObjective.ACT_MOVE:
+				case QuestObjective.ACT_BUY_EXPANSION:
 					break;
 
 				case QuestObjective.ACT_FINISH_BUILD:
@@ -219,7 +219,7 @@ public class QFind
 					new BankWindowNew();
 					break;
 
-				case QuestObjective.ACT_BUY_EXPANSION:
+				case QuestObjective.ACT_PLACE_BUILDING:
 				case QuestObjective.ACT_BUILD_N_BUILDING:
 				case QuestObjective.ACT_PLACE_DUMMY:
 					GameGUI.ShowTutorialArrowShop(target_id[0]);

@@ -1472,7 +1472,7 @@ public class RefFactory
                     LoginCompletedInvocation.Remove(key);
                     Debug.Log("asking for GetLeaderTop100");
 
-                    var task = new AppServer.LeaderboardGetTask(leader_id, AppServer.LeaderboardTopType.top);
+                    var task = new AppServer.LeaderboardGetTask(leader_id, AppServer.LeaderboardTopType.GLOBAL);
                     task.taskComplete += (ITask t) =>
                                          {
                                            MainGame.player.leaderbords.ReadTop100(((AppServer.LeaderboardGetTask) t).Scores);
@@ -1495,7 +1495,7 @@ public class RefFactory
                     LoginCompletedInvocation.Remove(key);
                     Debug.Log("asking for GetLeaderNear100");
 
-                    var task = new AppServer.LeaderboardGetTask(leader_id, AppServer.LeaderboardTopType.local);
+                    var task = new AppServer.LeaderboardGetTask(leader_id, AppServer.LeaderboardTopType.FRIEND);
                     task.taskComplete += (ITask t) =>
                                          {
                                            MainGame.player.leaderbords.ReadNear100(((AppServer.LeaderboardGetTask) t).Scores);

@@ -15,7 +15,7 @@ namespace AppServer
 	    private readonly int leaderboardId;
 
 		/// <summary>
-		/// The enum member name is appended as is, so top gives "/leaderboard/top". Renaming
+		/// The enum member name is appended as is, so GLOBAL gives "/leaderboard/GLOBAL". Renaming
 		/// a member changes the endpoint.
 		/// </summary>
 		public LeaderboardGetTask(int leaderboardId, LeaderboardTopType top) : base("/leaderboard/" + top)
@@ -71,8 +71,8 @@ namespace AppServer
 
 	public enum LeaderboardTopType
 	{
-		top,
-		local,
+		GLOBAL,
+		FRIEND,
 		DAILY
 	}
 }

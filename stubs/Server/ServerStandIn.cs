@@ -355,11 +355,11 @@ namespace Server
 			};
 		}
 
-		// A leaderboard page: "local"/FRIEND gives the 100 around the caller, any other type the top 100.
+		// A leaderboard page: FRIEND gives the 100 around the caller, any other type the top 100.
 		static JsonObject LeaderboardGet(User u, JsonNode p, string type)
 		{
 			var board = State.Board(I(p?["leaderboardId"]));
-			int me = board.FindIndex(e => e.UserId == u.Id), from = (type == "local" || type == "FRIEND") ? Math.Max(0, me - 50) : 0;
+			int me = board.FindIndex(e => e.UserId == u.Id), from = type == "FRIEND" ? Math.Max(0, me - 50) : 0;
 			return Ok(new JsonObject { ["scores"] = new JsonArray(board.Skip(from).Take(100).Select((s, i) => (JsonNode)new JsonObject
 				{ ["userId"] = s.UserId, ["name"] = s.Name, ["position"] = from + i + 1, ["score"] = s.Value, ["owner"] = s.UserId == u.Id }).ToArray()) });
 		}

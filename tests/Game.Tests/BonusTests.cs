@@ -97,6 +97,7 @@ public class BonusTests
 		Play.Until(() => DailyBonusDialog.visible && Play.Shown("daily_bonus"), "the daily bonus");
 		int coins = Play.P.coins, bonus = MainGame.game_data.daily_bonuses.GetCurDayBonuses().coins;
 		Assert.Equal(40, bonus);
+		Assert.Equal(new[] { "20", "40", "60", "80", "2" }, Enumerable.Range(1, 5).Select(d => Play.Scene("daily_bonus").GetElementByName("txt_bonus_" + d).txt.text)); // what each day pays
 		Play.Tap("daily_bonus", "take");
 		Play.Until(() => !DailyBonusDialog.visible && Play.P.coins == coins + bonus, "the bonus");
 	}
@@ -138,27 +139,31 @@ public class BonusTests
 		Play.Until(() => Play.P.coins == coins + 100, "the reward");
 	}
 
-	// A deposit of 20 crystals at 10 a day: one payout a day, the last one removes it (DepCrystal.CreateDialog has no
-	// caller in src: called through WindowStacker as the code expects).
-	[Fact] public void CrystalDeposit_PaysOncePerDayUntilExhausted() => Run(DepositBody);
-	static void DepositBody()
+	// A saved deposit of 20 crystals at 10 a day pays on a start a day after its last payout, not before; the last
+	// payout removes it.
+	[Fact] public void CrystalDeposit_PaysOnStartOncePerDayUntilExhausted() => Run(DepositSaved, DepositDay, DepositNotDue, DepositDay);
+	static void DepositSaved()
 	{
 		Play.Boot();
-		DepCrystal dep = new DepCrystal(20, 10, 0);
-		Play.P.cri_deposit.Add(dep);
-		int cri = Play.P.cri;
-		for (int day = 1; day <= 2; day++)
-		{
-			WindowStacker.OpenWindow(DepCrystal.CreateDialog);
-			Play.Tap("simple_window", "button");
-			Play.Until(() => Play.P.cri == cri + 10 * day && !WindowStacker.opened, "payout " + day);
-			Assert.Equal(20 - 10 * day, dep.total);
-			WindowStacker.OpenWindow(DepCrystal.CreateDialog); // paid today: nothing shown
-			Play.Frames(10);
-			Assert.False(Play.Shown("simple_window") || WindowStacker.opened);
-			dep.last_pay -= 60 * 60 * 24 + 1;
-		}
-		Assert.Empty(Play.P.cri_deposit);
+		Play.P.cri_deposit.Add(new DepCrystal(20, 10, 0));
+		Play.Quit();
+	}
+	static void DepositDay()
+	{
+		Play.Boot();
+		int cri = Play.P.cri, total = Play.P.cri_deposit.Sum(d => d.total);
+		Play.Tap("simple_window", "button");
+		Play.Until(() => Play.P.cri == cri + 10 && !WindowStacker.opened, "the payout");
+		Assert.Equal(total - 10, Play.P.cri_deposit.Sum(d => d.total));
+		Play.Quit();
+	}
+	static void DepositNotDue()
+	{
+		Play.Boot();
+		Play.Frames(30);
+		Assert.False(Play.Shown("simple_window"));
+		Play.P.cri_deposit[0].last_pay -= 60 * 60 * 24 + 1;
+		Play.Quit();
 	}
 
 	// The store answers unpaid: nothing is given. With the store's test switch on and the order recorded as paid on
@@ -311,6 +316,20 @@ public class BonusTests
 		Play.Until(() => Play.Shown("banner"), "the exit banner");
 		Play.Tap("banner", "back");
 		Assert.Contains("http://site.example/promo", PlayerLoopHost.OpenedUrls);
+	}
+
+	// Without an exit banner the back key asks to quit; a second back key leaves that one dialog as it is.
+	[Fact] public void BackKey_Twice_LeavesOneExitDialog() => Run(BackKeyBody);
+	static void BackKeyBody()
+	{
+		Play.Boot();
+		Play.Until(() => !WindowStacker.opened && GameGUI.hud_really_visible, "the map");
+		PlayerLoopHost.PressKey(KeyCode.Escape);
+		Play.Until(() => Play.Shown("simple_window"), "the exit dialog");
+		SimpleWindow dialog = SimpleWindow.me;
+		PlayerLoopHost.PressKey(KeyCode.Escape);
+		Play.Frames(10);
+		Assert.Same(dialog, SimpleWindow.me);
 	}
 
 	// Rate-us preset with a reward (Rate_5_star:item), shown once this build is the store's latest: rating gives the

@@ -246,6 +246,27 @@ public class EconomyTests
 		Assert.Equal(coins, Play.P.coins);
 	}
 
+	// Junk on most of an opened plot: the next start (from level 3) offers to remove all of it for crystals.
+	[Fact] public void Junk_PlotFullOfJunk_NextStartOffersRemoveAll() => Play.Isolated(JunkFill, JunkOffer);
+	static void JunkFill()
+	{
+		Play.Boot();
+		Play.P.xp = MainGame.game_data.levels[1].xp; // level 3
+		PlayerMap map = Play.P.GetCurrentMap();
+		map.RemoveExpansion(3); // the 8x8 plot at 40,40, as quest 5 opens it
+		for (int i = 0; i < 20; i++) map.PlaceObject(new GJIsoObjectPlaced(201, 3, 40 + i % 8, 41 + i / 8));
+		Play.Quit();
+	}
+	static void JunkOffer()
+	{
+		Play.Boot();
+		Play.Until(() => Play.Shown("simple_window"), "the remove-all-junk offer", 1200);
+		int cri = Play.P.cri;
+		Play.Tap("simple_window", "button");
+		Play.Until(() => !Play.P.GetCurrentMap().map_junk.Any(j => j.x >= 40 && j.y > 40), "the plot cleared");
+		Assert.Equal(cri - 10, Play.P.cri);
+	}
+
 	// A house whose rent is still running shows its timer hint on a tap and gives nothing.
 	[Fact] public void House_TapBeforeRentReady_ShowsTimerOnly() => Play.Isolated(RentNotReadyBody);
 	static void RentNotReadyBody()

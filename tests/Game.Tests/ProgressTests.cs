@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 public class ProgressTests
@@ -134,6 +135,20 @@ public class ProgressTests
 		Assert.Equal(cri - q.description.objectives[0].price.cri + q.description.reward.cri, Play.P.cri);
 		Assert.Equal(coins + q.description.reward.coins, Play.P.coins);
 		Play.Until(() => Play.Shown("quest_complete"), "quest complete dialog");
+	}
+
+	// Quest 1 "build a cottage": the objective's help opens the shop at the cottage (not the edit arrow).
+	[Fact] public void Quests_HelpOnBuildObjective_OpensShopAtIt() => Play.Isolated(QuestHelp);
+	static void QuestHelp()
+	{
+		Play.Boot();
+		Vector3 icon = HostScene.ScreenPos(QuestBar.icons.First(i => i.quest.id == 1).spr.gameObject);
+		Play.Click(new Vector2(icon.x + 30, icon.y - 30)); // quest 1's row on the quest bar
+		Play.Until(() => QuestDialog.me != null && Play.Shown("quest"), "quest dialog");
+		Assert.Equal(QuestObjective.ACT_PLACE_BUILDING, DialogQuest().description.objectives[0].type);
+		Play.TapIn(QuestRow(0), "info");
+		Play.Until(() => GameShop.shop_visible && Play.Shown("scene_shop"), "the shop");
+		ShopCell(1);
 	}
 
 	[Fact] public void Castle_UpgradeQuestSkippedAndCompleted_UpgradesCastle() => Play.Isolated(CastleUp);

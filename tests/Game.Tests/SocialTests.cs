@@ -271,6 +271,7 @@ public class SocialTests
 		Play.TapIn(orders[0], "button");
 		Play.Until(() => { lock (ServerStandIn.State.Lock) return ServerStandIn.State.Board(7).Any(x => x.UserId == Play.P.unique_id && x.Value == 5 && x.Name == "Anna"); }, "score on the server");
 		Assert.Equal(items - 1, Play.P.resources.GetItemsCount(1003));
+		lock (ServerStandIn.State.Lock) Assert.Subset(ServerStandIn.State.Calls.ToHashSet(), new HashSet<string> { "/leaderboard/GLOBAL", "/leaderboard/FRIEND" }); // the top and near lists
 	}
 
 	// Runs a server task to its end (the PVP league has no caller in src: its tasks are the job).
