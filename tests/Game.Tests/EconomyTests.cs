@@ -253,7 +253,8 @@ public class EconomyTests
 		Play.Boot();
 		Play.P.xp = MainGame.game_data.levels[1].xp; // level 3
 		PlayerMap map = Play.P.GetCurrentMap();
-		map.RemoveExpansion(3); // the 8x8 plot at 40,40, as quest 5 opens it
+		Play.TapObject(map.GetCenterExpansionCO(3)); // the 8x8 plot at 40,40; its quest is done at start
+		Play.Until(() => !map.map_block.Any(o => o is COExpansion e && e.expansion_id == 3), "the plot opened");
 		for (int i = 0; i < 20; i++) map.PlaceObject(new GJIsoObjectPlaced(201, 3, 40 + i % 8, 41 + i / 8));
 		Play.Quit();
 	}
