@@ -10,6 +10,7 @@ public static class HostScene
 	public const int GUI_LAYER = 10;
 	public static Camera gui_camera, map_camera;
 	public static int server_port;     // the server stand-in started by Boot, 0 when an address was given
+	public static string content;      // the content file (what operators configure) for the server Boot starts
 	public static readonly List<string> exceptions = new List<string>();  // logged since Boot
 	static bool server_started;
 
@@ -21,7 +22,7 @@ public static class HostScene
 		PlayerLoopHost.SetScreen(width, height);
 		if (server == null)
 		{
-			if (!server_started) server_port = Server.ServerStandIn.Start();
+			if (!server_started) server_port = Server.ServerStandIn.Start(0, content);
 			server_started = true;
 			server = "http://127.0.0.1:" + server_port;
 		}
@@ -75,7 +76,7 @@ public static class HostScene
 
 		Make("MRGS", null, typeof(MRGSFairyKingdom));
 		Make("Instagram", null, typeof(GJInstagram));
-		Make("GGSupport", null, typeof(GGSupportNS.GGSupport));
+		Make("gg_support", null, typeof(GGSupportNS.GGSupport));  // the name SocialWindow gives the support plug-in
 		Make("Mouse Input", null, typeof(MouseInput));
 
 		var main = Make("Main Game").AddComponent<MainGame>();

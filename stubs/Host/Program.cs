@@ -16,6 +16,7 @@ static class Program
 				case "--data": data = args[i + 1]; break;
 				case "--script": script = args[i + 1]; break;
 				case "--server": server = args[i + 1]; break;
+				case "--content": HostScene.content = args[i + 1]; break;
 				default: Console.Error.WriteLine("usage: Host [--data DIR] [--script FILE] [--server URL]"); return 2;
 			}
 		HostScene.Boot(data, server);

@@ -6,6 +6,9 @@
 // match, else SESSION_NOT_FOUND. Result codes are those of the game's AppServer.ResultCode; NOT_FOUND and
 // ALREADY_USED are the stand-in's own (the game reads any other code as an error).
 // Payments verify only for orders in State.PaidOrders (the store is unpaid unless a test records an order).
+// Also on it, as plain stand-ins: Instagram's sign-in and API (api.instagram.com: authorize, relationship, follows)
+// and the support widget's page (support-widget.example/[ru/]knowledge/GAME). Each answered request is written to
+// the output as one line: method, path, status.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,20 +37,27 @@ namespace Server
 		delegate JsonObject Handler(User u, JsonNode p, JsonObject body);
 		static readonly Dictionary<string, Handler> open = new Dictionary<string, Handler>(), authed = new Dictionary<string, Handler>();
 
-		// Starts on 127.0.0.1:port (0 = a free port) with fresh state; returns the bound port.
-		public static int Start(int port = 0)
+		// Starts on 127.0.0.1:port (0 = a free port) with fresh state, filled from the content file if one is given;
+		// returns the bound port.
+		public static int Start(int port = 0, string content = null)
 		{
 			Stop();
 			State = new ServerState();
+			if (content != null) State.Load(content);
 			var builder = WebApplication.CreateSlimBuilder();
 			builder.Logging.ClearProviders();
 			builder.WebHost.UseKestrel(o => o.Listen(IPAddress.Loopback, port));
 			app = builder.Build();
+			app.Use(async (c, next) => { await next(); Console.WriteLine("[server] " + c.Request.Method + " " + c.Request.Path + " " + c.Response.StatusCode); });
 			app.MapGet("/blind-ping", () => Results.Text("OK"));
 			app.MapGet("/products_new2.txt", () => Results.Text(State.ProductsFile));
 			app.MapGet("/versions_new_3.txt", () => Results.Text(State.VersionsFile));
 			app.MapGet("/bundles/{**name}", () => Results.NotFound()); // no bundles are listed, so none is served
 			app.MapGet("/{**path}", (HttpContext c) => { lock (State.Lock) return State.Files.TryGetValue(c.Request.Path.Value, out var f) ? Results.Bytes(f) : Results.NotFound(); });
+			MapInstagram();
+			IResult Support(string game) => Results.Content("<html><body><h1>Support</h1><p>Questions and answers for game " + WebUtility.HtmlEncode(game) + ".</p></body></html>", "text/html");
+			app.MapGet("/knowledge/{game}", Support);
+			app.MapGet("/ru/knowledge/{game}", Support);
 			app.MapPost("/batch", async (HttpContext c) => { var n = JsonNode.Parse(await Body(c)); lock (State.Lock) { State.Calls.Add("/batch"); foreach (var m in n.AsArray()) State.Stats.Add(m?.DeepClone()); } return Results.Text("OK"); });
 			app.MapPost("/log", async (HttpContext c) => { var n = JsonNode.Parse(await Body(c)); lock (State.Lock) { State.Calls.Add("/log"); State.Logs.Add(n); } return Results.Text("OK"); });
 			app.MapPost("/{**path}", async (HttpContext c) =>
@@ -71,6 +81,50 @@ namespace Server
 			Port = new Uri(app.Urls.First()).Port;
 			return Port;
 		}
+
+		// Instagram: the authorize page signs in at once and sends the browser back to redirect_uri with a code and the
+		// state; the app server's /instagram/code gives the player named by state an "instagram" income carrying the
+		// code's accessToken. The API answers for a known token: follow (or unfollow) an account, the accounts followed.
+		static void MapInstagram()
+		{
+			app.MapGet("/oauth/authorize", (HttpContext c) =>
+			{
+				string code = NewCode();
+				lock (State.Lock) { State.InstagramCodes[code] = Guid.NewGuid().ToString("N"); State.InstagramFollows[State.InstagramCodes[code]] = new List<string>(); }
+				return Results.Redirect(c.Request.Query["redirect_uri"] + "?code=" + code + "&state=" + Uri.EscapeDataString(c.Request.Query["state"].ToString()));
+			});
+			app.MapGet("/instagram/code", (HttpContext c) =>
+			{
+				lock (State.Lock)
+				{
+					if (!State.InstagramCodes.Remove(c.Request.Query["code"].ToString(), out string token) || !State.Users.TryGetValue(c.Request.Query["state"].ToString(), out User u)) return Results.NotFound();
+					u.Incomes.Add(new JsonObject { ["id"] = State.NewId("in"), ["type"] = "instagram", ["msg"] = "", ["attributes"] = new JsonObject { ["accessToken"] = token }, ["items"] = new JsonObject() });
+				}
+				return Results.Content("<html><body>Signed in with Instagram. Return to the game.</body></html>", "text/html");
+			});
+			app.MapPost("/v1/users/{id}/relationship", async (HttpContext c, string id) =>
+			{
+				string action = (await c.Request.ReadFormAsync())["action"];
+				lock (State.Lock)
+				{
+					if (!State.InstagramFollows.TryGetValue(c.Request.Query["access_token"].ToString(), out var follows)) return IgDenied();
+					if (action == "follow" && !follows.Contains(id)) follows.Add(id);
+					if (action == "unfollow") follows.Remove(id);
+					return Results.Json(new JsonObject { ["meta"] = new JsonObject { ["code"] = 200 }, ["data"] = new JsonObject { ["outgoing_status"] = follows.Contains(id) ? "follows" : "none" } });
+				}
+			});
+			app.MapGet("/v1/users/self/follows", (HttpContext c) =>
+			{
+				lock (State.Lock)
+				{
+					if (!State.InstagramFollows.TryGetValue(c.Request.Query["access_token"].ToString(), out var follows)) return IgDenied();
+					return Results.Json(new JsonObject { ["meta"] = new JsonObject { ["code"] = 200 }, ["data"] = new JsonArray(follows.Select(x =>
+						(JsonNode)new JsonObject { ["id"] = x, ["username"] = State.InstagramAccounts.GetValueOrDefault(x, x) }).ToArray()) });
+				}
+			});
+		}
+
+		static IResult IgDenied() => Results.Json(new JsonObject { ["meta"] = new JsonObject { ["code"] = 400, ["error_type"] = "OAuthAccessTokenException", ["error_message"] = "The access_token provided is invalid." } }, statusCode: 400);
 
 		public static void Stop()
 		{

@@ -1,6 +1,9 @@
 // Stand-in for the game's server: the plain in-memory state behind ServerStandIn (users and sessions, storage
 // buckets, leaderboard scores, gifts, incomes, social requests, links, referral codes, offers, payments) and the
 // lists and files it serves. Tests read and fill it through ServerStandIn.State; lock State.Lock while changing it.
+// What the live server's operators configure comes from a content file (Load): {"presets", "exclusives",
+// "leaderboards", "reftypes": [entries as served], "versions": "versions file", "files": {"/path": "base64"},
+// "instagramAccounts": {"id": "username"}}; without one the lists are empty.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -61,6 +64,9 @@ namespace Server
 		public string VersionsFile = "";
 		// Other files served by path on any host (banner and offer pictures); none unless a test puts some.
 		public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
+		// Instagram stand-in: its accounts (id -> username), sign-in codes (code -> token), and each token's follows (ids).
+		public readonly Dictionary<string, string> InstagramAccounts = new Dictionary<string, string>(), InstagramCodes = new Dictionary<string, string>();
+		public readonly Dictionary<string, List<string>> InstagramFollows = new Dictionary<string, List<string>>();
 		int next = 1000;
 
 		public ServerState()
@@ -74,6 +80,16 @@ namespace Server
 		}
 
 		public string NewId(string prefix = "") { return prefix + (next++); }
+
+		public void Load(string contentFile)
+		{
+			var c = JsonNode.Parse(System.IO.File.ReadAllText(contentFile));
+			void Fill(List<JsonObject> list, string key) { if (c[key] is JsonArray a) foreach (var x in a) list.Add((JsonObject)x.DeepClone()); }
+			Fill(Presets, "presets"); Fill(Exclusives, "exclusives"); Fill(Leaderboards, "leaderboards"); Fill(Reftypes, "reftypes");
+			VersionsFile = (string)c["versions"] ?? VersionsFile;
+			if (c["files"] is JsonObject f) foreach (var kv in f) Files[kv.Key] = Convert.FromBase64String((string)kv.Value);
+			if (c["instagramAccounts"] is JsonObject ig) foreach (var kv in ig) InstagramAccounts[kv.Key] = (string)kv.Value;
+		}
 
 		public static string Today { get { return DateTime.UtcNow.ToString("yyyy-MM-dd"); } }
 

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine.Application, RuntimePlatform, SystemLanguage, LogType): the device is an Android
 // phone; persistentDataPath has a public setter for the host (not in Unity); OpenURL and Quit are recorded in
 // PlayerLoopHost.OpenedUrls / QuitRequested.
+// OpenURL also opens the page as the device's browser would (a GET through the proxy setting, following redirects)
+// and logs the final status beside the URL.
 using System;
 using System.IO;
 
@@ -26,7 +28,7 @@ namespace UnityEngine
 		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static SystemLanguage systemLanguage => SystemLanguage.English;
 		public static int targetFrameRate { get; set; } = -1;
-		public static void OpenURL(string url) { PlayerLoopHost.OpenedUrls.Add(url); Debug.Log("Application.OpenURL " + url); }
+		public static void OpenURL(string url) { PlayerLoopHost.OpenedUrls.Add(url); Debug.Log("Application.OpenURL " + url + " -> " + WWW.Browse(url)); }
 		public static void Quit() { PlayerLoopHost.QuitRequested = true; }
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.WWW, UnityEngine.WWWForm): real HTTP through HttpClient, run on a
-// task; the proxy comes from the HTTP_PROXY environment variable, read when the client is first made.
+// task; the proxy comes from the HTTP_PROXY environment variable, read when the client is first made. With a proxy,
+// https URLs go to it as http ones do (the server stand-in on loopback has no TLS).
 // A host that can't be reached, or a status >= 400, ends with `error` set, as on a phone without network.
 using System;
 using System.Collections.Generic;
@@ -13,7 +14,8 @@ namespace UnityEngine
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		static HttpClient client;
-		static HttpClient Client
+		internal static string Via(string url) => !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("HTTP_PROXY")) && url.StartsWith("https://") ? "http://" + url.Substring(8) : url;
+		internal static HttpClient Client
 		{
 			get
 			{
@@ -25,6 +27,19 @@ namespace UnityEngine
 					return client = new HttpClient(handler);
 				}
 			}
+		}
+
+		// The device's browser opening a page (Application.OpenURL): a GET following redirects; the final status and
+		// address, or the error.
+		internal static string Browse(string url)
+		{
+			try
+			{
+				using var cts = new System.Threading.CancellationTokenSource(10000);
+				using HttpResponseMessage res = Client.GetAsync(Via(url), cts.Token).GetAwaiter().GetResult();
+				return (int)res.StatusCode + " " + res.RequestMessage.RequestUri;
+			}
+			catch (Exception e) { return e.InnerException?.Message ?? e.Message; }
 		}
 
 		readonly string address;
@@ -48,7 +63,7 @@ namespace UnityEngine
 		{
 			try
 			{
-				var req = new HttpRequestMessage(post == null ? HttpMethod.Get : HttpMethod.Post, address);
+				var req = new HttpRequestMessage(post == null ? HttpMethod.Get : HttpMethod.Post, Via(address));
 				if (post != null)
 				{
 					req.Content = new ByteArrayContent(post);

@@ -1,7 +1,8 @@
 // Stand-in for the UnityHTTP request library (HTTP.Request, HTTP.Response): real HTTP through HttpClient.
 // The data given (Dictionary<string, object> or ArrayList) is sent as a JSON body. Setting: the environment
 // variable HTTP_PROXY (e.g. http://127.0.0.1:5000), read when the HttpClient is first created, routes every
-// request through that proxy. A request that can't connect or times out leaves `response` null.
+// request through that proxy, https URLs as http ones (the server stand-in on loopback has no TLS). A request
+// that can't connect or times out leaves `response` null.
 // Send runs the request on the caller's thread when `synchronous`, else on a worker thread named by
 // CustomThreadId (one thread per id, requests in order; a pool thread without one); the callback runs on the
 // thread that sent it.
@@ -80,7 +81,7 @@ namespace HTTP
 		{
 			try
 			{
-				using (var msg = new HttpRequestMessage(new HttpMethod(method.ToUpperInvariant()), uri))
+				using (var msg = new HttpRequestMessage(new HttpMethod(method.ToUpperInvariant()), !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("HTTP_PROXY")) && uri.StartsWith("https://") ? "http://" + uri.Substring(8) : uri))
 				using (var cts = new CancellationTokenSource(defaultTimeoutMs))
 				{
 					if (body != null) msg.Content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json");
