@@ -36,6 +36,9 @@ public class GJReusableGameObjects
 				old.transform.position = pos;
 				old.transform.rotation = Quaternion.Euler(rotation);
 				old.SetActive(true);
+				// Back as a new one would be: its children active as in the prefab (a dialog may have hidden one).
+				for (int i = 0; i < old.transform.childCount && i < prefab.transform.childCount; i++)
+					old.transform.GetChild(i).gameObject.SetActive(prefab.transform.GetChild(i).gameObject.activeSelf);
 				return old;
 			}
 		}
