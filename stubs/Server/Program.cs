@@ -2,7 +2,6 @@
 // ServerStandIn on 127.0.0.1:N (filled from the content file, else empty) until stopped (Ctrl+C), so that two hosts,
 // or two players with two --data folders, share it through the host's --server http://127.0.0.1:N.
 using System;
-using System.Threading;
 
 namespace Server
 {
@@ -19,11 +18,8 @@ namespace Server
 					case "--content": content = args[i + 1]; break;
 					default: Console.Error.WriteLine("usage: Server --port N [--content FILE]"); return 2;
 				}
-			var stop = new ManualResetEventSlim();
-			Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-			AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
 			Console.WriteLine("Server stand-in on http://127.0.0.1:" + ServerStandIn.Start(port, content));
-			stop.Wait();
+			ServerStandIn.WaitForShutdown();
 			ServerStandIn.Stop();
 			return 0;
 		}

@@ -20,6 +20,7 @@ using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Server
@@ -125,6 +126,9 @@ namespace Server
 		}
 
 		static IResult IgDenied() => Results.Json(new JsonObject { ["meta"] = new JsonObject { ["code"] = 400, ["error_type"] = "OAuthAccessTokenException", ["error_message"] = "The access_token provided is invalid." } }, statusCode: 400);
+
+		// Until the process is told to stop (Ctrl+C or SIGTERM).
+		public static void WaitForShutdown() { app.WaitForShutdownAsync().GetAwaiter().GetResult(); }
 
 		public static void Stop()
 		{

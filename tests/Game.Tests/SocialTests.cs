@@ -42,9 +42,11 @@ public class SocialTests
 		Play.Until(() => Play.P.ref_code != "", "own code from the server");
 		Assert.Equal(Play.ServerUser().InviteRefcode, Play.P.ref_code);
 		string support = null;
-		UnityEngine.Application.logMessageReceived += (c, st, t) => { if (c.StartsWith("[GGSupport] Load ")) support = c; };
+		bool shown = false;
+		UnityEngine.Application.logMessageReceived += (c, st, t) => { if (c.StartsWith("[GGSupport] Load ")) support = c; shown |= c == "[GGSupport] Show"; };
 		Play.Tap("social_dialog", "btn_mail");
 		Assert.Equal("[GGSupport] Load http://support-widget.example/knowledge/" + (int)GGSupportNS.GameIdentificator.FableKingdom, support);
+		Play.Until(() => shown, "the support page shown");
 		Play.Tap("social_dialog", "close");
 		Play.Until(() => !Play.Shown("social_dialog"), "closed");
 	}
@@ -305,24 +307,22 @@ public class SocialTests
 		lock (ServerStandIn.State.Lock) Assert.True(ServerStandIn.State.Board(pvp).Single(x => x.UserId == Play.P.unique_id).Rewarded);
 	}
 
-	// The quest buttons' handlers (QuestDialog objectives 79 and 80; no quest of that kind in the data): the token
-	// comes back from the server as an income; the follow call to api.instagram.com can't be reached here.
-	[Fact] public void Instagram_TokenFromIncome_FollowFailsWithoutNetwork() => Play.Isolated(Instagram);
+	// The quest buttons' handlers (QuestDialog objectives 79 and 80; no quest of that kind in the data): log-in opens
+	// Instagram's authorize page, whose redirect has the server give the token as an income; the follow is then seen.
+	[Fact] public void Instagram_LoginGivesToken_FollowIsSeen() => Play.Isolated(Instagram);
 	static void Instagram()
 	{
+		lock (ServerStandIn.State.Lock) ServerStandIn.State.InstagramAccounts["1310702856"] = "jaltario";
 		Play.Boot();
-		lock (ServerStandIn.State.Lock)
-			Play.ServerUser().Incomes.Add(new JsonObject { ["id"] = "in-ig", ["type"] = "instagram", ["msg"] = "", ["attributes"] = new JsonObject { ["accessToken"] = "tok" }, ["items"] = new JsonObject() });
 		GJInstagram.check_login = true;
 		GJInstagram.Login();
-		Play.Until(() => GJInstagram.instagram_token == "tok" && Play.ServerUser().Incomes.Count == 0, "token income");
-		Assert.Equal("tok", UnityEngine.PlayerPrefs.GetString("instagram_token"));
-		string error = null;
-		UnityEngine.Application.logMessageReceived += (c, st, t) => { if (c.StartsWith("Instagram error")) error = c; };
+		Play.Until(() => GJInstagram.instagram_token != "" && Play.ServerUser().Incomes.Count == 0, "token income");
+		Assert.Equal(GJInstagram.instagram_token, UnityEngine.PlayerPrefs.GetString("instagram_token"));
+		bool followed = false;
+		UnityEngine.Application.logMessageReceived += (c, st, t) => followed |= c == "OnJaltarioSubscribed";
 		GJInstagram.Save();
 		GJInstagram.FollowIG();
-		Play.Until(() => error != null, "follow request failed");
-		Play.Wait(6);
+		Play.Until(() => followed, "the follow seen");
 		Assert.False(GJInstagram.check_folow);
 	}
 
