@@ -38,7 +38,6 @@ namespace UnityEngine
 	internal static class SupportWebView
 	{
 		static string go_name;
-		internal static bool visible;
 
 		internal static void Call(string method, object[] args)
 		{
@@ -49,7 +48,7 @@ namespace UnityEngine
 					GameObject go = GameObject.Find(go_name);
 					go?.GetComponent<MonoBehaviour>()?.StartCoroutine(Load(go, (string)args[0]));
 					break;
-				case "setVisibility": visible = (bool)args[0]; Debug.Log("[GGSupport web view] " + (visible ? "shown" : "hidden")); break;
+				case "setVisibility": Debug.Log("[GGSupport web view] " + ((bool)args[0] ? "shown" : "hidden")); break;
 			}
 		}
 

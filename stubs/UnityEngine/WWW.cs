@@ -14,8 +14,8 @@ namespace UnityEngine
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		static HttpClient client;
-		internal static string Via(string url) => !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("HTTP_PROXY")) && url.StartsWith("https://") ? "http://" + url.Substring(8) : url;
-		internal static HttpClient Client
+		static string Via(string url) => !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("HTTP_PROXY")) && url.StartsWith("https://") ? "http://" + url.Substring(8) : url;
+		static HttpClient Client
 		{
 			get
 			{
