@@ -19,7 +19,8 @@ static class Program
 				case "--script": script = args[i + 1]; break;
 				case "--server": server = args[i + 1]; break;
 				case "--link": AndroidJavaObject.answers["com.valnelin.utils.GameHelper.getLaunchUri"] = args[i + 1]; break;  // the launch link DeepLinking reads
-				default: Console.Error.WriteLine("usage: Host [--data DIR] [--script FILE] [--server URL] [--link URI]"); return 2;
+				case "--content": HostScene.content = args[i + 1]; break;
+				default: Console.Error.WriteLine("usage: Host [--data DIR] [--script FILE] [--server URL] [--link URI] [--content FILE]"); return 2;
 			}
 		HostScene.Boot(data, server);
 		TextReader input = script != null ? new StreamReader(script) : Console.In;
