@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Lays out roads while the road mode is on: each drag (StartNewRoad, MakeRoadTo) places preview
 /// roads along an L-shaped path, marked as pending (value 2) in the map's road map. BuildAllRoads
-/// pays road_price per new cell and keeps them; ClearAllRoads takes the pending ones away.
+/// pays road_price per new cell and lays them; ClearAllRoads takes the pending ones away.
 /// </summary>
 public class RoadBuilder
 {
@@ -125,8 +125,8 @@ public class RoadBuilder
 		}
 	}
 
-	// Pays for the pending roads and keeps them; without enough resources they are taken away
-	// and the buy dialog shows.
+	// Pays for the pending roads and lays them; without enough resources they are taken away, and
+	// buying the missing ones in the buy bubble lays them again.
 	public void BuildAllRoads()
 	{
 		if (placed.Count == 0) return;
@@ -134,21 +134,24 @@ public class RoadBuilder
 		GameRes price = new GameRes();
 		if (cod != null && cod.road_price != null)
 			for (int i = 0; i < placed.Count; i++) price.Add(cod.road_price);
-		Player p = MainGame.player;
-		if (!p.IsEnoughRes(price))
+		List<Vector2> cells = placed.ConvertAll(r => new Vector2(r._x, r._y));
+		if (!MainGame.player.IsEnoughRes(price)) ClearAllRoads();
+		MainGame.player.SpendRes(null, price, delegate { LayRoads(cells); });
+	}
+
+	void LayRoads(List<Vector2> cells)
+	{
+		cur_road = new List<Vector2>();
+		foreach (Vector2 c in cells)
 		{
-			ClearAllRoads();
-			p.SpendRes(null, price, null, null);
-			return;
+			AddCell((int)c.x, (int)c.y); // places the ones taken away
+			parent_map.SetRoadAtCoord((int)c.x, (int)c.y, GJIsoRoadMap.OLD_ROAD);
 		}
-		List<CORoad> done = new List<CORoad>(placed);
 		placed.Clear();
 		cur_placed.Clear();
 		cur_road = null;
-		p.SpendRes(null, price, null, null);
-		foreach (CORoad r in done) parent_map.SetRoadAtCoord((int)r._x, (int)r._y, GJIsoRoadMap.OLD_ROAD);
-		p.quests.CheckQuestObjective(QuestObjective.ACT_PLACE_BUILDING, road_id, done.Count);
-		p.SetDirty();
+		MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_PLACE_BUILDING, road_id, cells.Count);
+		MainGame.player.SetDirty();
 	}
 
 	public void ClearAllRoads()

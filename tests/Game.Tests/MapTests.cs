@@ -236,6 +236,19 @@ public class MapTests
 		Assert.Equal(coins - laid, Play.P.coins); // 1 coin a cell
 	}
 
+	[Fact] public void Road_TooFewCoins_LaidOnceMissingCoinsBought() => Play.Isolated(RoadsBought);
+	static void RoadsBought()
+	{
+		(PlayerMap map, int roads, int _) = DragRoads();
+		Play.P.coins = 1;
+		GJIsoRoadMap cells = map.road_builder.parent_map;
+		Play.Tap("move_menu", "move");
+		Play.Tap("sp_bubble_1", "b_res_btn");
+		Play.Until(() => Play.P.coins == 0, "missing coins bought and paid");
+		Assert.True(map.map_road.Count >= roads + 2, "roads laid");
+		Assert.All(map.map_road, r => Assert.True(cells.IsOldRoad((int)r.x, (int)r.y)));
+	}
+
 	// Decorations, farms, dummies and junk are charged again on OK (MainGame.FinishBuilding, state 2): see the report.
 	[Fact] public void Build_DecorationFromShop_Placed() => Play.Isolated(BuildDecor);
 	static void BuildDecor()
