@@ -222,12 +222,31 @@ public class GameScript
 				p.SerializeAndSave(false, (SaveType)2);
 				break;
 			case C.CMD_LOG_EVENT: GJStats.LogTimedEvent(it.param_s); break;
+			case C.CMD_CHARM: p.GetCurrentMap().CharmCO(it.param_s); break;
+			case C.CMD_CHANGE_CO:
+			case C.CMD_CHANGE_CO_FX: p.GetCurrentMap().ChangeCO(it.param_s, it.command == C.CMD_CHANGE_CO_FX); break;
+			case C.CMD_SKIP: BackgroundPicture.ShowSkipButton(Skip); break;
+			case C.CMD_SKIP_LABEL: BackgroundPicture.HideSkipButton(); break;
+			case C.CMD_NO_CLOSE:
+			case C.CMD_NO_CLOSE_OFF: GameGUI.close_enabled = it.command == C.CMD_NO_CLOSE_OFF; break;
+			case C.CMD_HUD_ONLY: GameGUI.scene_main.SetSingleInteractionMode(it.param_s ?? string.Empty); break;
+			case C.CMD_CLICKS: GJGUIEngine.clicks_enabled = it.param_i != 0; break;
 			default:
-				// Presentation-only steps (backgrounds, cinematics, benchmarks...) have nothing to do here.
+				// Left out: cinematic bars, background pictures, Tapjoy and benchmarks (draw, measure or need an SDK).
 				Debug.Log(this + " step " + it + " skipped");
 				break;
 		}
 		return false;
+	}
+
+	// The skip button goes on after the next "-skip" label.
+	void Skip()
+	{
+		int label = items.FindIndex(pos, it => it.command == C.CMD_SKIP_LABEL);
+		if (!running || label == -1) return;
+		BackgroundPicture.HideSkipButton();
+		pos = label;
+		Next();
 	}
 
 	public void Update()

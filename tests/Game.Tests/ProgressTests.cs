@@ -152,6 +152,22 @@ public class ProgressTests
 		Assert.Contains(q.id, Play.P.quests.quest_done);
 	}
 
+	[Fact] public void Script_ChangeCOAndCharm_ChangesAndCharmsObject() => Play.Isolated(ScriptChangeCharm);
+	static void ScriptChangeCharm()
+	{
+		Play.Boot();
+		PlayerMap map = Play.P.GetCurrentMap();
+		int decors = map.GetObjectsOnMap(100).Count + map.GetObjectsOnMap(101).Count;
+		GameScript s = new GameScript { options = 1 };
+		s.items.Add(new GameScriptItem { command = GameScriptItem.CMD_CHANGE_CO, param_s = "100 101 0" });
+		s.items.Add(new GameScriptItem { command = GameScriptItem.CMD_CHARM, param_s = "101 1" });
+		GameScriptEngine.ExecuteScript(s);
+		Play.Frames(10);
+		Assert.Empty(map.GetObjectsOnMap(100));
+		Assert.Equal(decors, map.GetObjectsOnMap(101).Count);
+		Assert.True(map.GetObjectsOnMap(101)[0].is_charmed);
+	}
+
 	[Fact] public void Charm_UncharmDialogYes_PaysAndUncharmsAfterTimer() => Play.Isolated(Uncharm);
 	static void Uncharm()
 	{
