@@ -6,12 +6,14 @@ using UnityEngine;
 /// A sprite pack of the iso engine, an asset under RESOURCES_PATH (or "isoobjs_N" in the gfx bundle):
 /// the objects it describes and the tk2d collections their frames are drawn from. A collection name
 /// starting with DYNAMIC_PREFIX is resolved when the pack is initialised by the dynamic atlas
-/// listener (the game answers with the castle atlas of the current level).
+/// listener (the game answers with the castle atlas of the current level, loaded as its tk2d collection
+/// TK2D_PREFIX + name).
 /// </summary>
 public class GJIsoPack : ScriptableObject
 {
 	public const string RESOURCES_PATH = "GJ_Iso_Packs";
 	public const string DYNAMIC_PREFIX = "$";
+	public const string TK2D_PREFIX = "t"; // the tk2d collection of an atlas name, as MainGame's "tcastle_N"
 
 	public List<string> pack_name = new List<string>();
 	public List<GJIsoObject> objects = new List<GJIsoObject>();
@@ -37,7 +39,7 @@ public class GJIsoPack : ScriptableObject
 			{
 				string real = dynamic_atlas_listener != null ? dynamic_atlas_listener(a.Substring(DYNAMIC_PREFIX.Length), this) : null;
 				if (!string.IsNullOrEmpty(real))
-					DynAtlasLibrary.AddAtlas(GJGfxCore.LoadTK2DAtlas(real, true));
+					DynAtlasLibrary.AddAtlas(GJGfxCore.LoadTK2DAtlas(TK2D_PREFIX + real, true));
 			}
 			else if (loaded_atlases.Add(a))
 			{

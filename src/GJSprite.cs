@@ -79,20 +79,11 @@ public class GJSprite : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Same sprite name, taken from another collection (the castle of the next level).
+	/// The first sprite of another collection (the castle atlas of the next level holds its picture).
 	/// </summary>
 	public void SetSprite(tk2dSpriteCollectionData atlas)
 	{
-		string name = CurrentSpriteName();
-		if (atlas == null) return;
-		SetSprite(atlas, name != null ? atlas.GetSpriteIdByName(name, 0) : 0, sliced_mode);
-	}
-
-	private string CurrentSpriteName()
-	{
-		tk2dBaseSprite s = Current;
-		if (s.Collection == null || s.spriteId < 0 || s.spriteId >= s.Collection.spriteDefinitions.Length) return null;
-		return s.Collection.spriteDefinitions[s.spriteId].name;
+		SetSprite(atlas, 0, sliced_mode);
 	}
 
 	public void SetVisible(bool v)

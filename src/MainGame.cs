@@ -1332,7 +1332,7 @@ public class MainGame : GJGameEngine
 					castle_upgrade_animating = false;
 					is_enabled = true;
 					AppServer.StatisticsHelper.RegisterGameAttribute(player.level, "castle_up", "castle_up", castle_upgrade_to_level, null, 0);
-					new CastleUpDialog();
+					WindowStacker.OpenWindow(() => new CastleUpDialog());
 				}
 				break;
 		}

@@ -136,10 +136,13 @@ public class ProgressTests
 		Play.Until(() => Play.Shown("quest_complete"), "quest complete dialog");
 	}
 
+	// The new castle shows at once, with no atlas error; castle_up and the reward's level-up follow one another.
 	[Fact] public void Castle_UpgradeQuestSkippedAndCompleted_UpgradesCastle() => Play.Isolated(CastleUp);
 	static void CastleUp()
 	{
 		Play.Boot();
+		var errors = new List<string>();
+		UnityEngine.Application.logMessageReceived += (c, st, t) => { if (t == UnityEngine.LogType.Error) errors.Add(c); };
 		Play.Tap("game_scene", "castle");
 		Play.Tap("castle_book", "improve");
 		Play.Until(() => QuestDialog.me is UpgradeCastleDialog, "castle upgrade dialog");
@@ -147,9 +150,16 @@ public class ProgressTests
 		for (int n = 0; n < q.description.objectives.Count; n++)
 			if (!q.IsObjectiveReady(n)) { int cri = Play.P.cri; Play.TapIn(QuestRow(n), "btn_donate"); Play.Until(() => Play.P.cri < cri, "objective " + n + " skipped"); }
 		Play.Tap("quest", "btn_bottom");
+		Play.Wait(6); // the castle's change
+		Play.Tap("quest", "close");
 		Play.Until(() => Play.Shown("castle_up"), "castle up dialog");
 		Assert.Equal(q.description.upgrade_castle_lvl - 1, Play.P.cur_castle_lvl);
 		Assert.Contains(q.id, Play.P.quests.quest_done);
+		tk2dSprite castle = Play.P.GetCurrentMap().castle.spr[0].spr;
+		Assert.Equal(CityObject.GetCastleSpriteName(), castle.Collection.spriteDefinitions[castle.spriteId].name);
+		Assert.DoesNotContain(errors, e => e.Contains("unload atlas"));
+		Play.Tap("castle_up", "ok");
+		Play.Until(() => Play.Shown("level_up"), "level up dialog after castle_up");
 	}
 
 	[Fact] public void Script_ChangeCOAndCharm_ChangesAndCharmsObject() => Play.Isolated(ScriptChangeCharm);

@@ -20,14 +20,11 @@ public class tk2dSpriteCollectionData : ScriptableObject
 	public List<string> spriteNames { get { return spriteDefinitions.Select(d => d.name).ToList(); } }
 
 	public int GetSpriteIdByName(string name) { return GetSpriteIdByName(name, 0); }
-	// A placeholder collection knows every sprite it is asked for: an unknown name is added as a blank sprite.
+	// An unknown name answers the default, as tk2d does.
 	public int GetSpriteIdByName(string name, int defaultValue)
 	{
 		int i = Array.FindIndex(spriteDefinitions, d => d.name == name);
-		if (i >= 0) return i;
-		Array.Resize(ref spriteDefinitions, spriteDefinitions.Length + 1);
-		spriteDefinitions[spriteDefinitions.Length - 1] = new tk2dSpriteDefinition { name = name };
-		return spriteDefinitions.Length - 1;
+		return i >= 0 ? i : defaultValue;
 	}
 	public void UnloadTextures() { texturesLoaded = false; foreach (Material m in materials) if (m != null) m.mainTexture = null; }
 }
