@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Offers to connect Facebook (scene "fb_connect"): "login" starts the SDK and its login
-/// (GJSocial.InitializeFBSDK), "close" declines. It is offered at most once per SHOW_PERIOD.
+/// (GJSocial.InitializeFBSDK), "close" declines. It is offered at most once per SHOW_PERIOD, and so is the
+/// social window once connected (GJSocial.DoFBActivity).
 /// </summary>
 public class FBLoginDialog : BigDialog
 {
@@ -11,21 +12,37 @@ public class FBLoginDialog : BigDialog
 	const string PREF_KEY = "fb_login_dlg_time";
 	private static bool shown_this_session = false;
 
+	// Several Facebook activities in a row each queue the offer: it shows once, and the stacker goes on.
 	public static void OpenWindow ()
 	{
+		if (shown_this_session) {
+			WindowStacker.OnClosed ();
+			return;
+		}
 		new FBLoginDialog ();
 	}
 
-	/// <summary>True when the offer has not been shown for SHOW_PERIOD seconds.</summary>
-	public static bool IsOnlyTimeOk ()
+	static bool PeriodOver ()
 	{
 		return GJCommon.current_timestamp - PlayerPrefs.GetInt (PREF_KEY, 0) >= SHOW_PERIOD;
 	}
 
-	/// <summary>The time check, and not offered yet in this session.</summary>
+	/// <summary>
+	/// Connected: the social window is offered at most once per SHOW_PERIOD, not over an open one. A true
+	/// answer takes the offer, as the caller queues the window at once.
+	/// </summary>
+	public static bool IsOnlyTimeOk ()
+	{
+		if (SocialWindow.me != null || !PeriodOver ())
+			return false;
+		PlayerPrefs.SetInt (PREF_KEY, GJCommon.current_timestamp);
+		return true;
+	}
+
+	/// <summary>Not connected: the connect offer, once a session and at most once per SHOW_PERIOD.</summary>
 	public static bool IsShowTimeOk ()
 	{
-		return !shown_this_session && IsOnlyTimeOk ();
+		return !shown_this_session && PeriodOver ();
 	}
 
 	public FBLoginDialog ()

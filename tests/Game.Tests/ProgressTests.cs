@@ -223,6 +223,26 @@ public class ProgressTests
 		Assert.Equal(1, Play.P.achievments.quests.First(q => q.id == 501).ach_ready[0]);
 	}
 
+	// Quest 1's house: the quest, its achievement and the level-up each post to Facebook and ask for the connect offer.
+	[Fact] public void FirstQuest_WindowsClosed_FacebookOfferShownOnce() => Play.Isolated(FbOfferOnce);
+	static void FbOfferOnce()
+	{
+		Play.Boot();
+		Play.Tap("game_scene", "shop");
+		Play.TapIn(ShopCell(1), "back");
+		Play.Tap("move_co", "ok");
+		int offers = 0;
+		for (int i = 0; i < 12; i++)
+		{
+			Play.Frames(150);
+			GJGUIScene w = new[] { "achievement_new", "quest_complete", "level_up", "fb_connect" }.Select(Play.Scene).FirstOrDefault(x => x != null && x.visible);
+			if (w == null) continue;
+			if (w.scene_name == "fb_connect") offers++;
+			Play.TapIn(w, w.scene_name == "fb_connect" ? "close" : "btn_share");
+		}
+		Assert.Equal(1, offers);
+	}
+
 	[Fact] public void LevelUp_QuestXpReachesLevel2_DialogGivesLevelReward() => Play.Isolated(LevelUp);
 	static void LevelUp()
 	{

@@ -170,7 +170,9 @@ public class SocialTests
 		Play.Until(() => GJSocial.fb_playing_friends.ToList().Count == 1, "friends list");
 		Play.Until(() => Play.ServerUser().SocialData != null, "social context");
 		Play.Until(() => { lock (ServerStandIn.State.Lock) return ServerStandIn.State.Links.GetValueOrDefault("facebook:100") == Play.P.unique_id; }, "link");
-		CloseAll("social_dialog");
+		Play.Tap("social_dialog", "close");
+		Play.Frames(300);
+		Assert.False(Play.Shown("social_dialog"), "one social window"); // the friends requests after connecting don't open more
 		Play.Until(() => Play.P.cri == cri + MainGame.game_data.fb_con_rew.cri, "connect reward " + cri + " -> " + Play.P.cri);
 		Assert.StartsWith(Play.P.unique_id + ",Ann", Play.ServerUser().SocialData);
 		Assert.True(Play.P.fb_friends_playing.Contains("101"));
