@@ -20,14 +20,14 @@ public class DeepLinking {
 	}
 
 	/// <summary>
-	/// The code is saved under "deep_link" and the pause is set before the server request is sent.
+	/// The code is saved under "deep_link" with the pause set; RefFactory.OnReadReftypes uses it once the
+	/// referral types (and so its reward) are known.
 	/// </summary>
 	public static void ProcessRefCode(string code) {
 		Debug.Log("ValneLinURIHelper: ProcessRefCode: " + code);
 		deep_link_code = code;
 		MainGame.deep_link_pause = true;
 		PlayerPrefs.SetString("deep_link", code + string.Empty);
-		MainGame.RefFactory.UseRefcode(code, true);
 	}
 
 	public static void OnError(string error) {

@@ -1360,6 +1360,7 @@ public class RefFactory
     if (PlayerPrefs.HasKey("deep_link") && PlayerPrefs.GetString("deep_link") != string.Empty)
     {
       string new_ref = PlayerPrefs.GetString("deep_link");
+      PlayerPrefs.SetString("deep_link", string.Empty); // used once
       MainGame.deep_link_pause = true;
       UseRefcode(new_ref, true);
     }

@@ -110,15 +110,26 @@ public class SystemTests
 		Play.Until(() => Play.Shown("bank_new"), "bank");
 	}
 
-	[Fact] public void DeepLink_RefcodeLink_UsesCode() => Play.Isolated(RefLink);
+	[Fact] public void DeepLink_RefcodeLink_UsesCode() => Play.Isolated(RefLink, RefLinkNextStart);
 	static void RefLink()
 	{
 		lock (S.Lock) S.RefCodes["DLCODE"] = new Server.RefCode { Code = "DLCODE", Reftype = "invite", Owner = "dl-friend" };
 		AndroidJavaObject.answers["com.valnelin.utils.GameHelper.getLaunchUri"] = "fk://game/refcode/DLCODE";
+		int uses = RefUses();
 		Play.Boot();
 		Play.Until(() => { lock (S.Lock) return S.RefCodes["DLCODE"].UsedBy.Contains(Play.P.unique_id); }, "code used");
-		Assert.Equal("DLCODE", PlayerPrefs.GetString("deep_link"));
+		Play.Frames(300);
+		Assert.Equal(uses + 1, RefUses()); // used once: no REF_USE_ERROR from a second use
+		Play.Quit();
 	}
+	static void RefLinkNextStart()
+	{
+		int uses = RefUses();
+		Play.Boot();
+		Play.Frames(300);
+		Assert.Equal(uses, RefUses());
+	}
+	static int RefUses() { lock (S.Lock) return S.Calls.Count(c => c.EndsWith("/ref-code/use")); }
 
 	// An unknown launch link opens nothing; the error is reported to the server's /log.
 	[Fact] public void DeepLink_UnknownLink_ReportedOnly() => Play.Isolated(UnknownLink);
