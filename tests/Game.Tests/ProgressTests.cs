@@ -137,6 +137,7 @@ public class ProgressTests
 		Play.Until(() => Play.Shown("quest_complete"), "quest complete dialog");
 	}
 
+<<<<<<< HEAD
 	// Quest 1 "build a cottage": the objective's help opens the shop at the cottage (not the edit arrow).
 	[Fact] public void Quests_HelpOnBuildObjective_OpensShopAtIt() => Play.Isolated(QuestHelp);
 	static void QuestHelp()
@@ -151,10 +152,15 @@ public class ProgressTests
 		ShopCell(1);
 	}
 
+=======
+	// The new castle shows at once, with no atlas error; castle_up and the reward's level-up follow one another.
+>>>>>>> i13a
 	[Fact] public void Castle_UpgradeQuestSkippedAndCompleted_UpgradesCastle() => Play.Isolated(CastleUp);
 	static void CastleUp()
 	{
 		Play.Boot();
+		var errors = new List<string>();
+		UnityEngine.Application.logMessageReceived += (c, st, t) => { if (t == UnityEngine.LogType.Error) errors.Add(c); };
 		Play.Tap("game_scene", "castle");
 		Play.Tap("castle_book", "improve");
 		Play.Until(() => QuestDialog.me is UpgradeCastleDialog, "castle upgrade dialog");
@@ -162,9 +168,32 @@ public class ProgressTests
 		for (int n = 0; n < q.description.objectives.Count; n++)
 			if (!q.IsObjectiveReady(n)) { int cri = Play.P.cri; Play.TapIn(QuestRow(n), "btn_donate"); Play.Until(() => Play.P.cri < cri, "objective " + n + " skipped"); }
 		Play.Tap("quest", "btn_bottom");
+		Play.Wait(6); // the castle's change
+		Play.Tap("quest", "close");
 		Play.Until(() => Play.Shown("castle_up"), "castle up dialog");
 		Assert.Equal(q.description.upgrade_castle_lvl - 1, Play.P.cur_castle_lvl);
 		Assert.Contains(q.id, Play.P.quests.quest_done);
+		tk2dSprite castle = Play.P.GetCurrentMap().castle.spr[0].spr;
+		Assert.Equal(CityObject.GetCastleSpriteName(), castle.Collection.spriteDefinitions[castle.spriteId].name);
+		Assert.DoesNotContain(errors, e => e.Contains("unload atlas"));
+		Play.Tap("castle_up", "ok");
+		Play.Until(() => Play.Shown("level_up"), "level up dialog after castle_up");
+	}
+
+	[Fact] public void Script_ChangeCOAndCharm_ChangesAndCharmsObject() => Play.Isolated(ScriptChangeCharm);
+	static void ScriptChangeCharm()
+	{
+		Play.Boot();
+		PlayerMap map = Play.P.GetCurrentMap();
+		int decors = map.GetObjectsOnMap(100).Count + map.GetObjectsOnMap(101).Count;
+		GameScript s = new GameScript { options = 1 };
+		s.items.Add(new GameScriptItem { command = GameScriptItem.CMD_CHANGE_CO, param_s = "100 101 0" });
+		s.items.Add(new GameScriptItem { command = GameScriptItem.CMD_CHARM, param_s = "101 1" });
+		GameScriptEngine.ExecuteScript(s);
+		Play.Frames(10);
+		Assert.Empty(map.GetObjectsOnMap(100));
+		Assert.Equal(decors, map.GetObjectsOnMap(101).Count);
+		Assert.True(map.GetObjectsOnMap(101)[0].is_charmed);
 	}
 
 	[Fact] public void Charm_UncharmDialogYes_PaysAndUncharmsAfterTimer() => Play.Isolated(Uncharm);
@@ -210,6 +239,26 @@ public class ProgressTests
 		Play.Tap("move_co", "ok");
 		Play.Until(() => Play.Shown("achievement_new"), "new achievement", 6000);
 		Assert.Equal(1, Play.P.achievments.quests.First(q => q.id == 501).ach_ready[0]);
+	}
+
+	// Quest 1's house: the quest, its achievement and the level-up each post to Facebook and ask for the connect offer.
+	[Fact] public void FirstQuest_WindowsClosed_FacebookOfferShownOnce() => Play.Isolated(FbOfferOnce);
+	static void FbOfferOnce()
+	{
+		Play.Boot();
+		Play.Tap("game_scene", "shop");
+		Play.TapIn(ShopCell(1), "back");
+		Play.Tap("move_co", "ok");
+		int offers = 0;
+		for (int i = 0; i < 12; i++)
+		{
+			Play.Frames(150);
+			GJGUIScene w = new[] { "achievement_new", "quest_complete", "level_up", "fb_connect" }.Select(Play.Scene).FirstOrDefault(x => x != null && x.visible);
+			if (w == null) continue;
+			if (w.scene_name == "fb_connect") offers++;
+			Play.TapIn(w, w.scene_name == "fb_connect" ? "close" : "btn_share");
+		}
+		Assert.Equal(1, offers);
 	}
 
 	[Fact] public void LevelUp_QuestXpReachesLevel2_DialogGivesLevelReward() => Play.Isolated(LevelUp);
