@@ -137,7 +137,6 @@ public class ProgressTests
 		Play.Until(() => Play.Shown("quest_complete"), "quest complete dialog");
 	}
 
-<<<<<<< HEAD
 	// Quest 1 "build a cottage": the objective's help opens the shop at the cottage (not the edit arrow).
 	[Fact] public void Quests_HelpOnBuildObjective_OpensShopAtIt() => Play.Isolated(QuestHelp);
 	static void QuestHelp()
@@ -152,9 +151,7 @@ public class ProgressTests
 		ShopCell(1);
 	}
 
-=======
 	// The new castle shows at once, with no atlas error; castle_up and the reward's level-up follow one another.
->>>>>>> i13a
 	[Fact] public void Castle_UpgradeQuestSkippedAndCompleted_UpgradesCastle() => Play.Isolated(CastleUp);
 	static void CastleUp()
 	{
