@@ -22,13 +22,13 @@ public class R_COBuild : GJGameRule
 	/// </summary>
 	public static bool Process (CityObject co, bool main)
 	{
-		// Just placed (hidden by FinishObjectForBuild): it drops in, and the dwarves start the
-		// foundation phase that the shop paid for; the build menu is for the phases after it.
+		// Just placed: it drops in, and the first phase, which the shop paid for, starts (the
+		// dwarves build it where the object has them); the build menu is for the phases after it.
 		if (co.need_to_play_finish_build_effect)
 		{
 			co.need_to_play_finish_build_effect = false;
 			co.PlayFinishBuildingEffect ();
-			if (co.has_dwarf_build_phase && co.build_step == 0 && !co.is_build && !co.build_is_in_progress)
+			if (co.build_step == 0 && !co.is_build && !co.build_is_in_progress)
 				co.StartBuildPhase ();
 		}
 		if (co.build_is_in_progress && co.GetBuildLeftTime () <= 0)

@@ -236,7 +236,7 @@ public class MapTests
 		Assert.Equal(coins - laid, Play.P.coins); // 1 coin a cell
 	}
 
-	// Decorations, farms, dummies and junk are charged again on OK (MainGame.FinishBuilding, state 2): see the report.
+	// The card's price is paid once: on the tap in the shop, not again on OK.
 	[Fact] public void Build_DecorationFromShop_Placed() => Play.Isolated(BuildDecor);
 	static void BuildDecor()
 	{
@@ -252,6 +252,7 @@ public class MapTests
 		Play.Tap("move_co", "ok");
 		Play.Until(() => MainGame.building_object == null, "placed");
 		Assert.Equal(decors + 1, Play.P.GetCurrentMap().map_decor.Count);
+		Assert.Equal(coins - 10, Play.P.coins);
 	}
 
 	// A screen point whose map cell (as MouseInput.OnBuildingMoved reckons it) is (cx, cy).

@@ -156,8 +156,7 @@ public class ProgressTests
 	static void Uncharm()
 	{
 		Play.Boot();
-		Play.P.GetCurrentMap().CharmCO("100 1"); // charming has no player entry (game scripts do it)
-		CityObject co = Play.P.GetCurrentMap().GetObjectsOnMap(100)[0];
+		CityObject co = Play.P.GetCurrentMap().GetObjectsOnMap(101)[0]; // the start map's charmed statue
 		Assert.True(co.is_charmed);
 		int coins = Play.P.coins;
 		Play.TapObject(co);
