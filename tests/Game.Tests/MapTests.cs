@@ -82,7 +82,7 @@ public class MapTests
 	static List<GJGUIScene> OnScreen() =>
 		((List<GJGUIScene>)typeof(GJGUIEngine).GetField("scenes_on_screen", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Where(s => s != null && s.visible).ToList();
 
-	// Closes the windows that pop up over the map (achievement, level up, quest complete...) as a player does.
+	// Closes the windows that pop up over the map (achievement, level up, quest complete, the fairy's words...) as a player does.
 	static void CloseWindows()
 	{
 		for (int i = 0; i < 10; i++)
@@ -90,7 +90,7 @@ public class MapTests
 			Play.Frames(60);
 			GJGUIScene w = OnScreen().LastOrDefault(s => s.scene_name != "game_scene" && s.interactive);
 			if (w == null) return;
-			string b = w.GetElementByName("btn_share") != null && w.GetElementByName("btn_share").visible ? "btn_share" : "close";
+			string b = w.GetElementByName("btn_share") != null && w.GetElementByName("btn_share").visible ? "btn_share" : w.GetElementByName("close") != null ? "close" : "button";
 			Play.TapIn(w, b);
 			Play.Until(() => !OnScreen().Contains(w), "closed " + w.scene_name, 600);
 		}

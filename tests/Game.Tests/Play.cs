@@ -60,11 +60,18 @@ public static class Play
 	public static Player P => MainGame.player;
 
 	// Starts the game on the data folder (a new player on the first start) and plays until the main map is up and the
-	// player is logged in on the server.
-	public static void Boot()
+	// player is logged in on the server. A new player's tutorial (the data's start script) is run on to its last step,
+	// which ends it, unless the test plays it.
+	public static void Boot(bool tutorial = false)
 	{
 		HostScene.Boot(dir, Environment.GetEnvironmentVariable("GAME_TEST_SERVER"));
 		Until(() => MainGame.game_fully_started && ServerUser()?.Token != null, "the main map, logged in");
+		if (tutorial || !P.tutorial_active) return;
+		Until(() => GameScriptEngine.running.Count > 0, "the tutorial");
+		SideFairyBubble.CloseAny();
+		GameGUI.HideAllTutorialArrows();
+		foreach (GameScript s in GameScriptEngine.running.ToList()) s.OnExecute(s.items.Count - 1);
+		Until(() => !P.tutorial_active && GameScriptEngine.running.Count == 0 && SideFairyBubble.me == null, "the tutorial ended");
 	}
 
 	// The player closes the app (OnApplicationQuit, as the host's quit).

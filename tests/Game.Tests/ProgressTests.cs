@@ -6,7 +6,7 @@ using Xunit;
 public class ProgressTests
 {
 	// The shop cell (a shop_item clone) that shows the object, once the shop has drawn it.
-	static GJGUIScene ShopCell(int id)
+	internal static GJGUIScene ShopCell(int id)
 	{
 		var items = (List<GJGUIScene>)typeof(GameShop).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameShop.me);
 		GJGUIScene c = null;

@@ -56,14 +56,23 @@ public class SystemTests
 		Assert.NotEmpty(JavaCalls("clearNotifications"));
 	}
 
-	// J50: a new player runs the data's tutorial script 1000, which ends the tutorial; the end is saved, so the
-	// next start neither runs it again nor shows the tutorial.
-	[Fact] public void Tutorial_Script1000_EndsTutorialForGood() => Play.Isolated(TutorialEnds, TutorialStaysOff);
+	// J50: a new player runs the data's tutorial script 1000: the fairy speaks, an arrow points to the shop, and once
+	// the cottage is placed the fairy speaks again and the tutorial ends; the end is saved, so the next start neither
+	// runs it again nor shows the tutorial.
+	[Fact] public void Tutorial_Script1000_GuidesToCottageAndEndsForGood() => Play.Isolated(TutorialEnds, TutorialStaysOff);
 	static void TutorialEnds()
 	{
-		Play.Boot();
-		Assert.False(Play.P.tutorial_active);
-		Assert.Empty(GameScriptEngine.running);
+		Play.Boot(tutorial: true);
+		Play.Tap("sp_bubble_1", "button");
+		Play.Until(() => GameGUI.tutorial_arrow_tid == "shop", "arrow to the shop");
+		Play.Tap("game_scene", "shop");
+		Play.TapIn(ProgressTests.ShopCell(1), "back");
+		Play.Tap("move_co", "ok");
+		Play.Until(() => Play.Shown("sp_bubble_1"), "the fairy on the cottage");
+		Assert.True(Play.P.tutorial_active);
+		Play.Tap("sp_bubble_1", "button");
+		Play.Until(() => !Play.P.tutorial_active, "tutorial ended");
+		Assert.DoesNotContain(GameScriptEngine.running, s => s.id == 1000);
 		Play.Quit();
 	}
 	static void TutorialStaysOff()
@@ -75,9 +84,11 @@ public class SystemTests
 	}
 
 	// J52: the server's versions file is read at start; a "newVersion" preset newer than the build opens the
-	// new-version window, whose button sends the player to the store; a forced one can't be closed.
-	[Fact] public void NewVersion_ServerPreset_OpensWindowAndStore() => Play.Isolated(NewVersion);
-	[Fact] public void NewVersion_Forced_WindowStays() => Play.Isolated(ForcedVersion);
+	// new-version window, whose button sends the player to the store; a forced one can't be closed. It is not
+	// shown in a new player's tutorial, so the player has played once before.
+	[Fact] public void NewVersion_ServerPreset_OpensWindowAndStore() => Play.Isolated(PlayedOnce, NewVersion);
+	[Fact] public void NewVersion_Forced_WindowStays() => Play.Isolated(PlayedOnce, ForcedVersion);
+	static void PlayedOnce() { Play.Boot(); Play.Quit(); }
 	static void NewVersion() => VersionPrompt(false);
 	static void ForcedVersion() => VersionPrompt(true);
 	static void VersionPrompt(bool forced)
