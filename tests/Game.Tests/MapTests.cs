@@ -82,7 +82,7 @@ public class MapTests
 	static List<GJGUIScene> OnScreen() =>
 		((List<GJGUIScene>)typeof(GJGUIEngine).GetField("scenes_on_screen", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Where(s => s != null && s.visible).ToList();
 
-	// Closes the windows that pop up over the map (achievement, level up, quest complete...) as a player does.
+	// Closes the windows that pop up over the map (achievement, level up, quest complete, the fairy's words...) as a player does.
 	static void CloseWindows()
 	{
 		for (int i = 0; i < 10; i++)
@@ -90,7 +90,7 @@ public class MapTests
 			Play.Frames(60);
 			GJGUIScene w = OnScreen().LastOrDefault(s => s.scene_name != "game_scene" && s.interactive);
 			if (w == null) return;
-			string b = w.GetElementByName("btn_share") != null && w.GetElementByName("btn_share").visible ? "btn_share" : "close";
+			string b = w.GetElementByName("btn_share") != null && w.GetElementByName("btn_share").visible ? "btn_share" : w.GetElementByName("close") != null ? "close" : "button";
 			Play.TapIn(w, b);
 			Play.Until(() => !OnScreen().Contains(w), "closed " + w.scene_name, 600);
 		}
@@ -249,8 +249,8 @@ public class MapTests
 		Assert.All(map.map_road, r => Assert.True(cells.IsOldRoad((int)r.x, (int)r.y)));
 	}
 
-	// Decorations, farms, dummies and junk are charged again on OK (MainGame.FinishBuilding, state 2): see the report.
-	[Fact] public void Build_DecorationFromShop_Placed() => Play.Isolated(BuildDecor);
+	// The card's price is paid once: on the tap in the shop, not again on OK.
+	[Fact] public void Build_DecorationFromShop_PaidOnce() => Play.Isolated(BuildDecor);
 	static void BuildDecor()
 	{
 		Play.Boot();
@@ -265,6 +265,7 @@ public class MapTests
 		Play.Tap("move_co", "ok");
 		Play.Until(() => MainGame.building_object == null, "placed");
 		Assert.Equal(decors + 1, Play.P.GetCurrentMap().map_decor.Count);
+		Assert.Equal(coins - 10, Play.P.coins);
 	}
 
 	// A screen point whose map cell (as MouseInput.OnBuildingMoved reckons it) is (cx, cy).

@@ -7,7 +7,7 @@ using Xunit;
 public class ProgressTests
 {
 	// The shop cell (a shop_item clone) that shows the object, once the shop has drawn it.
-	static GJGUIScene ShopCell(int id)
+	internal static GJGUIScene ShopCell(int id)
 	{
 		var items = (List<GJGUIScene>)typeof(GameShop).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameShop.me);
 		GJGUIScene c = null;
@@ -197,8 +197,7 @@ public class ProgressTests
 	static void Uncharm()
 	{
 		Play.Boot();
-		Play.P.GetCurrentMap().CharmCO("100 1"); // charming has no player entry (game scripts do it)
-		CityObject co = Play.P.GetCurrentMap().GetObjectsOnMap(100)[0];
+		CityObject co = Play.P.GetCurrentMap().GetObjectsOnMap(101)[0]; // the start map's charmed statue
 		Assert.True(co.is_charmed);
 		int coins = Play.P.coins;
 		Play.TapObject(co);
