@@ -24,15 +24,22 @@ public class ExpansionQuestDialog : QuestDialog
 		TryToCompleteQuest ();
 	}
 
+	protected override void ShowDone ()
+	{
+		base.ShowDone ();
+		Refresh ();
+	}
+
 	protected override void FillQuestWithCur ()
 	{
 		FillDialogWithQuest ();
 	}
 
-	/// <summary>Redraws the quest and keeps the header a subclass has set.</summary>
+	/// <summary>Redraws the quest and keeps the header a subclass has set. Not while the dialog appears: rows placed
+	/// again then lose the appear animation's offset and are drawn off the screen, so ShowDone redraws.</summary>
 	protected override void Refresh ()
 	{
-		if (scene == null)
+		if (scene == null || !dialog_shown)
 			return;
 		GJGUIElement hdr = scene.IsElementPresent ("txt_header") ? scene.GetElementByName ("txt_header") : null;
 		string text = hdr != null && hdr.txt != null ? hdr.txt.text : null;

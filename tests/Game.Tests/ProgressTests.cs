@@ -151,7 +151,8 @@ public class ProgressTests
 		ShopCell(1);
 	}
 
-	// The new castle shows at once, with no atlas error; castle_up and the reward's level-up follow one another.
+	// The upgrade dialog's rows show on the screen; the new castle shows at once, with no atlas error; castle_up and
+	// the reward's level-up follow one another.
 	[Fact] public void Castle_UpgradeQuestSkippedAndCompleted_UpgradesCastle() => Play.Isolated(CastleUp);
 	static void CastleUp()
 	{
@@ -160,7 +161,8 @@ public class ProgressTests
 		UnityEngine.Application.logMessageReceived += (c, st, t) => { if (t == UnityEngine.LogType.Error) errors.Add(c); };
 		Play.Tap("game_scene", "castle");
 		Play.Tap("castle_book", "improve");
-		Play.Until(() => QuestDialog.me is UpgradeCastleDialog, "castle upgrade dialog");
+		Play.Until(() => QuestDialog.me is UpgradeCastleDialog && !Play.Scene("quest").is_animating_window, "castle upgrade dialog");
+		Assert.InRange(HostScene.ScreenPos(QuestRow(0).GetElementByName("back").go).y, 0, Screen.height); // the rows drawn on the screen
 		Quest q = DialogQuest();
 		for (int n = 0; n < q.description.objectives.Count; n++)
 			if (!q.IsObjectiveReady(n)) { int cri = Play.P.cri; Play.TapIn(QuestRow(n), "btn_donate"); Play.Until(() => Play.P.cri < cri, "objective " + n + " skipped"); }
