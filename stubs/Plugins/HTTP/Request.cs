@@ -5,7 +5,7 @@
 // that can't connect or times out leaves `response` null.
 // Send runs the request on the caller's thread when `synchronous`, else on a worker thread named by
 // CustomThreadId (one thread per id, requests in order; a pool thread without one); the callback runs on the
-// thread that sent it.
+// thread that sent it; what it throws there is logged (Debug.LogException), as Unity does, and the app goes on.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -97,7 +97,9 @@ namespace HTTP
 			}
 			catch (Exception e) { exception = e; response = null; }
 			isDone = true;
-			callback?.Invoke(this);
+			if (synchronous) { callback?.Invoke(this); return; }
+			try { callback?.Invoke(this); }
+			catch (Exception e) { UnityEngine.Debug.LogException(e); }  // as Unity logs what a worker thread throws, and goes on
 		}
 	}
 }
