@@ -38,20 +38,12 @@ public class MapTests
 		Assert.Equal(1f, GJIsoEngine.GetZoomFactor());
 	}
 
-	static GJGUIScene ShopCell(int id)
-	{
-		var items = (List<GJGUIScene>)typeof(GameShop).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameShop.me);
-		GJGUIScene c = null;
-		Play.Until(() => (c = items.FirstOrDefault(s => s.temp_id == id && s.visible)) != null, "shop cell " + id, 600);
-		return c;
-	}
-
 	// Buys an object of the shop's first tab and waits for its placement panel.
 	static CityObject BuyAndHold(int id)
 	{
 		Play.Tap("game_scene", "shop");
 		Play.Until(() => Play.Shown("scene_shop"), "shop");
-		Play.TapIn(ShopCell(id), "back");
+		Play.TapIn(Play.ShopCell(id), "back");
 		Play.Until(() => MainGame.building_object != null && Play.Shown("move_co"), "placement of " + id);
 		return MainGame.building_object;
 	}
@@ -162,18 +154,23 @@ public class MapTests
 		Play.Tap("move_menu", tool);
 	}
 
-	static CityObject Decor() => Play.P.GetCurrentMap().map_decor.First(o => o.id == 100);
-
-	[Fact] public void Edit_MoveDecoration_PutsItElsewhere() => Play.Isolated(Move);
-	static void Move()
+	// Edit mode: the start map's decoration picked up with the move tool and dragged aside; where it stood.
+	static (CityObject, float, float) HoldDecorDragged()
 	{
 		Play.Boot();
-		CityObject d = Decor();
+		CityObject d = Play.P.GetCurrentMap().map_decor.First(o => o.id == 100);
 		float x = d.x, y = d.y;
 		EditTool("move");
 		Play.TapObjectInFront(d);
 		Play.Until(() => MainGame.building_object == d && Play.Shown("move_co"), "decoration held");
 		DragHeld(new Vector2(-200, -100));
+		return (d, x, y);
+	}
+
+	[Fact] public void Edit_MoveDecoration_PutsItElsewhere() => Play.Isolated(Move);
+	static void Move()
+	{
+		(CityObject d, float x, float y) = HoldDecorDragged();
 		Assert.True(MainGame.building_object_can_be_built);
 		Play.Tap("move_co", "ok");
 		Play.Until(() => MainGame.building_object == null, "put down");
@@ -218,7 +215,7 @@ public class MapTests
 		Play.Tap("game_scene", "shop");
 		Play.Until(() => Play.Shown("scene_shop"), "shop");
 		Play.Tap("scene_shop", "cat_7");
-		Play.TapIn(ShopCell(1016), "back");
+		Play.TapIn(Play.ShopCell(1016), "back");
 		Play.Until(() => MainGame.IfGlobalStateIs(4) && Play.Shown("move_menu"), "road mode");
 		Play.Frames(80);
 		Drag(new Vector2(400, 250), new Vector2(560, 250), 16);
@@ -258,7 +255,7 @@ public class MapTests
 		Play.Tap("game_scene", "shop");
 		Play.Until(() => Play.Shown("scene_shop"), "shop");
 		Play.Tap("scene_shop", "cat_7");
-		Play.TapIn(ShopCell(100), "back");
+		Play.TapIn(Play.ShopCell(100), "back");
 		Play.Until(() => MainGame.building_object != null && Play.Shown("move_co"), "placement");
 		Assert.Equal(coins - 10, Play.P.coins);
 		DragHeld(new Vector2(-300, -120));
@@ -302,13 +299,7 @@ public class MapTests
 	[Fact] public void Edit_MoveCancelled_PutsItBack() => Play.Isolated(MoveCancel);
 	static void MoveCancel()
 	{
-		Play.Boot();
-		CityObject d = Decor();
-		float x = d.x, y = d.y;
-		EditTool("move");
-		Play.TapObjectInFront(d);
-		Play.Until(() => MainGame.building_object == d && Play.Shown("move_co"), "decoration held");
-		DragHeld(new Vector2(-200, -100));
+		(CityObject d, float x, float y) = HoldDecorDragged();
 		Assert.True(d.x != x || d.y != y, "dragged");
 		Play.Tap("move_co", "cancel");
 		Play.Until(() => MainGame.building_object == null, "cancelled");

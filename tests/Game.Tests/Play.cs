@@ -109,6 +109,15 @@ public static class Play
 	public static GJGUIScene Scene(string name) => OnScreen().LastOrDefault(s => s != null && s.scene_name.TrimEnd('_') == name);
 	public static bool Shown(string name) => Scene(name) != null;
 
+	// The shop cell (a shop_item clone) that shows the object, once the shop has drawn it.
+	public static GJGUIScene ShopCell(int id)
+	{
+		var items = (List<GJGUIScene>)typeof(GameShop).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameShop.me);
+		GJGUIScene c = null;
+		Until(() => (c = items.FirstOrDefault(s => s.temp_id == id && s.visible)) != null, "shop cell " + id, 600);
+		return c;
+	}
+
 	// Which element the GUI gives a tap at a screen point, as GJGUIEngine.ProcessClickObjects picks it.
 	static GJGUIElement GuiUnder(Vector2 at)
 	{

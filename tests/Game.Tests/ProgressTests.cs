@@ -6,15 +6,6 @@ using Xunit;
 
 public class ProgressTests
 {
-	// The shop cell (a shop_item clone) that shows the object, once the shop has drawn it.
-	internal static GJGUIScene ShopCell(int id)
-	{
-		var items = (List<GJGUIScene>)typeof(GameShop).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameShop.me);
-		GJGUIScene c = null;
-		Play.Until(() => (c = items.FirstOrDefault(s => s.temp_id == id && s.visible)) != null, "shop cell " + id, 600);
-		return c;
-	}
-
 	[Fact] public void Shop_BuyResourcePackWithCrystals_AddsWood() => Play.Isolated(BuyPack);
 	static void BuyPack()
 	{
@@ -23,7 +14,7 @@ public class ProgressTests
 		Play.Tap("game_scene", "shop");
 		Play.Until(() => Play.Shown("scene_shop"), "shop");
 		Play.Tap("scene_shop", "cat_8");
-		Play.TapIn(ShopCell(10001), "back");
+		Play.TapIn(Play.ShopCell(10001), "back");
 		Play.Until(() => Play.P.wood == wood + 20, "wood pack");
 		Assert.Equal(cri - 2, Play.P.cri);
 	}
@@ -35,7 +26,7 @@ public class ProgressTests
 		int coins = Play.P.coins;
 		Play.Tap("game_scene", "shop");
 		Play.Until(() => Play.Shown("scene_shop"), "shop");
-		Play.TapIn(ShopCell(2), "back");
+		Play.TapIn(Play.ShopCell(2), "back");
 		Play.Until(() => Play.Shown("sp_bubble_1"), "fairy bubble");
 		Assert.Equal(coins, Play.P.coins);
 	}
@@ -148,7 +139,7 @@ public class ProgressTests
 		Assert.Equal(QuestObjective.ACT_PLACE_BUILDING, DialogQuest().description.objectives[0].type);
 		Play.TapIn(QuestRow(0), "info");
 		Play.Until(() => GameShop.shop_visible && Play.Shown("scene_shop"), "the shop");
-		ShopCell(1);
+		Play.ShopCell(1);
 	}
 
 	// The upgrade dialog's rows show on the screen; the new castle shows at once, with no atlas error; castle_up and
@@ -216,7 +207,7 @@ public class ProgressTests
 		Play.P.coins = 10; // fewer than house 1's 20
 		int cri = Play.P.cri;
 		Play.Tap("game_scene", "shop");
-		Play.TapIn(ShopCell(1), "back");
+		Play.TapIn(Play.ShopCell(1), "back");
 		Play.Until(() => Play.Shown("sp_bubble_1"), "buy resources bubble");
 		Play.Tap("sp_bubble_1", "b_res_btn");
 		Play.Until(() => MainGame.building_object != null, "building");
@@ -233,7 +224,7 @@ public class ProgressTests
 		Play.Tap("achievement", "close");
 		Play.Until(() => !Achievements.visible, "achievements closed");
 		Play.Tap("game_scene", "shop");
-		Play.TapIn(ShopCell(1), "back");
+		Play.TapIn(Play.ShopCell(1), "back");
 		Play.Tap("move_co", "ok");
 		Play.Until(() => Play.Shown("achievement_new"), "new achievement", 6000);
 		Assert.Equal(1, Play.P.achievments.quests.First(q => q.id == 501).ach_ready[0]);
@@ -245,7 +236,7 @@ public class ProgressTests
 	{
 		Play.Boot();
 		Play.Tap("game_scene", "shop");
-		Play.TapIn(ShopCell(1), "back");
+		Play.TapIn(Play.ShopCell(1), "back");
 		Play.Tap("move_co", "ok");
 		int offers = 0;
 		for (int i = 0; i < 12; i++)
@@ -308,7 +299,7 @@ public class ProgressTests
 		int wood = Play.P.wood;
 		Play.Tap("game_scene", "shop");
 		Play.Tap("scene_shop", "cat_8");
-		Play.TapIn(ShopCell(10001), "back");
+		Play.TapIn(Play.ShopCell(10001), "back");
 		Play.Until(() => Play.Shown("bank_new"), "bank");
 		Assert.Equal(1, Play.P.cri);
 		Assert.Equal(wood, Play.P.wood);

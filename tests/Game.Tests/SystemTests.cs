@@ -77,9 +77,9 @@ public class SystemTests
 		Play.Tap("sp_bubble_1", "button");
 		Play.Until(() => GameGUI.tutorial_arrow_tid == "shop", "arrow to the shop");
 		Play.Tap("game_scene", "shop");
-		Assert.DoesNotContain(ProgressTests.ShopCell(1).elements, e => e.is_text_field && e.go.GetComponent<exSpriteFont>().text
+		Assert.DoesNotContain(Play.ShopCell(1).elements, e => e.is_text_field && e.go.GetComponent<exSpriteFont>().text
 			.StartsWith(GJL.L("TUT_HELLO").Substring(0, 10))); // no label of the card keeps the fairy's words
-		Play.TapIn(ProgressTests.ShopCell(1), "back");
+		Play.TapIn(Play.ShopCell(1), "back");
 		Play.Tap("move_co", "ok");
 		Play.Until(() => Play.Shown("sp_bubble_1"), "the fairy on the cottage");
 		Assert.True(Play.P.tutorial_active);
