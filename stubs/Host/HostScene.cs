@@ -1,5 +1,6 @@
 // Unity's part of the start: the scene the game runs in (the objects MainGame and the other behaviours find by name
-// or hold in inspector fields), the data folder, the screen and the server stand-in the game's HTTP goes to.
+// or hold in inspector fields), the data folder, the screen and the server stand-in the game's HTTP goes to (the one
+// Boot starts keeps its state in the data folder's server.json).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,7 +23,7 @@ public static class HostScene
 		PlayerLoopHost.SetScreen(width, height);
 		if (server == null)
 		{
-			if (!server_started) server_port = Server.ServerStandIn.Start(0, content);
+			if (!server_started) server_port = Server.ServerStandIn.Start(0, content, Path.Combine(Application.persistentDataPath, "server.json"));
 			server_started = true;
 			server = "http://127.0.0.1:" + server_port;
 		}

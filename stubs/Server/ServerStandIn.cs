@@ -39,17 +39,24 @@ namespace Server
 		static readonly Dictionary<string, Handler> open = new Dictionary<string, Handler>(), authed = new Dictionary<string, Handler>();
 
 		// Starts on 127.0.0.1:port (0 = a free port) with fresh state, filled from the content file if one is given;
-		// returns the bound port.
-		public static int Start(int port = 0, string content = null)
+		// with a state file, what it holds is read back and the state is written to it after each request. Returns the
+		// bound port.
+		public static int Start(int port = 0, string content = null, string stateFile = null)
 		{
 			Stop();
 			State = new ServerState();
 			if (content != null) State.Load(content);
+			if (stateFile != null) State.Restore(stateFile);
 			var builder = WebApplication.CreateSlimBuilder();
 			builder.Logging.ClearProviders();
 			builder.WebHost.UseKestrel(o => o.Listen(IPAddress.Loopback, port));
 			app = builder.Build();
-			app.Use(async (c, next) => { await next(); Console.WriteLine("[server] " + c.Request.Method + " " + c.Request.Path + " " + c.Response.StatusCode); });
+			app.Use(async (c, next) =>
+			{
+				await next();
+				if (stateFile != null) lock (State.Lock) State.Save(stateFile);
+				Console.WriteLine("[server] " + c.Request.Method + " " + c.Request.Path + " " + c.Response.StatusCode);
+			});
 			app.MapGet("/blind-ping", () => Results.Text("OK"));
 			app.MapGet("/products_new2.txt", () => Results.Text(State.ProductsFile));
 			app.MapGet("/versions_new_3.txt", () => Results.Text(State.VersionsFile));

@@ -1,11 +1,15 @@
 // Stand-in for the game's server: the plain in-memory state behind ServerStandIn (users and sessions, storage
 // buckets, leaderboard scores, gifts, incomes, social requests, links, referral codes, offers, payments) and the
 // lists and files it serves. Tests read and fill it through ServerStandIn.State; lock State.Lock while changing it.
+// The server the host starts keeps what play changes in a file of the data folder (Save after each request, Restore
+// at the next start); the content file's lists and the calls, stats and logs received are not kept.
 // What the live server's operators configure comes from a content file (Load): {"presets", "exclusives",
 // "leaderboards", "reftypes": [entries as served], "versions": "versions file", "files": {"/path": "base64"},
 // "instagramAccounts": {"id": "username"}}; without one the lists are empty.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace Server
@@ -89,6 +93,35 @@ namespace Server
 			VersionsFile = (string)c["versions"] ?? VersionsFile;
 			if (c["files"] is JsonObject f) foreach (var kv in f) Files[kv.Key] = Convert.FromBase64String((string)kv.Value);
 			if (c["instagramAccounts"] is JsonObject ig) foreach (var kv in ig) InstagramAccounts[kv.Key] = (string)kv.Value;
+		}
+
+		// What Save writes and Restore reads back: what play changes.
+		class Saved
+		{
+			public Dictionary<string, User> Users; public List<Storage> Storages; public Dictionary<string, string> Links;
+			public Dictionary<int, List<Score>> Scores; public List<Gift> Gifts; public List<Payment> Payments; public HashSet<string> PaidOrders;
+			public Dictionary<string, RefCode> RefCodes; public Dictionary<string, SocialRequest> SocialRequests;
+			public Dictionary<string, string> InstagramCodes; public Dictionary<string, List<string>> InstagramFollows; public int Next;
+		}
+		static readonly JsonSerializerOptions fields = new JsonSerializerOptions { IncludeFields = true };
+
+		public void Save(string file)
+		{
+			File.WriteAllText(file, JsonSerializer.Serialize(new Saved { Users = Users, Storages = Storages, Links = Links, Scores = Scores, Gifts = Gifts,
+				Payments = Payments, PaidOrders = PaidOrders, RefCodes = RefCodes, SocialRequests = SocialRequests, InstagramCodes = InstagramCodes,
+				InstagramFollows = InstagramFollows, Next = next }, fields));
+		}
+
+		// Nothing to read back in a new data folder.
+		public void Restore(string file)
+		{
+			if (!File.Exists(file)) return;
+			var s = JsonSerializer.Deserialize<Saved>(File.ReadAllText(file), fields);
+			void Put<K, V>(Dictionary<K, V> to, Dictionary<K, V> from) { foreach (var kv in from) to[kv.Key] = kv.Value; }
+			Put(Users, s.Users); Put(Links, s.Links); Put(Scores, s.Scores); Put(RefCodes, s.RefCodes); Put(SocialRequests, s.SocialRequests);
+			Put(InstagramCodes, s.InstagramCodes); Put(InstagramFollows, s.InstagramFollows);
+			Storages.AddRange(s.Storages); Gifts.AddRange(s.Gifts); Payments.AddRange(s.Payments); PaidOrders.UnionWith(s.PaidOrders);
+			next = s.Next;
 		}
 
 		public static string Today { get { return DateTime.UtcNow.ToString("yyyy-MM-dd"); } }

@@ -1,6 +1,8 @@
 // Stand-in for Prime31's Google Play in-app billing plug-in (GoogleIAB, GoogleIABManager, GooglePurchase,
 // GoogleSkuInfo). Billing answers unpaid: init reports billing supported, queryInventory answers with the SKUs
-// asked and the purchases owned (none unless a test bought one), purchaseProduct fails with "user cancelled".
+// asked, each priced from the price list GoogleIAB.prices (a SKU ending in _N, as crystal_pack_N and coin_pack_N of the
+// server stand-in's product list, gets the Nth price, the last past its end; any other SKU the first), and the
+// purchases owned (none unless a test bought one), purchaseProduct fails with "user cancelled".
 // Events are raised synchronously from the call. Test-only switch: GoogleIAB.SetNextPurchaseSucceeds(true)
 // (only tests call it) makes the next purchaseProduct succeed.
 using System;
@@ -43,6 +45,7 @@ namespace Prime31
 	public static class GoogleIAB
 	{
 		const int USER_CANCELLED = 1, ITEM_NOT_OWNED = 8;
+		static readonly string[] prices = { "$1.99", "$9.99", "$19.99", "$39.99", "$99.99" };
 		static bool nextPurchaseSucceeds;
 		static readonly List<GooglePurchase> owned = new List<GooglePurchase>();
 		public static string publicKey;
@@ -57,7 +60,11 @@ namespace Prime31
 		public static void queryInventory(string[] skus)
 		{
 			var infos = new List<GoogleSkuInfo>();
-			foreach (string s in skus) infos.Add(new GoogleSkuInfo { productId = s, title = s, price = "", type = "inapp" });
+			foreach (string s in skus)
+			{
+				int.TryParse(s.Substring(s.LastIndexOf('_') + 1), out int n);
+				infos.Add(new GoogleSkuInfo { productId = s, title = s, price = prices[Math.Clamp(n, 1, prices.Length) - 1], type = "inapp" });
+			}
 			GoogleIABManager.InventoryReady(new List<GooglePurchase>(owned), infos);
 		}
 
