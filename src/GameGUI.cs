@@ -1992,8 +1992,18 @@ public class GameGUI
 		options_visible = !options_visible;
 	}
 	
+	// The hit test adds the slide's offset on top of the element's y, which holds it already, so once
+	// show_srv or hide_srv ends each switch's hit zone is moved back by that offset onto its picture.
 	static void UpdateOptionsHitzones()
 	{
+		foreach (string name in new string[] {"b_music", "music_off", "b_snd", "sound_off"})
+		{
+			GJGUIElement el = scene_main.GetElementByName(name);
+			el.hitzone_type = 1;
+			el.hitzone_y = -(int)el._GetAnimDiffDY();
+			el.hitzone_w = el.texture_width;
+			el.hitzone_h = el.texture_height;
+		}
 	}
 	
 	public static void UpdateSpecialOfferCounters()

@@ -19,7 +19,7 @@ public class SystemTests
 		Play.Boot();
 		Play.Tap("game_scene", "options");
 		Play.Tap("game_scene", "b_snd");
-		Play.Tap("game_scene", "b_music");
+		Play.Click(new Vector2(268, 42)); // b_music, where the slide has drawn it (x 240-296, y 14-70)
 		Assert.False(Sound.sound_on);
 		Assert.False(Sound.music_on);
 		Assert.StartsWith("0,0,", PlayerPrefs.GetString("game_options"));
