@@ -60,7 +60,7 @@ public class Fairy
 
 	public static void OrbitAround(GJIsoCityObject co)
 	{
-		if (!visible) Show(co.GetGraphicCoords());
+		if (!visible) Show(co.spr[0].transform.position);
 		me.moving = false;
 		me.orbit = co;
 	}
@@ -80,7 +80,7 @@ public class Fairy
 		else if (orbit != null)
 		{
 			angle += ORBIT_SPEED * dt;
-			pos = orbit.GetGraphicCoords() + new Vector2(Mathf.Cos(angle), Mathf.Sin(angle) * 0.5f) * ORBIT_RADIUS;
+			pos = (Vector2)orbit.spr[0].transform.position + new Vector2(Mathf.Cos(angle), Mathf.Sin(angle) * 0.5f) * ORBIT_RADIUS;
 		}
 		Place();
 	}
