@@ -36,8 +36,10 @@ public class GJReusableGameObjects
 				old.transform.position = pos;
 				old.transform.rotation = Quaternion.Euler(rotation);
 				old.SetActive(true);
-				// Back as a new one would be: its children active as in the prefab (a dialog may have hidden one), a
-				// label with the prefab's text (not the words of the window it was last in).
+				// Back as a new one would be: on the prefab's layer (a progress bar moves its items to another), its
+				// children active as in the prefab (a dialog may have hidden one), a label with the prefab's text (not
+				// the words of the window it was last in).
+				old.layer = prefab.layer;
 				for (int i = 0; i < old.transform.childCount && i < prefab.transform.childCount; i++)
 					old.transform.GetChild(i).gameObject.SetActive(prefab.transform.GetChild(i).gameObject.activeSelf);
 				if (old.GetComponent<exSpriteFont>() != null) old.GetComponent<exSpriteFont>().text = prefab.GetComponent<exSpriteFont>().text;
