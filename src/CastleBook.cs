@@ -137,7 +137,7 @@ public class CastleBook : BigDialog
 	{
 		Quest q = GetCastleUpgradeQuest ();
 		if (q == null)
-			new SimpleWindow (GJL.L ("HDR_CASTLE_UP_NOT_AVAIL"), GJL.L ("TXT_CASTLE_UP_NOT_AVAIL"), string.Empty, null);
+			new SimpleWindow (GJL.L ("HDR_CASTLE_UP_NOT_AVAIL"), GJL.L ("TXT_CASTLE_UP_NOT_AVAIL"), string.Empty, null, false, true);
 		else
 			new UpgradeCastleDialog (q);
 	}
