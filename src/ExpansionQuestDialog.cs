@@ -35,16 +35,20 @@ public class ExpansionQuestDialog : QuestDialog
 		FillDialogWithQuest ();
 	}
 
-	/// <summary>Redraws the quest and keeps the header a subclass has set. Not while the dialog appears: rows placed
+	private string header = null;
+
+	/// <summary>Redraws the quest and keeps the header a subclass has set, as read on the first redraw (a refill, as
+	/// after a bought row, sets the quest header). Not while the dialog appears: rows placed
 	/// again then lose the appear animation's offset and are drawn off the screen, so ShowDone redraws.</summary>
 	protected override void Refresh ()
 	{
 		if (scene == null || !dialog_shown)
 			return;
 		GJGUIElement hdr = scene.IsElementPresent ("txt_header") ? scene.GetElementByName ("txt_header") : null;
-		string text = hdr != null && hdr.txt != null ? hdr.txt.text : null;
+		if (header == null)
+			header = hdr != null && hdr.txt != null ? hdr.txt.text : null;
 		FillDialogWithQuest ();
-		if (text != null)
-			hdr.SetText (text);
+		if (header != null)
+			hdr.SetText (header);
 	}
 }

@@ -157,6 +157,7 @@ public class ProgressTests
 		Quest q = DialogQuest();
 		for (int n = 0; n < q.description.objectives.Count; n++)
 			if (!q.IsObjectiveReady(n)) { int cri = Play.P.cri; Play.TapIn(QuestRow(n), "btn_donate"); Play.Until(() => Play.P.cri < cri, "objective " + n + " skipped"); }
+		Assert.Equal(GJL.L("UPGR_CASTLE_HDR"), Play.Scene("quest").GetElementByName("txt_header").txt.text); // kept after a bought row
 		Play.Tap("quest", "btn_bottom");
 		Play.Wait(6); // the castle's change
 		Play.Tap("quest", "close");
