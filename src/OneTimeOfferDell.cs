@@ -73,6 +73,7 @@ public class OneTimeOfferDell
             {
                 OneTimeOfferDialog.me.UberClose();
             }
+            WindowStacker.OnClosed();
         }
     }
 

@@ -254,10 +254,8 @@ public class BonusTests
 			Srv.Presets.Add(new JsonObject { ["id"] = id, ["sinceStartedMillis"] = 0, ["durationMillis"] = 86400000, ["attributes"] = new JsonObject { [key] = value } });
 	}
 
-	// A server preset gives quest 8, a one-time offer for 2 crystals: closing asks first ("no" brings the offer back);
-	// buying completes the quest and gives its reward.
-	[Fact] public void OneTimeOffer_PresetQuest_CloseAsksThenBuyCompletes() => Run(OneTimeOfferBody);
-	static void OneTimeOfferBody()
+	// A server preset gives quest 8, a one-time offer for 2 crystals; the player closes it, which asks first.
+	static void CloseOneTimeOffer()
 	{
 		AddPreset(1, "modifier", "give_quest:8");
 		Play.Boot();
@@ -265,6 +263,13 @@ public class BonusTests
 		Play.Until(() => OneTimeOfferDialog.me != null && Play.Shown("special_offer_item"), "the one-time offer", 6000);
 		Assert.True(Play.P.quests.IsQuestActive(8));
 		Play.Tap("special_offer_item", "close");
+	}
+
+	// "No" brings the offer back; buying completes the quest and gives its reward.
+	[Fact] public void OneTimeOffer_PresetQuest_CloseAsksThenBuyCompletes() => Run(OneTimeOfferBody);
+	static void OneTimeOfferBody()
+	{
+		CloseOneTimeOffer();
 		Play.Tap("delete_co_dlg", "button_no");
 		Play.Until(() => OneTimeOfferDialog.me != null && Play.Shown("special_offer_item"), "the offer again");
 		int cri = Play.P.cri, coins = Play.P.coins;
@@ -272,6 +277,17 @@ public class BonusTests
 		Assert.Equal(cri - 2, Play.P.cri);
 		Assert.True(Play.P.quests.IsQuestComplete(8));
 		Play.Until(() => OneTimeOfferDialog.me == null && Play.P.coins == coins + 150, "the reward");
+	}
+
+	// "Yes" ends the offer, and the windows queued after it open: the social window, from its HUD button.
+	[Fact] public void OneTimeOffer_CloseYes_NextWindowOpens() => Run(OneTimeOfferYesBody);
+	static void OneTimeOfferYesBody()
+	{
+		CloseOneTimeOffer();
+		Play.Tap("delete_co_dlg", "button");
+		Play.Until(() => OneTimeOfferDialog.me == null && !Play.P.quests.IsQuestActive(8) && GameGUI.hud_really_visible, "the offer gone");
+		Play.Tap("game_scene", "main_2");
+		Play.Until(() => Play.Shown("social_dialog"), "the social window");
 	}
 
 	// The bank's free-crystals button (preset videoOfferBank): no ad to show says so; with a video available, watching it
