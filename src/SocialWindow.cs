@@ -615,8 +615,22 @@ public class SocialWindow : BigDialog
         WindowStacker.OpenWindow(GiftItemsDialog.ShowGiftItemsDialog);
     }
     
+    // The tab buttons: friends and code; the current tab's button is shown pressed, as the leaderboard's tabs.
     void SetSwitchButton()
     {
+        string up_btn_img = "hint_button";
+        string down_btn_img = "hint_button_down";
+
+        if (GlobalPrefs.retina_phone)
+        {
+            up_btn_img = "i_button_yellow_s_02";
+            down_btn_img = "i_button_pink_s_02";
+        }
+
+        scene.GetElementByName("tab_friends").SetSprite(cur_window == FRIEND_WINDOW ? down_btn_img : up_btn_img);
+        scene.GetElementByName("tab_code").SetSprite(cur_window == MWORD_WINDOW ? down_btn_img : up_btn_img);
+        scene.AddListener("tab_friends", () => SwitchToWindow(FRIEND_WINDOW));
+        scene.AddListener("tab_code", () => SwitchToWindow(MWORD_WINDOW));
     }
     
     protected override void ShowDone()

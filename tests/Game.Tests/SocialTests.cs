@@ -194,12 +194,26 @@ public class SocialTests
 		Assert.False(GJSocial.fb_enabled);
 	}
 
-	// The friends tab opens where the tutorial points at the Facebook login (the window has no tab buttons).
+	// The friends tab opens where the tutorial points at the Facebook login.
 	static void OpenFriendsTab()
 	{
 		GameGUI.ShowTutorialArrowGUI("social_window_fb_login");
 		OpenSocial();
 		Play.Until(() => Play.Scene("social_dialog").GetElementByName("send_btn").visible, "friends tab with gifts");
+	}
+
+	// The tab buttons switch between the code tab and the friends tab; the current one is shown pressed.
+	[Fact] public void Social_TabButtons_SwitchTabs() => Play.Isolated(SocialTabs);
+	static void SocialTabs()
+	{
+		Play.Boot();
+		OpenSocial();
+		GJGUIElement El(string name) => Play.Scene("social_dialog").GetElementByName(name);
+		Play.Tap("social_dialog", "tab_friends");
+		Play.Until(() => El("fr_btn_fb").visible && !El("btn_ok").visible, "friends tab");
+		Assert.Equal("i_button_pink_s_02", El("tab_friends").spr.atlas.elements[El("tab_friends").spr.index].name);
+		Play.Tap("social_dialog", "tab_code");
+		Play.Until(() => El("btn_ok").visible && !El("fr_btn_fb").visible, "code tab");
 	}
 
 	[Fact] public void Gift_SendToPlayingFriend_BecomesTheirIncome() => WithFacebook(GiftSend);
