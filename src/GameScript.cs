@@ -25,6 +25,7 @@ public class GameScript
 	[NonSerialized] public int pos;
 	[NonSerialized] public int check_item_use_after_end = -1; // item whose use objective counts when the script ends
 	[NonSerialized] bool running;
+	[NonSerialized] bool resuming, ended; // ended while resuming: TerminateScript waits for the next Update
 	[NonSerialized] int wait_event = -1;
 	[NonSerialized] int wait_obj;
 	[NonSerialized] string wait_text;
@@ -60,14 +61,20 @@ public class GameScript
 	#region run
 	public void OnExecute()
 	{
-		OnExecute(0);
+		pos = 0;
+		running = true;
+		Run();
 	}
 
+	// Resumes from a saved step, inside the engine's loop over running (RunFirstQueuedScript): a script that ends at
+	// once (saved at its last step by end_tutorial) ends in its next Update, as ending it here would change that loop.
 	public void OnExecute(int from)
 	{
 		pos = from;
 		running = true;
+		resuming = true;
 		Run();
+		resuming = false;
 	}
 
 	public void OnTerminate()
@@ -115,7 +122,8 @@ public class GameScript
 			if (Exec(it)) return; // waits
 			pos++;
 		}
-		if (running) GameScriptEngine.TerminateScript(this);
+		if (running && resuming) ended = true;
+		else if (running) GameScriptEngine.TerminateScript(this);
 	}
 
 	void Next()
@@ -252,7 +260,8 @@ public class GameScript
 	public void Update()
 	{
 		if (!running) return;
-		if (wait_until >= 0f && Time.time >= wait_until) Next();
+		if (ended) GameScriptEngine.TerminateScript(this);
+		else if (wait_until >= 0f && Time.time >= wait_until) Next();
 		else if (wait_event == C.EVENT_NO_WINDOWS && !WindowStacker.opened) Next();
 	}
 	#endregion

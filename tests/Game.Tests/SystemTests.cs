@@ -92,9 +92,14 @@ public class SystemTests
 	{
 		Play.Boot();
 		Assert.False(Play.P.tutorial_active);
-		Assert.Empty(GameScriptEngine.running);
+		Play.Until(() => !Play.P.need_restore_gamescripts && GameScriptEngine.running.Count == 0, "saved scripts restored, none running");
 		Assert.Equal(2, Play.P.session_count);
 	}
+
+	// Killed right after the tutorial (no quit): its end was saved while script 1000 still ran, so the next start
+	// resumes it at its last step, and it ends without an error.
+	[Fact] public void Tutorial_KilledRightAfterItsEnd_NextStartEndsIt() => Play.Isolated(TutorialEndsKilled, TutorialStaysOff);
+	static void TutorialEndsKilled() => Play.Boot();
 
 	// J52: the server's versions file is read at start; a "newVersion" preset newer than the build opens the
 	// new-version window, whose button sends the player to the store; a forced one can't be closed. It is not
