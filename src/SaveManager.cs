@@ -8,7 +8,7 @@ using UnityEngine;
 /// <summary>
 /// Keeps the player's save in two files under the given folder, written in turn, so that a broken write
 /// leaves the previous save. A save is binary (Player.ToBinary, ".bin") or text (JSON or GJCode, ".txt").
-/// PlayerPrefs "lastSavePathes" holds the path of the latest save (paths joined by ":|:").
+/// PlayerPrefs "lastSavePathes" holds the path of every slot that holds the latest save (joined by ":|:").
 /// </summary>
 public class SaveManager
 {
@@ -19,6 +19,7 @@ public class SaveManager
 	private readonly string folder;
 	private readonly object fileLock = new object();
 	private int nextSlot;
+	private byte[] lastData;
 
 	public SaveManager(string folder)
 	{
@@ -68,7 +69,11 @@ public class SaveManager
 		nextSlot = (nextSlot + 1) % Slots.Length;
 		string path = SlotPath(slot, ext);
 		string other = SlotPath(slot, ext == ".bin" ? ".txt" : ".bin");
-		PlayerPrefs.SetString(LAST_SAVE_PATHES, path);
+		// The same save written into the other slot too (a save both local and for the server) adds its path.
+		string last = PlayerPrefs.GetString(LAST_SAVE_PATHES, string.Empty);
+		bool same = lastData != null && data.AsSpan().SequenceEqual(lastData);
+		PlayerPrefs.SetString(LAST_SAVE_PATHES, !same ? path : last.Contains(path) ? last : last + ":|:" + path);
+		lastData = data;
 		if (sync)
 			Write(path, other, data);
 		else

@@ -30,4 +30,23 @@ public class BootTest
 		Play.Boot();
 		Assert.Equal(AppContext.GetData("BootTest.saved"), Saved(Play.P));
 	}
+
+	// A quit saves the same data into both slots (one save made before it sets which slot comes first): the next start
+	// loads either and reports no save error at /log.
+	[Fact] public void BootTest_RestartAfterQuit_NoSaveErrorReported() => Play.Isolated(SavedAndQuit, NoSaveError);
+
+	static void SavedAndQuit()
+	{
+		Play.Boot();
+		Play.P.SerializeAndSave(SaveType.LOCAL);
+		Play.Quit();
+	}
+
+	static void NoSaveError()
+	{
+		Play.Boot();
+		Play.Wait(5);
+		lock (Server.ServerStandIn.State.Lock)
+			Assert.DoesNotContain(Server.ServerStandIn.State.Logs, l => ((string)l?["log"] ?? "").Contains("not last save pathes") && (string)l["userId"] == Play.P.unique_id);
+	}
 }
