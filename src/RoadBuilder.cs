@@ -40,7 +40,10 @@ public class RoadBuilder
 	{
 		cur_road = new List<Vector2>();
 		cur_placed = new List<CORoad>();
-		AddCell(x, y);
+		// A press the GUI takes (the road panel's buttons) lays no road.
+		Vector2 at = Camera.main.ScreenToViewportPoint(Input.mousePosition);
+		if (!GJGUIEngine.OnMouseDown(at.x, at.y))
+			AddCell(x, y);
 	}
 
 	// Re-lays the current drag from its start to (x, y): along x first, then y, up to the first

@@ -227,8 +227,10 @@ public class MapTests
 	static void Roads()
 	{
 		(PlayerMap map, int roads, int coins) = DragRoads();
+		int dragged = map.map_road.Count;
 		Play.Tap("move_menu", "move");
 		Play.Until(() => MainGame.IfGlobalStateIs(0), "road mode closed");
+		Assert.Equal(dragged, map.map_road.Count); // none laid under the accept button
 		int laid = map.map_road.Count - roads;
 		Assert.Equal(coins - laid, Play.P.coins); // 1 coin a cell
 	}
