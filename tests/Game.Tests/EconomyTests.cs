@@ -104,6 +104,14 @@ public class EconomyTests
 		Assert.Equal(coins + gain, Play.P.coins);
 		Assert.False(Play.P.IsEnoughRes(new GameRes(1001, 6 - order.count)));
 		Assert.NotEqual(-1, order.timer);
+		// The slot shows "New order soon": a tap on it takes the order no more, though the bread is there again.
+		Play.P.AddRes(new GameRes(1001, order.count));
+		coins = Play.P.coins;
+		GJGUIElement back = Rows(MarketDialog.me)[n].GetElementByName("back");
+		Vector3 at = HostScene.ScreenPos(back.go);
+		Play.Click(new Vector2(at.x + back.width / 2, at.y - back.height / 2));
+		Assert.Equal(coins, Play.P.coins);
+		Assert.True(Play.P.IsEnoughRes(new GameRes(1001, order.count)));
 	}
 
 	// With 90 of 100 wood in store, buys the 20-wood pack in the shop, which brings up the storage-full dialog.

@@ -8,7 +8,7 @@ using Xunit;
 public class MapTests
 {
 	// Drags the pointer from a to b over several frames (button down all the way).
-	static void Drag(Vector2 a, Vector2 b, int steps = 8)
+	internal static void Drag(Vector2 a, Vector2 b, int steps = 8)
 	{
 		PlayerLoopHost.SetMouse(a.x, a.y, true);
 		Play.Frames(1);

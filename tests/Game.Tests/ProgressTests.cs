@@ -87,7 +87,7 @@ public class ProgressTests
 		Assert.Equal(0, Play.P.resources.GetItemsCount(10100));
 	}
 
-	static GJGUIScene QuestRow(int n) => ((List<GJGUIScene>)typeof(QuestDialog).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QuestDialog.me))[n];
+	internal static GJGUIScene QuestRow(int n) => ((List<GJGUIScene>)typeof(QuestDialog).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QuestDialog.me))[n];
 
 	static int Blocks(int exp) => Play.P.GetCurrentMap().map_block.Count(o => o is COExpansion e && e.expansion_id == exp);
 

@@ -180,6 +180,25 @@ public class SocialTests
 		Assert.True(Play.P.fb_friends_playing.Contains("101"));
 	}
 
+	// J40: quest 10's "Post on Facebook" row has its button, and the post it makes counts the objective.
+	[Fact] public void Quest10_PostOnFacebook_CountsObjective() => WithFacebook(PostQuest);
+	static void PostQuest()
+	{
+		ForgetAnn();
+		Play.Boot();
+		ConnectFacebook();
+		CloseAll("social_dialog");
+		Play.P.quests.AddQuestByID(10); // given once the connect quest 9 is done
+		QuestBar.Redraw();
+		MapTests.Drag(new UnityEngine.Vector2(40, 360), new UnityEngine.Vector2(40, 460)); // the quest bar scrolled to its fourth row
+		Play.Frames(30);
+		UnityEngine.Vector3 icon = HostScene.ScreenPos(QuestBar.icons.First(i => i.quest.id == 10).spr.gameObject);
+		Play.Click(new UnityEngine.Vector2(icon.x + 30, icon.y - 30));
+		Play.Until(() => QuestDialog.me != null && Play.Shown("quest"), "quest dialog");
+		Play.TapIn(ProgressTests.QuestRow(1), "btn_donate");
+		Play.Until(() => Play.P.quests.IsQuestObjectiveComplete(10, 1), "the post counted", 300);
+	}
+
 	[Fact] public void Facebook_ConnectWithoutLocalUser_IsCancelled() => Play.Isolated(FbCancel);
 	static void FbCancel()
 	{
