@@ -87,6 +87,14 @@ public class ProgressTests
 		Assert.Equal(0, Play.P.resources.GetItemsCount(10100));
 	}
 
+	// Taps the quest's icon on the quest bar, which opens its dialog.
+	internal static void OpenQuestFromBar(int id)
+	{
+		Vector3 icon = HostScene.ScreenPos(QuestBar.icons.First(i => i.quest.id == id).spr.gameObject);
+		Play.Click(new Vector2(icon.x + 30, icon.y - 30));
+		Play.Until(() => QuestDialog.me != null && Play.Shown("quest"), "quest dialog");
+	}
+
 	internal static GJGUIScene QuestRow(int n) => ((List<GJGUIScene>)typeof(QuestDialog).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(QuestDialog.me))[n];
 
 	static int Blocks(int exp) => Play.P.GetCurrentMap().map_block.Count(o => o is COExpansion e && e.expansion_id == exp);
@@ -133,9 +141,7 @@ public class ProgressTests
 	static void QuestHelp()
 	{
 		Play.Boot();
-		Vector3 icon = HostScene.ScreenPos(QuestBar.icons.First(i => i.quest.id == 1).spr.gameObject);
-		Play.Click(new Vector2(icon.x + 30, icon.y - 30)); // quest 1's row on the quest bar
-		Play.Until(() => QuestDialog.me != null && Play.Shown("quest"), "quest dialog");
+		OpenQuestFromBar(1);
 		Assert.Equal(QuestObjective.ACT_PLACE_BUILDING, DialogQuest().description.objectives[0].type);
 		Play.TapIn(QuestRow(0), "info");
 		Play.Until(() => GameShop.shop_visible && Play.Shown("scene_shop"), "the shop");

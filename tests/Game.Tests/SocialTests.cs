@@ -192,9 +192,7 @@ public class SocialTests
 		QuestBar.Redraw();
 		MapTests.Drag(new UnityEngine.Vector2(40, 360), new UnityEngine.Vector2(40, 460)); // the quest bar scrolled to its fourth row
 		Play.Frames(30);
-		UnityEngine.Vector3 icon = HostScene.ScreenPos(QuestBar.icons.First(i => i.quest.id == 10).spr.gameObject);
-		Play.Click(new UnityEngine.Vector2(icon.x + 30, icon.y - 30));
-		Play.Until(() => QuestDialog.me != null && Play.Shown("quest"), "quest dialog");
+		ProgressTests.OpenQuestFromBar(10);
 		Play.TapIn(ProgressTests.QuestRow(1), "btn_donate");
 		Play.Until(() => Play.P.quests.IsQuestObjectiveComplete(10, 1), "the post counted", 300);
 	}
