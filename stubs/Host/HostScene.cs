@@ -112,6 +112,22 @@ public static class HostScene
 		}
 	}
 
+	// Two fingers 200 px apart around (x, y) move to 200 x factor px apart over ten frames, then lift (the host's pinch).
+	public static void Pinch(float x, float y, float factor)
+	{
+		for (int s = 0; s <= 11; s++)
+		{
+			float d = 100f + 100f * (factor - 1f) * Math.Min(s, 10) / 10f, prev = 100f + 100f * (factor - 1f) * Math.Max(s - 1, 0) / 10f;
+			TouchPhase phase = s == 0 ? TouchPhase.Began : s == 11 ? TouchPhase.Ended : TouchPhase.Moved;
+			PlayerLoopHost.SetTouches(
+				new Touch { fingerId = 0, phase = phase, position = new Vector2(x - d, y), deltaPosition = new Vector2(prev - d, 0f) },
+				new Touch { fingerId = 1, phase = phase, position = new Vector2(x + d, y), deltaPosition = new Vector2(d - prev, 0f) });
+			Frames(1);
+		}
+		PlayerLoopHost.SetTouches();
+		Frames(1);
+	}
+
 	// Where an object is on the screen: GUI objects through the GUI camera, the rest through the map camera.
 	public static Vector3 ScreenPos(GameObject go)
 	{

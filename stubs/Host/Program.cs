@@ -40,19 +40,7 @@ static class Program
 					for (int s = 1; s <= 10; s++) Mouse(F(1) + (F(3) - F(1)) * s / 10f, F(2) + (F(4) - F(2)) * s / 10f, true, 1);
 					Mouse(F(3), F(4), false, 1);
 					break;
-				case "pinch":  // two fingers 200 px apart around (X, Y), moving to 200 x FACTOR px apart over ten frames, then lifted
-					for (int s = 0; s <= 11; s++)
-					{
-						float d = 100f + 100f * (F(3) - 1f) * Math.Min(s, 10) / 10f, prev = 100f + 100f * (F(3) - 1f) * Math.Max(s - 1, 0) / 10f;
-						TouchPhase phase = s == 0 ? TouchPhase.Began : s == 11 ? TouchPhase.Ended : TouchPhase.Moved;
-						PlayerLoopHost.SetTouches(
-							new Touch { fingerId = 0, phase = phase, position = new Vector2(F(1) - d, F(2)), deltaPosition = new Vector2(prev - d, 0f) },
-							new Touch { fingerId = 1, phase = phase, position = new Vector2(F(1) + d, F(2)), deltaPosition = new Vector2(d - prev, 0f) });
-						Frames(1);
-					}
-					PlayerLoopHost.SetTouches();
-					Frames(1);
-					break;
+				case "pinch": HostScene.Pinch(F(1), F(2), F(3)); break;
 				case "type": PlayerLoopHost.TypeText(line.Trim().Substring(4).Trim()); Frames(1); break;
 				case "key": PlayerLoopHost.PressKey(Enum.Parse<KeyCode>(a[1])); Frames(1); break;
 				case "pause": PlayerLoopHost.SendPause(true); break;

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.Input): the mouse and keys the host feeds through PlayerLoopHost;
-// "Fire1" is the left button; touches (a pinch) as the host sets them for each frame.
+// "Fire1" is the left button; touches (a pinch) as the host sets them for each frame. While touches are down the first
+// one is the mouse, as Unity makes it on a phone: the pointer at it, the left button held until the last one lifts.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,9 +14,10 @@ namespace UnityEngine
 
 		internal static void BeginFrame()
 		{
-			left_prev = left; left = left_next;
 			keys.Clear(); keys.UnionWith(keys_next); keys_next.Clear();
 			touches = touches_next;
+			if (touches.Length > 0) mouse = touches[0].position;
+			left_prev = left; left = touches.Length > 0 ? System.Array.Exists(touches, t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled) : left_next;
 		}
 		internal static void Reset() { mouse = Vector3.zero; left_next = left = left_prev = false; keys.Clear(); keys_next.Clear(); touches_next = touches = new Touch[0]; }
 

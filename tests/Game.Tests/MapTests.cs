@@ -36,6 +36,10 @@ public class MapTests
 		Assert.Equal(GlobalPrefs.screen_height / 2 * GJIsoEngine.MAX_ZOOM, Camera.main.orthographicSize, 2);
 		GJIsoMouseInput.me.ZoomOut(); // 1.3 * 0.8 = 1.04 snaps to 1
 		Assert.Equal(1f, GJIsoEngine.GetZoomFactor());
+		HostScene.Pinch(640, 360, 1.5f); // then a tap on the HUD still goes through
+		Assert.True(GJIsoEngine.GetZoomFactor() < 1f, "pinch zoom " + GJIsoEngine.GetZoomFactor());
+		Play.Tap("game_scene", "shop");
+		Play.Until(() => Play.Shown("scene_shop"), "shop after a pinch");
 	}
 
 	// Buys an object of the shop's first tab and waits for its placement panel.
