@@ -194,11 +194,11 @@ namespace Server
 			authed["/settings/get"] = (u, p, b) =>
 			{
 				var r = Profile(u);
-				r["exclusives"] = Arr(State.Exclusives); r["reftypes"] = Arr(State.Reftypes); r["presets"] = Arr(State.Presets); r["incomes"] = Arr(u.Incomes);
+				r["exclusives"] = Exclusives(u); r["reftypes"] = Arr(State.Reftypes); r["presets"] = Arr(State.Presets); r["incomes"] = Arr(u.Incomes);
 				return Ok(r);
 			};
 			authed["/profile/get"] = (u, p, b) => Ok(Profile(u));
-			authed["/exclusive/list"] = (u, p, b) => Ok(new JsonObject { ["exclusives"] = Arr(State.Exclusives) });
+			authed["/exclusive/list"] = (u, p, b) => Ok(new JsonObject { ["exclusives"] = Exclusives(u) });
 			authed["/preset/list"] = (u, p, b) => Ok(new JsonObject { ["presets"] = Arr(State.Presets) });
 			authed["/reftype/list"] = (u, p, b) => Ok(new JsonObject { ["reftypes"] = Arr(State.Reftypes) });
 			authed["/leaderboard/list"] = (u, p, b) => Ok(new JsonObject { ["leaderboards"] = Arr(State.Leaderboards) });
@@ -401,6 +401,20 @@ namespace Server
 				.Select(kv => (JsonNode)new JsonObject { ["id"] = kv.Key, ["data"] = kv.Value }).ToArray()) };
 			if (withTime) r["updated"] = s.Updated;
 			return r;
+		}
+
+		// The exclusives as configured, each product with the caller's useCount: its buys, and one more if used today.
+		static JsonArray Exclusives(User u)
+		{
+			var list = Arr(State.Exclusives);
+			foreach (var o in list)
+				if (o?["products"] is JsonArray a)
+					foreach (var x in a.OfType<JsonObject>())
+					{
+						string id = S(x["id"]) ?? "";
+						x["useCount"] = u.OffersBought.GetValueOrDefault(id) + (u.OffersUsed.GetValueOrDefault(id) == ServerState.Today ? 1 : 0);
+					}
+			return list;
 		}
 
 		static JsonObject Profile(User u)

@@ -57,7 +57,8 @@ namespace Server
 		public readonly List<JsonNode> Stats = new List<JsonNode>();                      // stat messages received by /batch
 		public readonly List<JsonNode> Logs = new List<JsonNode>();                       // bodies received by /log
 		public readonly List<string> Calls = new List<string>();                          // paths called, in order
-		// Lists served as they are (SpecialOffer, GamePreset, RefData, LeaderBoardInfo entries); empty unless a test adds some.
+		// Lists served as they are (SpecialOffer, GamePreset, RefData, LeaderBoardInfo entries), but for each exclusive
+		// product's useCount, the caller's own (User.OffersBought, OffersUsed); empty unless a test adds some.
 		public readonly List<JsonObject> Exclusives = new List<JsonObject>(), Presets = new List<JsonObject>(),
 			Reftypes = new List<JsonObject>(), Leaderboards = new List<JsonObject>();
 		public readonly Dictionary<string, int> Prices = new Dictionary<string, int>();    // productId -> price in cents

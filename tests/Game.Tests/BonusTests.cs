@@ -194,8 +194,8 @@ public class BonusTests
 	}
 
 	// An exclusive offer on the server shows on the HUD; its item, bought for crystals, gives the reward and is
-	// reported to the server.
-	[Fact] public void SpecialOffer_FromServer_BuyForCrystals() => Run(SpecialOfferBody);
+	// reported to the server, and stays used up at the next start.
+	[Fact] public void SpecialOffer_FromServer_BuyForCrystals() => Run(SpecialOfferBody, SpecialOfferUsedUp);
 	static void SpecialOfferBody()
 	{
 		AddOffer("{\"id\":\"51\",\"name\":\"SO_1\",\"icon\":\"res_cri\",\"iconInAtlas\":true,\"customType\":2,\"price\":3,\"reward\":{\"c\":100}}");
@@ -209,6 +209,15 @@ public class BonusTests
 		Assert.Equal(coins + 100, Play.P.coins);
 		Play.Until(() => { lock (Srv.Lock) return Play.ServerUser().OffersBought.TryGetValue("51", out int n) && n == 1; }, "the server told");
 		Play.Until(() => !SpecialOfferDialog.visible && MainGame.game_data.GetCurrentSpecialOffer() == null, "the offer used up");
+		Play.Quit();
+	}
+	static void SpecialOfferUsedUp()
+	{
+		Play.Boot();
+		Play.Until(() => RefFactory.exclusives_loaded, "the offers read at login");
+		Play.Frames(30);
+		Assert.Null(MainGame.game_data.GetCurrentSpecialOffer());
+		Assert.False(Play.Scene("game_scene").GetElementByName("so_back_1").visible);
 	}
 
 	// An offer item sold for real money: paid in the store and on the server, the success window gives the reward on
