@@ -41,7 +41,7 @@ public class CastleBook : BigDialog
 		scene.GetElementByName ("txt_chest_lvl").SetText (GJL.L ("CBOOK_CHEST_LVL", p.cur_chest_lvl + 1));
 		GameRes cap = p.GetCurStorageCapacity ();
 		scene.GetElementByName ("txt_storage").SetText (GJL.L ("CBOOK_STORAGE", cap.wood, cap.food, cap.ore, cap.amber));
-		scene.GetElementByName ("expansion").visible = p.GentNextStorageLvl () != null;
+		scene.SetItemsVisible (new[] { "expansion", "txt_expansion" }, p.GentNextStorageLvl () != null);
 		// The improve button blinks once the castle upgrade quest can be completed.
 		scene.GetElementByName ("improve").blinking = castle_upgrade_quest_done;
 		RedrawTax ();
@@ -53,7 +53,7 @@ public class CastleBook : BigDialog
 		int tax = p.tax_value;
 		scene.GetElementByName ("txt_tax").SetText (tax + " / " + p.castle_chest.income.coins);
 		scene.GetElementByName ("txt_tax_time").SetText (p.AutoUpdateTaxCollectTime ());
-		scene.GetElementByName ("take_away").visible = tax > 0;
+		scene.SetItemsVisible (new[] { "take_away", "txt_take_away" }, tax > 0);
 	}
 
 	private void OnTakeAway ()
