@@ -37,11 +37,16 @@ public class GJReusableGameObjects
 				old.transform.rotation = Quaternion.Euler(rotation);
 				old.SetActive(true);
 				// Back as a new one would be: on the prefab's layer (a progress bar moves its items to another), its
-				// children active as in the prefab (a dialog may have hidden one), a label with the prefab's text (not
-				// the words of the window it was last in).
+				// children active as in the prefab (a dialog may have hidden one) and with their pictures (a shop icon
+				// drew a building with the inner tk2d sprite), a label with the prefab's text (not the words of the
+				// window it was last in).
 				old.layer = prefab.layer;
 				for (int i = 0; i < old.transform.childCount && i < prefab.transform.childCount; i++)
-					old.transform.GetChild(i).gameObject.SetActive(prefab.transform.GetChild(i).gameObject.activeSelf);
+				{
+					Transform c = old.transform.GetChild(i), p = prefab.transform.GetChild(i);
+					c.gameObject.SetActive(p.gameObject.activeSelf);
+					if (c.GetComponent<tk2dBaseSprite>() != null) c.GetComponent<tk2dBaseSprite>().SetSprite(p.GetComponent<tk2dBaseSprite>().Collection, p.GetComponent<tk2dBaseSprite>().spriteId);
+				}
 				if (old.GetComponent<exSpriteFont>() != null) old.GetComponent<exSpriteFont>().text = prefab.GetComponent<exSpriteFont>().text;
 				return old;
 			}

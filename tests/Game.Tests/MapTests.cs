@@ -99,6 +99,19 @@ public class MapTests
 		return Play.P.GetCurrentMap().map_house.First(o => o.id == 1 && o.x == h.x && o.y == h.y);
 	}
 
+	// A second cottage from the shop: the placement's buttons (pooled GUI objects, some of them the shop's icons
+	// before) show no building picture, as new ones from their prefab would not.
+	[Fact] public void Build_SecondHouse_PlacementButtonsShowNoBuilding() => Play.Isolated(SecondHouse);
+	static void SecondHouse()
+	{
+		Play.Boot();
+		PlaceHouse();
+		CloseWindows();
+		BuyAndHold(1);
+		foreach (GJGUIElement e in Play.Scene("move_co").elements.Where(e => e.go != null))
+			Assert.DoesNotContain(e.go.GetComponentsInChildren<tk2dBaseSprite>(), s => s.Collection != null && s.GetComponent<Renderer>().enabled);
+	}
+
 	// Taps the house under construction and starts its next phase in the build window.
 	static void StartPhase(CityObject h)
 	{
