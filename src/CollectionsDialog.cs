@@ -155,6 +155,8 @@ public static int ITEMS_Y = 5;
 
         var prize_item = p.ToGameRes();
         
+        // A drawn scene shows every element; the info icons stay only where DrawOnItemInfo shows them (items).
+        g.GetElementByName("info_1").visible = g.GetElementByName("info_2").visible = false;
         prize_item.DrawOnItemInfo(g, CloseKeepArrow);
 
         g.GetElementByName("txt_icon_5").SetText(GJL.L(p.rew_name));
