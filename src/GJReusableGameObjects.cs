@@ -45,7 +45,8 @@ public class GJReusableGameObjects
 				{
 					Transform c = old.transform.GetChild(i), p = prefab.transform.GetChild(i);
 					c.gameObject.SetActive(p.gameObject.activeSelf);
-					if (c.GetComponent<tk2dBaseSprite>() != null) c.GetComponent<tk2dBaseSprite>().SetSprite(p.GetComponent<tk2dBaseSprite>().Collection, p.GetComponent<tk2dBaseSprite>().spriteId);
+					tk2dBaseSprite sprite = c.GetComponent<tk2dBaseSprite>(), its = p.GetComponent<tk2dBaseSprite>();
+					if (sprite != null) sprite.SetSprite(its.Collection, its.spriteId);
 				}
 				if (old.GetComponent<exSpriteFont>() != null) old.GetComponent<exSpriteFont>().text = prefab.GetComponent<exSpriteFont>().text;
 				return old;
