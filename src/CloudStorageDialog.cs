@@ -36,7 +36,7 @@ public class CloudStorageDialog : BigDialog
 	protected override void CloseDone()
 	{
 		CloudStorageDialog.visible = false;
-		base.Close();
+		base.CloseDone();
 	}
 
 	private void OnLocalPressed()

@@ -424,7 +424,10 @@ namespace Server
 			var refs = new JsonObject();
 			foreach (var kv in u.ReferralIncomes) refs[kv.Key] = new JsonArray(kv.Value.Select(x => (JsonNode)x).ToArray());
 			var daily = new JsonObject();
-			foreach (var kv in u.DailyExclusives) daily[kv.Key] = u.OffersUsed.GetValueOrDefault(kv.Key) == ServerState.Today ? -1 : kv.Value;
+			// Keyed by offer id; /offer/use records its item's id, so an offer is used today when one of its items is.
+			foreach (var kv in u.DailyExclusives)
+				daily[kv.Key] = State.Exclusives.Where(o => S(o["id"]) == kv.Key).SelectMany(o => o["products"] as JsonArray ?? new JsonArray())
+					.Any(x => u.OffersUsed.GetValueOrDefault(S(x?["id"]) ?? "") == ServerState.Today) ? -1 : kv.Value;
 			return new JsonObject
 			{
 				["inviteRefcode"] = u.InviteRefcode, ["forceLoadStorageId"] = u.ForceLoadStorageId, ["referralIncomes"] = refs,

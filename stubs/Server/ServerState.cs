@@ -21,7 +21,7 @@ namespace Server
 		public List<JsonObject> Incomes = new List<JsonObject>();                  // {id, type, msg, attributes{}, items{}}
 		public Dictionary<string, List<string>> ReferralIncomes = new Dictionary<string, List<string>>(); // reftype -> users who used my codes
 		public Dictionary<string, int> OffersBought = new Dictionary<string, int>(); // offerId -> use count
-		public Dictionary<string, string> OffersUsed = new Dictionary<string, string>(); // offerId -> day (yyyy-MM-dd) last used
+		public Dictionary<string, string> OffersUsed = new Dictionary<string, string>(); // offerId of /offer/use (an offer item's id) -> day (yyyy-MM-dd) last used
 		public Dictionary<string, int> DailyExclusives = new Dictionary<string, int>();
 	}
 

@@ -220,6 +220,30 @@ public class BonusTests
 		Assert.False(Play.Scene("game_scene").GetElementByName("so_back_1").visible);
 	}
 
+	// A daily exclusive that the server names at login gives its gift at the first start of the day only.
+	[Fact] public void DailyOffer_TwoStartsOneDay_GiftOnce() => Run(DailyOfferGranted, DailyOfferGift, DailyOfferUsedToday);
+	static void DailyOfferGranted()
+	{
+		AddOffer("{\"id\":\"61\",\"name\":\"SO_1\",\"icon\":\"res_cri\",\"iconInAtlas\":true,\"customType\":2,\"daily\":true,\"reward\":{\"c\":50}}");
+		Play.Boot();
+		lock (Srv.Lock) Play.ServerUser().DailyExclusives["5"] = 1;
+		Play.Quit();
+	}
+	static void DailyOfferGift()
+	{
+		Play.Boot();
+		Play.Until(() => Play.Shown("daily_offer"), "the daily gift");
+		Play.Quit();
+	}
+	static void DailyOfferUsedToday()
+	{
+		Play.Boot();
+		Play.Until(() => RefFactory.exclusives_loaded && Play.P.dailyExclusives != null, "the offers read at login");
+		Play.Frames(60);
+		Assert.Equal(-1, Play.P.dailyExclusives["5"]);
+		Assert.False(Play.Shown("daily_offer"));
+	}
+
 	// An offer item sold for real money: paid in the store and on the server, the success window gives the reward on
 	// closing and the payment is confirmed.
 	[Fact] public void SpecialOffer_BuyForMoney_GivesRewardAndConfirms() => Run(SpecialOfferMoneyBody);

@@ -383,6 +383,7 @@ public class SocialTests
 		Play.Wait(2);
 		Assert.False(Player.player_save_disabled);
 		Assert.False(Play.Shown("simple_window"));
+		OpenSocial();
 	}
 
 	[Fact] public void CloudSave_TakeRemote_SavesItAndAsksRestart() => WithFacebook(CloudRemote);
