@@ -412,10 +412,13 @@ namespace Server
 					foreach (var x in a.OfType<JsonObject>())
 					{
 						string id = S(x["id"]) ?? "";
-						x["useCount"] = u.OffersBought.GetValueOrDefault(id) + (u.OffersUsed.GetValueOrDefault(id) == ServerState.Today ? 1 : 0);
+						x["useCount"] = u.OffersBought.GetValueOrDefault(id) + (UsedToday(u, id) ? 1 : 0);
 					}
 			return list;
 		}
+
+		// Whether /offer/use recorded this offer item today.
+		static bool UsedToday(User u, string item) { return u.OffersUsed.GetValueOrDefault(item ?? "") == ServerState.Today; }
 
 		static JsonObject Profile(User u)
 		{
@@ -427,7 +430,7 @@ namespace Server
 			// Keyed by offer id; /offer/use records its item's id, so an offer is used today when one of its items is.
 			foreach (var kv in u.DailyExclusives)
 				daily[kv.Key] = State.Exclusives.Where(o => S(o["id"]) == kv.Key).SelectMany(o => o["products"] as JsonArray ?? new JsonArray())
-					.Any(x => u.OffersUsed.GetValueOrDefault(S(x?["id"]) ?? "") == ServerState.Today) ? -1 : kv.Value;
+					.Any(x => UsedToday(u, S(x?["id"]))) ? -1 : kv.Value;
 			return new JsonObject
 			{
 				["inviteRefcode"] = u.InviteRefcode, ["forceLoadStorageId"] = u.ForceLoadStorageId, ["referralIncomes"] = refs,
