@@ -272,7 +272,7 @@ public class CloudStorage {
 		Player.player_save_disabled = true;
 		CloudStorage.SavePlayerData(data, true);
 		CloudStorage.SavePlayerData(data, false);
-		new SimpleWindow(GJL.L("HDR_NEED_RESTART"), GJL.L("TXT_NEED_RESTART"),GJL.L("BTN_NEED_RESTART"), RestartApp, false, false);
+		WindowStacker.OpenWindow(() => new SimpleWindow(GJL.L("HDR_NEED_RESTART"), GJL.L("TXT_NEED_RESTART"),GJL.L("BTN_NEED_RESTART"), RestartApp, false, false));
 	}
 
 	/// <summary>

@@ -392,8 +392,11 @@ public class SocialTests
 		ForgetAnn();
 		Play.Boot();
 		User x = LinkedElsewhere();
+		WindowStacker.OpenWindow(LevelUpDialog.OpenWindow); // queued behind the choice, as at a start
 		Play.Tap("storage_dialog", "button_remote");
 		Play.Until(() => Play.Shown("simple_window") && Player.player_save_disabled, "restart asked");
+		Play.Wait(2);
+		Assert.True(Play.Shown("simple_window") && !Play.Shown("level_up"), "the restart window stays on top");
 		lock (ServerStandIn.State.Lock) Assert.Equal(x.Id, ServerStandIn.State.Links["facebook:100"]);
 	}
 
