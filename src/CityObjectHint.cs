@@ -56,7 +56,6 @@ public class CityObjectHint
 				CityObjectHint.scene = GJGUIEngine.DrawScene("home_window", v2.x, v2.y, 1f);
 				CityObjectHint.using_minievent = true;
 				CityObjectHint.scene.GetElementByName("item_icon").visible = false;
-				this.HideUpgrade();
 			}
 		}
 		else
