@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
@@ -192,7 +193,7 @@ public class AchievementsProgressItem {
 	public string ToGJCode()
 	{
 		// Format is "id:state:percent:uploaded", e.g. "3:1:0.5:1".
-		return id + ":" + state + ":" + percent + ":" + (uploaded ? "1" : "0");
+		return id + ":" + state + ":" + percent.ToString(CultureInfo.InvariantCulture) + ":" + (uploaded ? "1" : "0");
 	}
 
 	public bool FromGJCode(string s)
@@ -206,7 +207,7 @@ public class AchievementsProgressItem {
 		// and counts as false when absent.
 		id = int.Parse(parts[0]);
 		state = int.Parse(parts[1]);
-		percent = float.Parse(parts[2]);
+		percent = float.Parse(parts[2], CultureInfo.InvariantCulture);
 		uploaded = parts.Length > 3 && parts[3] == "1";
 		return true;
 	}
