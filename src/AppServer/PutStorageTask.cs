@@ -17,8 +17,8 @@ public sealed class PutStorageTask : AbstractClientTask
 	public const string SDATA = "sdata";
 
 	/// <summary>
-	/// These bucket dictionaries are static and shared by every instance. doJob overwrites their
-	/// "data" before each send.
+	/// These bucket dictionaries are static and shared by every instance. doJob copies them and sets
+	/// "data" on each copy before each send.
 	/// </summary>
 	private static readonly Dictionary<string, object> xpBucket = new Dictionary<string, object>
 	{
@@ -74,12 +74,15 @@ public sealed class PutStorageTask : AbstractClientTask
 	{
 		var buckets = new ArrayList();
 		// xp and cri are sent as strings, not numbers.
-		xpBucket["data"] = xp.ToString();
-		buckets.Add(xpBucket);
-		criBucket["data"] = cri.ToString();
-		buckets.Add(criBucket);
-		sdataBucket["data"] = playerSave;
-		buckets.Add(sdataBucket);
+		var xpData = new Dictionary<string, object>(xpBucket);
+		xpData["data"] = xp.ToString();
+		buckets.Add(xpData);
+		var criData = new Dictionary<string, object>(criBucket);
+		criData["data"] = cri.ToString();
+		buckets.Add(criData);
+		var sdata = new Dictionary<string, object>(sdataBucket);
+		sdata["data"] = playerSave;
+		buckets.Add(sdata);
 
 		var enc = new Commons.StreamingJsonEncoder();
 		var data = new Dictionary<string, object>

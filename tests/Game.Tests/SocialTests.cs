@@ -372,6 +372,18 @@ public class SocialTests
 		return x;
 	}
 
+	// Two cloud saves put one after the other: each storage holds its own save and xp.
+	[Fact] public void CloudSave_TwoPutsAtOnce_EachKeepsItsOwnData() => Play.Isolated(CloudTwoPuts);
+	static void CloudTwoPuts()
+	{
+		Play.Boot();
+		MainGame.RefFactory.StoragePut(new CloudStorageData { data = "save-a", xp = 11 }, null);
+		MainGame.RefFactory.StoragePut(new CloudStorageData { data = "save-b", xp = 22 }, null);
+		List<Storage> Puts() { lock (ServerStandIn.State.Lock) return ServerStandIn.State.Storages.Where(s => s.Owner == Play.P.unique_id && s.Buckets.GetValueOrDefault("sdata", "").StartsWith("save-")).ToList(); }
+		Play.Until(() => Puts().Count == 2, "two cloud saves");
+		Assert.Equal(new[] { "save-a:11", "save-b:22" }, Puts().Select(s => s.Buckets["sdata"] + ":" + s.Buckets["xp"]).OrderBy(x => x));
+	}
+
 	[Fact] public void CloudSave_KeepLocal_LinksFacebookToThisPlayer() => WithFacebook(CloudLocal);
 	static void CloudLocal()
 	{
