@@ -108,7 +108,7 @@ public class AssetsVer  {
             {
                 Debug.Log("Assets: new");
 				new_assets = new AssetsVer();
-				new_assets.FromGJCode(www_new_ver.text);
+				new_assets.FromGJCode(www_new_ver.text ?? string.Empty);
 				loaded_versions_txt = true;
                 AssetsVer.LoadAllAssets(new_assets);
 				
@@ -474,7 +474,10 @@ public class AssetsVer  {
 					continue;
 				}
 				
-				float ver = (float)( float.Parse(value_data ) );
+				float ver;
+				if( !float.TryParse( value_data, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ver ) ) {
+					ver = (float)( float.Parse(value_data ) );
+				}
 				assets.Add( s2[0], ver );
                 
                 
