@@ -488,6 +488,8 @@ public class BankWindow : BigDialog
 	protected override void CloseDone()
 	{
 		base.CloseDone();
+		me = null;
+		visible = false;
 		GameGUI.HideTutorialArrowGUI("bank_special_offer");
 	}
 
