@@ -372,7 +372,7 @@ public class BankWindowNew : BigDialog
             }
         }
 
-        if (offer != null)
+        if (offer != null && item != null)
         {
             switch (item.type)
             {
