@@ -171,6 +171,10 @@ public class CityExpansionData
             for (int count = spawn_count; count > 0; )
             {
                 GJIsoObjectPlaced next = GenerateJunk();
+                if (next == null)
+                {
+                    return result;
+                }
                 GJIsoObject gjIsoObject = GJIsoEngineBase.GetGJIsoObject(next.obj_id);
                 int curSize = gjIsoObject.size_x * gjIsoObject.size_y;
                 if (size >= sizeCount + curSize)
