@@ -55,10 +55,10 @@ public class DailyBonusData
     public GameRes GetCurDayBonuses()
     {
         int temp_day = day_in_week;
-        if (temp_day >= daily_bonuses.Count)
+        if (temp_day > daily_bonuses.Count)
         {
             UnityEngine.Debug.Log("No prize for dat n = " + temp_day);
-            temp_day = daily_bonuses.Count-2;
+            temp_day = daily_bonuses.Count;
         }
         // daily_bonuses is indexed from day 1, so day 1 reads entry 0.
         return daily_bonuses[temp_day - 1].GetBonus();
