@@ -51,6 +51,11 @@ public class FKAssetBundles
 	{	
 		Debug.Log( "Result: " + www.error );
 		
+		if( !string.IsNullOrEmpty( www.error ) )
+		{
+			return;
+		}
+		
 		MainGame.game_data = GJCommons.LoadAssetOfType<GameData>( www.assetBundle, "GameBalanceData" );
 	}
 }
