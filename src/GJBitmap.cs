@@ -119,6 +119,8 @@ public class GJBitmap {
 			
 			for (int x2 = rect_x_min; x2 <= rect_x_max; x2++) {
 				i++;
+				if (x2 < 0 || y2 < 0 || x2 >= _w || y2 >= _h)
+					continue;
 				int x3 = x2 - x - w22;
 				
 				int ix3 = Mathf.RoundToInt(cos*x3-sin*y3) + w22;
@@ -175,7 +177,7 @@ public class GJBitmap {
 					int i = rx * tile_size + (ry * tile_size + y) * _w;
 					
 					for (int x = 0; x < tile_size; x++) {
-						pixels[ri++] = data[ i++ ];
+						pixels[ri++] = (rx * tile_size + x < _w && ry * tile_size + y < _h) ? data[ i++ ] : Color.clear;
 						if (!has_content && pixels[ri-1].a != 0)
 							has_content = true;
 					}
@@ -228,6 +230,8 @@ public class GJBitmap {
 	/// Change shows only after UpdateTiles.
 	/// </summary>
 	public void DrawPixel( int x, int y, Color c, byte mask_value) {
+		if (x < 0 || y < 0 || x >= _w || y >= _h)
+			return;
 		int rx = Mathf.FloorToInt(1f * x / tile_size);
 		int ry = Mathf.FloorToInt(1f * y / tile_size);
 
@@ -260,6 +264,11 @@ public class GJBitmap {
 		ry = Mathf.FloorToInt(1f * y / tile_size);
 		
 		while (ln > 0) {
+			if (x < 0 || y < 0 || x >= _w || y >= _h) {
+				x++;
+				ln--;
+				continue;
+			}
 			if (tx == null) {
 				rx = Mathf.FloorToInt(1f * x / tile_size);
 				if (tiles_tx[rx, ry] == null) {
