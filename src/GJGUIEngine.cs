@@ -87,7 +87,8 @@ public class GJGUIEngine {
 			elements_on_screen.Add(el);
 		}
 		
-		scenes_on_screen.Add(scene);
+		if (!scenes_on_screen.Contains(scene))
+			scenes_on_screen.Add(scene);
 		scenes_on_screen.Sort((GJGUIScene a, GJGUIScene b) => GJGUIScene.CompareScenes(a, b));
 		
 		return scene;
