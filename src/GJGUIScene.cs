@@ -203,6 +203,7 @@ public class GJGUIScene : ScriptableObject
 	public void ChangeTextureOfElement(string element_name, string texture_name) {
 		GJGUIElement el = GetElementByName(element_name);
 		el.overload_texture = texture_name;
+		el.atlas_idx = -1;
 		UpdateSpriteForElement(el);
 	}
 
@@ -214,7 +215,7 @@ public class GJGUIScene : ScriptableObject
 		GJGUIElement el = GetElementByName(element_name);
 		el.overload_texture = texture_name;
 		el.overload_atlas = atlas;
-		el.atlas_idx = atlas.GetIndexByName(element_name);
+		el.atlas_idx = atlas.GetIndexByName(texture_name);
 		UpdateSpriteForElement(el);
 	}
 
@@ -637,7 +638,7 @@ public class GJGUIScene : ScriptableObject
 
 		Rect scene_bounds = GetBounds();
 
-		camera = null;
+		KillCamera();
 		switch (fx_id) {
 			case FX_APPEAR_FROM_TOP:
 				// Starts one bounds-height above and eases to 0.
@@ -1257,13 +1258,13 @@ public class GJGUIScene : ScriptableObject
 	
 	public void LinkScene(GJGUIScene scene) {
 		if (!linked_scenes.Contains(scene)) linked_scenes.Add(scene);
-		// The given scene is both moved along with this one and the scene this one unlinks from in
+		// The given scene is moved along with this one and unlinks itself from this one in
 		// OnRemovedFromScreen.
-		linked_to_scene = scene;
+		scene.linked_to_scene = this;
 	}
 	
 	public void RemoveLinkedScenesFromScreen() {
-		foreach (var scene in linked_scenes) {
+		foreach (var scene in linked_scenes.ToArray()) {
 			GJGUIEngine.RemoveScene(scene);
 		}
 		UnlinkAllScenes();

@@ -52,6 +52,17 @@ public class MapTests
 		return MainGame.building_object;
 	}
 
+	// A card the player can't pay for shows the locked back (the drawn card kept its cached sprite).
+	[Fact] public void Shop_TooFewCoins_CardShowsLocked() => Play.Isolated(LockedCard);
+	static void LockedCard()
+	{
+		Play.Boot();
+		Play.P.coins = 0;
+		Play.Tap("game_scene", "shop");
+		exSprite back = Play.ShopCell(1).GetElementByName("back").spr;
+		Assert.Equal("shop_back03_locked", back.atlas.elements[back.index].name);
+	}
+
 	[Fact] public void Build_HouseFromShop_PaysAndPlacesIt() => Play.Isolated(BuildHouse);
 	static void BuildHouse()
 	{
