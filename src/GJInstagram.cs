@@ -177,6 +177,8 @@ public class GJInstagram : MonoBehaviour {
 			if (www.isDone) {
 				if (www.error != null) {
 					Debug.LogError("Instagram error: "+www.error);
+					if (wait == "my_follow")
+						GJTimer.AddTimer(CHECK_PERIOD, CleraWaitFolow);
 					www = null;
 					return;
 				} else {
