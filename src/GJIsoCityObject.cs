@@ -437,7 +437,7 @@ public class GJIsoCityObject : GJGameObject
 		int num = 0;
 		foreach (GJIsoObjectLayer gjisoObjectLayer in this.anim.anim_link.layers)
 		{
-			this.anim.layer_frame[num] = ((!gjisoObjectLayer.random_start) ? 0 : new System.Random().Next(this.anim.layer_frame.Count));
+			this.anim.layer_frame[num] = ((!gjisoObjectLayer.random_start) ? 0 : new System.Random().Next(gjisoObjectLayer.frames.Count));
 			num++;
 		}
 	}
@@ -480,7 +480,6 @@ public class GJIsoCityObject : GJGameObject
 			if (gjisoObjectFrame.texture_name == string.Empty)
 			{
 				gjsprite.SetVisible(false, false);
-				i++;
 			}
 			else
 			{
@@ -941,7 +940,7 @@ public class GJIsoCityObject : GJGameObject
 				{
 					if (flag2 == tend_phase)
 					{
-						if (flag2 || flag || co._particle_fx_enabled)
+						if (flag2 || flag || co == null || co._particle_fx_enabled)
 						{
 							GJParticleEffect gjparticleEffect = new GJParticleEffect(gjparticleEffectDescription, new Vector3(coords.x + (float)current_rt.offset_x, coords.y - (float)current_rt.offset_y, coords.z));
 							if (flip)
