@@ -26,8 +26,8 @@ public class GJIsoCityObjectList
             empty = true;
         if (!empty)
         {
-            obj.prev = objs[_count - 1];
-            objs[_count - 1].next = obj;
+            obj.prev = last;
+            last.next = obj;
         }
         else obj.prev = null;
         objs.Add(obj);
@@ -92,7 +92,8 @@ public class GJIsoCityObjectList
         objs.Remove(obj);
         _count--;
         empty = _count == 0;
-        RemoveTemporary(obj);
+        if (!obj.prev_is_null || !obj.next_is_null || first == obj)
+            RemoveTemporary(obj);
     }
 
     public void SortSimple()
