@@ -206,6 +206,8 @@ public class GJIsoEngine : ScriptableObject
                 
                 if (!current.IsClickablePoint((int)spr0_image_p.x, (int)spr0_image_p.y))
                 {
+                    if (current.GetBubbleBoundingRect().Contains(world_pos))
+                        objs.Add(current);
                     if (current.next_is_null)
                         return objs;
                     current = current._next;
