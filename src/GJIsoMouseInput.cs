@@ -59,7 +59,7 @@ public class GJIsoMouseInput : MonoBehaviour {
             }
         }
 
-        if (Input.touchCount == 0) {
+        if (Input.touchCount == 0 && !Input.GetButton("Fire2")) {
             last_touch_dist = pinch_start_dist = 0.0f;
             pinch_started = false;
             was_multitouch = false;
@@ -190,6 +190,7 @@ public class GJIsoMouseInput : MonoBehaviour {
         if (!mouse_moved && mouse_diff.magnitude <= MOVE_TRESHOLD) {
             // touch didnt move!
             OnMouseDidntMove();
+            if (!Input.GetButton("Fire1")) ignore_mouse_up = false; // special for multitouch fire1
             return;
         }
         //----------------------------------------------------------------------------
@@ -518,7 +519,7 @@ public class GJIsoMouseInput : MonoBehaviour {
         float dx = x - cur_pos.x;
         float dy = y - cur_pos.y;
         
-        DoDragMainScene(-dx, -dy, false);
+        DoDragMainScene(-dx / GJIsoEngine.GetZoomFactor(), -dy / GJIsoEngine.GetZoomFactor(), false);
         
         // The flag is cleared before the listener runs, so the listener may start another move.
         if (time_p >= 1) {

@@ -40,6 +40,11 @@ public class MapTests
 		Assert.True(GJIsoEngine.GetZoomFactor() < 1f, "pinch zoom " + GJIsoEngine.GetZoomFactor());
 		Play.Tap("game_scene", "shop");
 		Play.Until(() => Play.Shown("scene_shop"), "shop after a pinch");
+		Play.Tap("scene_shop", "close");
+		Play.Until(() => !Play.Shown("scene_shop"), "shop closed");
+		HostScene.Pinch(640, 360, 1.05f); // fingers that hardly move: the next tap goes through too
+		Play.Tap("game_scene", "shop");
+		Play.Until(() => Play.Shown("scene_shop"), "shop after a slight pinch");
 	}
 
 	// Buys an object of the shop's first tab and waits for its placement panel.
