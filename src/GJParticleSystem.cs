@@ -63,12 +63,12 @@ public class GJParticleSystem {
         particle_systems.Remove(this);
 
         foreach (GJParticle p in particles) {
-            GameObject.Destroy(p.spr);
+            GameObject.Destroy(p.go);
         }
     }
 
     public virtual void Update() {
-        if (!is_enabled) {
+        if (!is_enabled && fading_alpha == 0) {
             return;
         }
 
