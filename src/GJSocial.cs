@@ -593,8 +593,8 @@ public class GJSocial
 	}
 
 	/// <summary>
-	/// The success handler runs for every result, cancelled or not. A cancel also goes through
-	/// OnFBDialogClosed, which calls it again.
+	/// The success handler runs only for a share that was not cancelled. A cancel closes the
+	/// dialog state and moves the queue on without counting as a post.
 	/// </summary>
 	private static void OnFBStreamFeedShareCallBack (IShareResult result)
 	{
@@ -604,9 +604,13 @@ public class GJSocial
 			", last_dialog = ",
 			GJSocial.last_fb_dialog
 		}));
-		GJSocial.OnFBPostSuccessedNoParams ();
 		if (result.Cancelled) {
-			GJSocial.OnFBDialogClosed ();
+			SocialWindow.SocialActionDone ();
+			GJSocial.posting_quest_fb = -1;
+			GJSocial.last_fb_dialog = string.Empty;
+			GJSocial.ProcessFBQueue (FB.IsLoggedIn);
+		} else {
+			GJSocial.OnFBPostSuccessedNoParams ();
 		}
 	}
 
