@@ -42,7 +42,7 @@ public class GJTextFieldProperties : ScriptableObject {
 		color_bot = f.botColor;
 		
 		font_name = f.fontInfo.name;
-		line_spacing = f.lineSpacing;
+		line_spacing = f.lineSpacing / GlobalPrefs.retina_factor;
 	}
 	
 	public void SetToSpriteFont(exSpriteFont f)
@@ -62,8 +62,8 @@ public class GJTextFieldProperties : ScriptableObject {
 		f.topColor = color_top;
 		f.botColor = color_bot;
 
-		// Stored spacing is multiplied on apply, but FromSpriteFont reads back the multiplied
-		// value, e.g. 4 at factor 2 is saved again as 8.
+		// Stored spacing is multiplied on apply, and FromSpriteFont divides it back out,
+		// e.g. 4 at factor 2 is applied as 8 and saved again as 4.
 		f.lineSpacing = line_spacing * GlobalPrefs.retina_factor;
 
 		bool is_retina = GlobalPrefs.retina_factor > 1.0f;
