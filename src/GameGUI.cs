@@ -995,7 +995,7 @@ public class GameGUI
 
 		obj_move_s = GJGUIEngine.GetSceneByName("move_menu");
 		
-		scene_main.PlayAnimationByName("hide");
+		HideHUD();
 		obj_move_s.PlayAnimationByName("appear");
 
 		obj_move_s.GetElementByName("inv").visible = false;
