@@ -872,12 +872,12 @@ public partial class GameRes
 		
 		if (remove_item != null)
 		{
-			this.items.Remove(remove_item);
+			this._items.Remove(remove_item);
 		}
 		
 		if (!found && item.count > 0) 
 		{
-			this.items.Add(new ItemsCount(item.item.id, item.count));
+			this._items.Add(new ItemsCount(item.item.id, item.count));
 		}			
 	}
 	
@@ -967,10 +967,10 @@ public partial class GameRes
 		
 		bool modified = false;
 		
-		if (wood > 0) if (player.wood + wood > cap.wood) { wood = cap.wood - player.wood; modified = true; }
-		if (food > 0) if (player.food + food > cap.food) { food = cap.food - player.food; modified = true; }
-		if (ore > 0) if (player.ore + ore > cap.ore) { ore = cap.ore - player.ore; modified = true; }
-		if (amber > 0) if (player.amber + amber > cap.amber) { amber = cap.amber - player.amber; modified = true; }		
+		if (wood > 0) if (player.wood + wood > cap.wood) { wood = cap.wood - player.wood; _wood_bonus = new GameResBonus(); modified = true; }
+		if (food > 0) if (player.food + food > cap.food) { food = cap.food - player.food; _food_bonus = new GameResBonus(); modified = true; }
+		if (ore > 0) if (player.ore + ore > cap.ore) { ore = cap.ore - player.ore; _ore_bonus = new GameResBonus(); modified = true; }
+		if (amber > 0) if (player.amber + amber > cap.amber) { amber = cap.amber - player.amber; _amber_bonus = new GameResBonus(); modified = true; }		
 		
 		return modified;
 	}
