@@ -356,7 +356,8 @@ public class GameResDescription
 		GameRes gr = this.ToGameRes(need_more);
 		if (type == T_ITEM)
 		{
-			elem.SetSprite(MainGame.game_data.GetItem(item_id).icon);
+			var game_item = MainGame.game_data.GetItem(item_id);
+			if (game_item != null) elem.SetSprite(game_item.icon);
 			tx.SetTextEnoughColor(gr);
 			// Items are drawn scaled down with offsets that depend on HUD mode and screen.
 			// Resource icons reset the offsets to 0 and the scale to 1.
