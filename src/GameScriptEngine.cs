@@ -265,6 +265,7 @@ public class GameScriptEngine {
   public static void ToDecode(ArrayList list) {  
     foreach (Dictionary<string, object> item in list) {
       GameScript script = GetScriptByID(item.GetInt("id"));
+      if (script == null) continue;
       script.SetPosAfterLoad(item.GetInt("pos"));
       running.Add(script);
     }
@@ -329,6 +330,7 @@ public class GameScriptEngine {
       }
       int id = int.Parse(parts[0]);
       GameScript script = GetScriptByID(id);
+      if (script == null) continue;
       script.SetPosAfterLoad(int.Parse(parts[1]));
       running.Add(script);
     }
@@ -557,7 +559,7 @@ public class GameScriptEngine {
 
   /// <summary>
   /// A regular script added behind another one waits until TerminateScript promotes it. An instant
-  /// script, or the only script in the list, starts now.
+  /// script, or the only regular script in the list, starts now.
   /// </summary>
   public static void ExecuteScript(GameScript script) {
     Debug.Log("ExecuteScript " + script + ", queue = " + running.Count);
@@ -566,7 +568,7 @@ public class GameScriptEngine {
       return;
     }
     running.Add(script);
-    if (running.Count == 1 || (script.options & 1) != 0) {
+    if ((script.options & 1) != 0 || !running.Exists(s => s != script && (s.options & 1) == 0)) {
       Debug.Log("Executing right now");
       script.OnExecute();
     }

@@ -96,6 +96,16 @@ public class SystemTests
 		Assert.Equal(2, Play.P.session_count);
 	}
 
+	// A saved running script whose id the data no longer has (a script an update took out) is left out at the next
+	// start, which loads without an error.
+	[Fact] public void Script_SavedIdGoneFromData_NextStartLoadsWithoutIt() => Play.Isolated(UnknownScriptSaved, TutorialStaysOff);
+	static void UnknownScriptSaved()
+	{
+		Play.Boot();
+		GameScriptEngine.running.Add(new GameScript { id = 999, options = 1 });
+		Play.Quit();
+	}
+
 	// Killed right after the tutorial (no quit): its end was saved while script 1000 still ran, so the next start
 	// resumes it at its last step, and it ends without an error.
 	[Fact] public void Tutorial_KilledRightAfterItsEnd_NextStartEndsIt() => Play.Isolated(TutorialEndsKilled, TutorialStaysOff);
