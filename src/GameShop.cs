@@ -1026,14 +1026,14 @@ public class GameShop : BigDialog
 
 	public static int GetShopCategoryByCO(CityObjectData cod)
 	{
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i <= 8; i++)
 		{
 			if (IsCOInCategory(cod, i))
 			{
 				return i;
 			}
 		}
-		// Checks categories 0 to 7 and returns the first match, or 0 when none matches.
+		// Checks categories 0 to 8 and returns the first match, or 0 when none matches.
 		return 0;
 	}
 
