@@ -132,6 +132,10 @@ public class InventoryDialog : BigDialog
 		{
 			OnItemUse(x);
 		};
+		Func<int, Action> itemSellAction = (int x) => delegate
+		{
+			OnItemSell(x);
+		};
 		// Cards are added column by column, so items[col * 2 + row] is the card at that column and
 		// row. The listener index num2 - 1 matches it.
 		for (int i = 0; i < ITEM_COLS; i++)
@@ -147,7 +151,7 @@ public class InventoryDialog : BigDialog
 				gJGUIScene.CopyIndexCacheToPrefabScene(item_scene_prefab);
 				all_items.Add(gJGUIScene);
 				gJGUIScene.AddListener("button_use", itemUseAction(num2 - 1));
-				gJGUIScene.AddListener("button_sell", itemUseAction(num2 - 1));
+				gJGUIScene.AddListener("button_sell", itemSellAction(num2 - 1));
 			}
 		}
 		// Four buffer cards sit one column past each edge. Their order in ditems is right row 0,
