@@ -399,7 +399,7 @@ public class LeaderboardDialog : BigDialog
 			// check orders time
 			bool need_new_orders = false;
 			if (current_tab == TAB_ORDERS) {
-				for (int i = 0; i < 4; ++i) {
+				for (int i = 0; i < MainGame.player.leaderbords.cur_leaderbord.cur_order_time.Count; ++i) {
 					// check if empty
 					if (MainGame.player.leaderbords.cur_leaderbord.cur_order_time[i] == -1) continue;
 
@@ -670,10 +670,10 @@ public class LeaderboardDialog : BigDialog
 		
 		rewards_list.Clear();
 		foreach (LeadreBordRew r in lbi.rewards) {
-			// && binds tighter than ||, so list 0 takes entries with start_place -1 (score
-			// thresholds) and list 1 takes entries with a place.
-			if (current_rew_list == LIST_RANK_REW && r.start_place == -1 || 
-				current_rew_list == LIST_PROGR_REW && r.start_place != -1) {
+			// && binds tighter than ||, so list 0 takes entries with a place and list 1 takes
+			// entries with start_place -1 (score thresholds).
+			if (current_rew_list == LIST_RANK_REW && r.start_place != -1 || 
+				current_rew_list == LIST_PROGR_REW && r.start_place == -1) {
 				rewards_list.Add(r);
 			}
 		}

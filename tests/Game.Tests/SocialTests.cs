@@ -309,6 +309,35 @@ public class SocialTests
 		lock (ServerStandIn.State.Lock) Assert.Subset(ServerStandIn.State.Calls.ToHashSet(), new HashSet<string> { "/leaderboard/GLOBAL", "/leaderboard/FRIEND" }); // the top and near lists
 	}
 
+	// Two orders only, a place reward and a score reward: each reward button lists its own kind, and the orders tab's
+	// timer ticks over the two slots.
+	[Fact] public void Leaderboard_TwoOrders_RewardListsAndOrdersTimer() => Play.Isolated(LeaderboardTwoOrders);
+	static void LeaderboardTwoOrders()
+	{
+		var lb = new JsonObject { ["id"] = 8, ["sinceStartedMillis"] = 1000, ["durationMillis"] = 86400000, ["action"] = "orders", ["target"] = 0,
+			["localizedStrings"] = new JsonObject(), ["attributes"] = new JsonObject { ["orders_id"] = "1,2", ["rewards_id"] = "1:1,1;10,2" } };
+		lock (ServerStandIn.State.Lock) ServerStandIn.State.Leaderboards.Add(lb);
+		try
+		{
+			Play.Boot();
+			Play.Until(() => Play.P.leaderbords.GetLiveLeaderbord() != null, "leaderboard list");
+			GameGUI.ShowLeaderboard();
+			Play.Until(() => Play.Shown("leaderboard"), "leaderboard");
+			Play.Tap("leaderboard", "btn_take_part");
+			UnityEngine.PlayerLoopHost.TypeText("Anna");
+			Play.Until(() => Play.P.leaderbords.cur_leaderbord?.nick_name == "Anna", "taking part");
+			Play.Tap("leaderboard", "btn_1");
+			var rewards = (List<LeadreBordRew>)typeof(LeaderboardDialog).GetField("rewards_list", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LeaderboardDialog.me);
+			Play.Tap("leaderboard", "btn_rew_0"); // "Rank rewards"
+			Assert.Equal((1, -1), (rewards.Single().start_place, rewards.Single().score_count));
+			Play.Tap("leaderboard", "btn_rew_1"); // "My progress"
+			Assert.Equal((-1, 10), (rewards.Single().start_place, rewards.Single().score_count));
+			Play.Tap("leaderboard", "btn_3");
+			Play.Wait(3);
+		}
+		finally { lock (ServerStandIn.State.Lock) ServerStandIn.State.Leaderboards.Remove(lb); }
+	}
+
 	// Runs a server task to its end (the PVP league has no caller in src: its tasks are the job).
 	static T Run<T>(T task) where T : AppServer.AbstractClientTask
 	{
