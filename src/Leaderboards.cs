@@ -945,12 +945,15 @@ class Leaderboards {
 
     Debug.Log("Leaderbord OnOK");
     cur_state = ST_OK;
-    // Carries out a near-list request that RequestNearTop deferred while another request was in
-    // progress.
+    // Carries out a near-list or top-list request that RequestNearTop or RequestTop deferred while
+    // another request was in progress.
     if (requesting_near_top) {
       requesting_near_top = false;
       RequestNearTop();
       waiting_for_request_top = true;
+    } else if (requesting_top) {
+      requesting_top = false;
+      RequestTop();
     }
   }
 
