@@ -626,7 +626,7 @@ public class MainGame : GJGameEngine
 		QuestBar.back_atlas = GJGUIEngine.atlas_dict.GetAtlasForSprite("hud_icon_quest");
 		QuestBar.back_spr_n = QuestBar.back_atlas.GetIndexByName("hud_icon_quest");
 		QuestBar.back_atlas2 = GJGUIEngine.atlas_dict.GetAtlasForSprite("newhud_icon_quest");
-		QuestBar.back_spr_n2 = QuestBar.back_atlas.GetIndexByName("newhud_icon_quest");
+		QuestBar.back_spr_n2 = QuestBar.back_atlas2.GetIndexByName("newhud_icon_quest");
 		QuestBar.timer_atlas = GJGUIEngine.atlas_dict.GetAtlasForSprite("quect_shild");
 		QuestBar.timer_spr_n = QuestBar.timer_atlas.GetIndexByName("quect_shild");
 		Particles.LoadGameParticles();
