@@ -286,6 +286,10 @@ public class MarketDialog : BigDialog
         }
 		GJGUIElement button = obj as GJGUIElement;
 		MarketOrder order = co.orders_list[ n ];
+		if (order.timer != -1)
+		{
+			return;
+		}
 		
 		MainGame.player.TryStorage( order.GetRealPrice(), () => {
 			MainGame.player.SpendRes(new StatCriSpend("startmarketorder_" + order.order_id, 1), order.GetRealOrder(), () => {
