@@ -203,14 +203,14 @@ public class MarketOrder {
 			max += order.weight;
 		}
 		
-		// The +1 makes the total reachable. Weights 3 and 1: offset 0–3 picks the first id, 4 the
+		// The int Range excludes the total. Weights 3 and 1: offset 0–2 picks the first id, 3 the
 		// second.
-		int offset = UnityEngine.Random.Range(0,max+1);
+		int offset = UnityEngine.Random.Range(0,max);
 		
 		max = 0;
 		foreach(var order in order_prices) {
 			max += order.weight;
-			if(max >= offset)
+			if(offset < max)
 				return order.id;
 		}
 		

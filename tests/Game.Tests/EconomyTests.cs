@@ -95,6 +95,8 @@ public class EconomyTests
 		Play.Boot();
 		Play.P.AddRes(new GameRes(1001, 5)); // bread baked earlier
 		COMarket m = Play.P.GetCurrentMap().GetListOfAllObjects(false).objs.OfType<COMarket>().First();
+		UnityEngine.Random.InitState(1); // the same orders each run
+		m.RefreshOrders();
 		Play.TapObject(m);
 		Play.Until(() => MarketDialog.me != null && Play.Shown("marketplace_item"), "market");
 		int n = m.orders_list.FindIndex(o => o.GetRealOrder().items[0].item.id == 1001);
