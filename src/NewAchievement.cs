@@ -18,9 +18,17 @@ public class NewAchievement : BigDialog
 		// This runs before the single-instance check, so objective 72 is reported even when this
 		// dialog is dropped.
 		MainGame.player.quests.CheckQuestObjective( 72, ach.description.id );
-		// Only one achievement dialog exists at a time. A later one returns before drawing,
-		// granting a reward or updating progress.
-		if ( me != null ) return;
+		// Only one achievement dialog exists at a time. A later one grants its reward, stores
+		// progress and posts it, then returns without drawing.
+		if ( me != null )
+		{
+			QuestObjective queued_ao = ach.description.objectives[ state ];
+			MainGame.player.AddRes( queued_ao.obj_reward, false );
+			MainGame.player.achievment_progress.SetAchievementProgress( ach.id, state, 1.0f );
+			AppServer.StatisticsHelper.RegisterGameAttribute(MainGame.player.level, "achievement", ach.id + "", 1, null, 0);
+			GJSocial.SilentPostAchievementComplete(ach);
+			return;
+		}
 		ach_id = ach.id;
 		ac = ach;
 		
