@@ -901,7 +901,8 @@ public class OrdersWindow : BigDialog
 	void OnImproveClicked( int n,GJGUIElement button )
 	{
 		// n is 1-based, and the order is found by the card's temp_id.
-		CityObjectOrder o = co.data.GetProductOrderDataByID(items[n-1].temp_id);
+		GJGUIScene card = n-1<items.Count ? items[n-1] : ditems[n-1-items.Count];
+		CityObjectOrder o = co.data.GetProductOrderDataByID(card.temp_id);
 		CityObjectPhase upgr = co.GetUpgrade(o.upgrade);
 		MainGame.player.SpendRes(new StatCriSpend("upgradeco_"+co.data.all_id,1),upgr.price,OnImprove,co.GetPopTextCoords());
 	}
