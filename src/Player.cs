@@ -1519,10 +1519,11 @@ public class Player {
         foreach (var cur_check in MainGame.game_data.chest_levels) {
             if (cur_check.need_pop > cur_pop) {
                 cur_chest_lvl = cur_lvl - 1;
-                break;
+                return;
             }
             cur_lvl++;
         }
+        cur_chest_lvl = cur_lvl - 1;
     }
 
     private int GetChestLvlByPop(int pop) {
@@ -1843,6 +1844,10 @@ public class Player {
 
         PlayerPrefs.SetString("player_id", unique_id);
         PlayerPrefs.SetString("player_short_id", ConvertToShortID(unique_id));
+
+        if (callback != null) {
+            callback();
+        }
     }
 
     public void SerializeAndSave(SaveType saveType = SaveType.LOCAL) {
