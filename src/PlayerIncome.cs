@@ -104,8 +104,8 @@ public class PlayerIncome
         if (header == string.Empty)
             header = GJL.L("SERVER_INCOME_HDR");
 
-        // Unlisted types, and a token entry without accessToken, send no IcomeAccept. Nothing here
-        // then advances the queue from that entry.
+        // Unlisted types are dropped from the queue unsent. A token entry without accessToken sends
+        // no IcomeAccept, and nothing here then advances the queue from that entry.
         switch (cur_inc.Type)
         {
             case PlayerIncomeInfo.TYPE_INSTAGRAM_TOKEN:
@@ -127,6 +127,11 @@ public class PlayerIncome
             case PlayerIncomeInfo.TYPE_QUEST:
             case PlayerIncomeInfo.TYPE_QUEST_2:
                 GiveIncomeRew();
+                break;
+
+            default:
+                income_list.RemoveAt(0);
+                ShowIncome();
                 break;
         } //switch
     } //ShowIncome

@@ -283,6 +283,27 @@ public class SocialTests
 		Play.Until(() => Play.P.coins == coins + 40 && Play.P.resources.GetItemsCount(1005) == gems + 1, "income given");
 	}
 
+	// An income of a type this build doesn't know, ahead of a resource income: the resources still come.
+	[Fact] public void Income_UnknownTypeFirst_LaterIncomeGiven() => Play.Isolated(IncomeOddSent, IncomeOddAccept);
+	static void IncomeOddSent()
+	{
+		Play.Boot();
+		lock (ServerStandIn.State.Lock)
+		{
+			Play.ServerUser().Incomes.Add(new JsonObject { ["id"] = "in-odd", ["type"] = "odd", ["msg"] = "", ["attributes"] = new JsonObject(), ["items"] = new JsonObject() });
+			Play.ServerUser().Incomes.Add(new JsonObject { ["id"] = "in-res", ["type"] = "res", ["msg"] = "", ["attributes"] = new JsonObject(), ["items"] = new JsonObject { ["coins"] = 40 } });
+		}
+		Play.Quit();
+	}
+	static void IncomeOddAccept()
+	{
+		Play.Boot();
+		int coins = Play.P.coins;
+		Play.Until(() => Play.Shown("simple_window"), "income window");
+		Play.Tap("simple_window", "button");
+		Play.Until(() => Play.P.coins == coins + 40, "income given");
+	}
+
 	[Fact] public void Leaderboard_TakePartAndExchangeOrder_SubmitsScore() => Play.Isolated(Leaderboard);
 	static void Leaderboard()
 	{
