@@ -574,7 +574,8 @@ public class Quest
 					ach_ready.Add(int.Parse(s));
 			}
 
-			sp2 = split[8].Split(new char[]{'$'});
+			if(split.Length > 8)
+				sp2 = split[8].Split(new char[]{'$'});
 		}
 		else
 		{
