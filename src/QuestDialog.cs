@@ -352,7 +352,7 @@ public class QuestDialog: BigDialog
             // Special rule 1 always shows the button, but it is active (normal sprite, blinking)
             // only once progress has reached the objective count.
             if ((qo.special_rule == 1) && (!quest_done)) {
-                bool can_spend_to_complete = qo.GetCurrentProgress(quest.progress[qi]) >= qo.count;
+                bool can_spend_to_complete = qo.GetCurrentProgress(qi < quest.progress.Count ? quest.progress[qi] : 0) >= qo.count;
                 item_scene.GetElementByName("btn_donate").visible = item_scene.GetElementByName("txt_donate").visible = true;
                 if (can_spend_to_complete) {
                     item_scene.GetElementByName("btn_donate").SetSprite(i_ + "quest_button");
