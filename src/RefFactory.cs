@@ -593,6 +593,7 @@ public class RefFactory
 
   public static List<Gift> gifts_to_send = new List<Gift>();
   public static int giftsLeftCount = 100;
+  private static bool giftSendInProgress = false;
 
   public void AddGiftToSend(Gift gf)
   {
@@ -831,15 +832,21 @@ public class RefFactory
   public void CheckIfNeedToSendGift()
   {
     ValneLinLogger.LogWarning(this, "CheckIfNeedToSendGift", gifts_to_send.Count);
-    if (gifts_to_send.Count > 0)
+    if (gifts_to_send.Count > 0 && !giftSendInProgress)
     {
+      giftSendInProgress = true;
       var gift = gifts_to_send[0];
       var task = new AppServer.SendGiftTask(gift.ingame_id, gift);
       task.taskComplete += (ITask t) =>
                            {
+                             giftSendInProgress = false;
                              gifts_to_send.RemoveAt(0);
                              CheckIfNeedToSendGift();
                            };
+      task.taskFault += (ITask t) =>
+                        {
+                          giftSendInProgress = false;
+                        };
       task.start();
 
       GJStats.LogCustomEvent("FB Social:GiftSend:" + gift.gift_id);

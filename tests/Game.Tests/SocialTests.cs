@@ -257,6 +257,19 @@ public class SocialTests
 		}
 	}
 
+	// A second gift given while the first is still on its way: each friend gets one.
+	[Fact] public void Gift_TwoSentAtOnce_EachFriendGetsOne() => Play.Isolated(GiftTwo);
+	static void GiftTwo()
+	{
+		User bob = OtherUser("bob-" + Guid.NewGuid().ToString("N")), eve = OtherUser("eve-" + Guid.NewGuid().ToString("N"));
+		Play.Boot();
+		MainGame.RefFactory.AddGiftToSend(new Gift { ingame_id = bob.Id, gift_id = 2 });
+		MainGame.RefFactory.AddGiftToSend(new Gift { ingame_id = eve.Id, gift_id = 2 });
+		Play.Until(() => RefFactory.gifts_to_send.Count == 0, "gifts sent");
+		Play.Wait(2);
+		lock (ServerStandIn.State.Lock) { Assert.Single(bob.Incomes); Assert.Single(eve.Incomes); }
+	}
+
 	[Fact] public void Income_GiftAndResources_AcceptedOnNextStart() => Play.Isolated(IncomeSent, IncomeAccept);
 	static void IncomeSent()
 	{
