@@ -303,12 +303,13 @@ public class SimpleWindow : MonoBehaviour
 
     public void CloseImmidiate()
     {
-        if (SimpleWindow.disable_close)
+        if (SimpleWindow.disable_close || scene == null)
             return;
 
         Debug.Log("show hud: " + show_hud_on_close);
 
         GJGUIEngine.RemoveScene(scene);
+        scene = null;
         GJGUIEngine.UnsetModal();
 
         GameScriptEngine.TextIDEvent("simple_window_close");
