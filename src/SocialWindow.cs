@@ -17,11 +17,13 @@ public class SocialWindow : BigDialog
         if (PlayerPrefs.HasKey("fb_enabled"))
             GJSocial.fb_enabled = PlayerPrefs.GetString("fb_enabled") == "1";
         
-        IsInternetAvailable();
         GJSocial.Init();
 
         DrawScene("social_dialog");
         me = this;
+
+        if (!IsInternetAvailable())
+            return;
         
         DrawSocialWindow();
         
@@ -655,7 +657,8 @@ public class SocialWindow : BigDialog
         if (me != null)
         {
             me.DrawSocialWindow();
-            me.DrawWordWindow();
+            if (cur_window == MWORD_WINDOW)
+                me.DrawWordWindow();
         }
     }
 

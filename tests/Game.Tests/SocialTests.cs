@@ -233,6 +233,22 @@ public class SocialTests
 		Play.Until(() => El("btn_ok").visible && !El("fr_btn_fb").visible, "code tab");
 	}
 
+	// Connecting from the friends tab: the friends tab stays, without the code tab's parts drawn over it.
+	[Fact] public void Facebook_ConnectFromFriendsTab_StaysOnFriendsTab() => WithFacebook(FbFromFriends);
+	static void FbFromFriends()
+	{
+		ForgetAnn();
+		Play.Boot();
+		OpenSocial();
+		GJGUIElement El(string name) => Play.Scene("social_dialog").GetElementByName(name);
+		Play.Tap("social_dialog", "tab_friends");
+		Play.Until(() => El("fr_btn_fb").visible && !El("btn_ok").visible, "friends tab");
+		Play.Tap("social_dialog", "fr_btn_fb");
+		Play.Until(() => Play.P.unistorage.GetIntValueOrDefault("fb_have_conected", 0) == 1, "facebook connected");
+		Play.Frames(30);
+		Assert.False(El("btn_ok").visible, "the code button on the friends tab");
+	}
+
 	[Fact] public void Gift_SendToPlayingFriend_BecomesTheirIncome() => WithFacebook(GiftSend);
 	static void GiftSend()
 	{
