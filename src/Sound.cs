@@ -374,6 +374,7 @@ public class Sound
 	{
 		if (music_as == null || !music_as.isPlaying)
 		{
+			is_fading_music = false;
 			return;
 		}
 		is_fading_music = true;

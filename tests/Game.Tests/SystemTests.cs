@@ -36,6 +36,28 @@ public class SystemTests
 		Assert.True(Sound.music_on);
 	}
 
+	// Started with sound off, the music waits for a source; switched off before the sound comes back, it stays silent.
+	[Fact] public void Options_MusicOffWhileSoundOff_StaysSilentWhenSoundOn() => Play.Isolated(SoundOff, MusicOffThenSoundOn);
+	static void SoundOff()
+	{
+		Play.Boot();
+		Play.Tap("game_scene", "options");
+		Play.Tap("game_scene", "b_snd");
+		Play.Quit();
+	}
+	static void MusicOffThenSoundOn()
+	{
+		Play.Boot();
+		Play.Tap("game_scene", "options");
+		Play.Tap("game_scene", "b_music");
+		Play.Tap("game_scene", "sound_off");
+		Assert.True(Sound.sound_on);
+		Assert.False(Sound.music_on);
+		Play.Frames(30);
+		var music = (AudioSource)typeof(Sound).GetField("music_as", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Assert.False(music != null && music.isPlaying);
+	}
+
 	// J49: going to the background schedules local notifications, coming back clears them; the 48 h reminder is
 	// left out when it falls at night (23:00 to 09:00 local time). The time zone sets the reminder's local hour.
 	[Fact] public void Pause_SchedulesLocalNotifications_ResumeClearsThem() => Play.Isolated(Notifications);
