@@ -329,7 +329,7 @@ public class SpecialOfferDialog : BigDialog
 
 		GJStats.LogCustomEvent("Sale_Event_Open Monetization");
 
-		if (offer.products.Count > 0 && !string.IsNullOrEmpty(offer.products[0].id))
+		if (offer.products.Count > 0 && offer.products[0] != null && !string.IsNullOrEmpty(offer.products[0].id))
 			AppServer.StatisticsHelper.RegisterCutomMessage("OFFER_POPUP_OPEN", new Dictionary<string, object>() { { "offerId", offer.products[0].id } });
 	}
 

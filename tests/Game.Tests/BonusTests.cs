@@ -211,6 +211,19 @@ public class BonusTests
 		Play.Until(() => !SpecialOfferDialog.visible && MainGame.game_data.GetCurrentSpecialOffer() == null, "the offer used up");
 		Play.Quit();
 	}
+	// An offer whose first slot is empty (null keeps an empty slot) opens and sells its item.
+	[Fact] public void SpecialOffer_EmptyFirstSlot_OpensAndSells() => Run(SpecialOfferEmptySlotBody);
+	static void SpecialOfferEmptySlotBody()
+	{
+		AddOffer("null,{\"id\":\"52\",\"name\":\"SO_1\",\"icon\":\"res_cri\",\"iconInAtlas\":true,\"customType\":2,\"price\":3,\"reward\":{\"c\":100}}");
+		Play.Boot();
+		Play.Until(() => MainGame.game_data.GetCurrentSpecialOffer() != null && Play.Scene("game_scene").GetElementByName("so_back_1").visible, "the offer icon");
+		Play.Tap("game_scene", "so_back_1");
+		Play.Until(() => SpecialOfferDialog.visible && Play.Shown("special_offer_item"), "the offer");
+		int coins = Play.P.coins;
+		Play.TapIn(Play.Scene("special_offer_item"), "button");
+		Assert.Equal(coins + 100, Play.P.coins);
+	}
 	static void SpecialOfferUsedUp()
 	{
 		Play.Boot();
