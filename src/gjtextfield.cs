@@ -122,6 +122,7 @@ public class GJTextField {
 			if (c == '\n') {
 				curstr.Append(mword.ToString()).Append(c);
 				mword.Length = 0;
+				this_line_width += mword_width;
 
 				if (this_line_width > this.text_width)
 					text_width = this_line_width;
@@ -139,6 +140,7 @@ public class GJTextField {
 
 			// Each character costs xadvance plus tracking, truncated to int, plus the kerning
 			// amount for its pair with the next character.
+			int word_width = mword_width;
 			mword_width += (int) (cinfo.xadvance + spr.tracking);
 			if (spr.useKerning && i < s.Length-1) {
 				foreach (exBitmapFont.KerningInfo ki in spr.fontInfo.kernings) {
@@ -155,6 +157,7 @@ public class GJTextField {
 				if (c==' ') {
 					curstr.Append(mword.ToString()).Append("\n");
 					mword.Length = 0;
+					this_line_width += word_width;
 
 					if (this_line_width > this.text_width)
 						text_width = this_line_width;
