@@ -40,6 +40,11 @@ public class MapTests
 		Assert.True(GJIsoEngine.GetZoomFactor() < 1f, "pinch zoom " + GJIsoEngine.GetZoomFactor());
 		Play.Tap("game_scene", "shop");
 		Play.Until(() => Play.Shown("scene_shop"), "shop after a pinch");
+		Play.Tap("scene_shop", "close");
+		Play.Until(() => !Play.Shown("scene_shop"), "shop closed");
+		HostScene.Pinch(640, 360, 1.05f); // fingers that hardly move: the next tap goes through too
+		Play.Tap("game_scene", "shop");
+		Play.Until(() => Play.Shown("scene_shop"), "shop after a slight pinch");
 	}
 
 	// Buys an object of the shop's first tab and waits for its placement panel.
@@ -50,6 +55,17 @@ public class MapTests
 		Play.TapIn(Play.ShopCell(id), "back");
 		Play.Until(() => MainGame.building_object != null && Play.Shown("move_co"), "placement of " + id);
 		return MainGame.building_object;
+	}
+
+	// A card the player can't pay for shows the locked back (the drawn card kept its cached sprite).
+	[Fact] public void Shop_TooFewCoins_CardShowsLocked() => Play.Isolated(LockedCard);
+	static void LockedCard()
+	{
+		Play.Boot();
+		Play.P.coins = 0;
+		Play.Tap("game_scene", "shop");
+		exSprite back = Play.ShopCell(1).GetElementByName("back").spr;
+		Assert.Equal("shop_back03_locked", back.atlas.elements[back.index].name);
 	}
 
 	[Fact] public void Build_HouseFromShop_PaysAndPlacesIt() => Play.Isolated(BuildHouse);

@@ -233,6 +233,22 @@ public class SocialTests
 		Play.Until(() => El("btn_ok").visible && !El("fr_btn_fb").visible, "code tab");
 	}
 
+	// Connecting from the friends tab: the friends tab stays, without the code tab's parts drawn over it.
+	[Fact] public void Facebook_ConnectFromFriendsTab_StaysOnFriendsTab() => WithFacebook(FbFromFriends);
+	static void FbFromFriends()
+	{
+		ForgetAnn();
+		Play.Boot();
+		OpenSocial();
+		GJGUIElement El(string name) => Play.Scene("social_dialog").GetElementByName(name);
+		Play.Tap("social_dialog", "tab_friends");
+		Play.Until(() => El("fr_btn_fb").visible && !El("btn_ok").visible, "friends tab");
+		Play.Tap("social_dialog", "fr_btn_fb");
+		Play.Until(() => Play.P.unistorage.GetIntValueOrDefault("fb_have_conected", 0) == 1, "facebook connected");
+		Play.Frames(30);
+		Assert.False(El("btn_ok").visible, "the code button on the friends tab");
+	}
+
 	[Fact] public void Gift_SendToPlayingFriend_BecomesTheirIncome() => WithFacebook(GiftSend);
 	static void GiftSend()
 	{
@@ -255,6 +271,19 @@ public class SocialTests
 			Assert.Equal("gift", bob.Incomes[0]["type"].ToString());
 			Assert.Contains(ServerStandIn.State.Gifts, g => g.From == Play.P.unique_id && g.To == bob.Id);
 		}
+	}
+
+	// A second gift given while the first is still on its way: each friend gets one.
+	[Fact] public void Gift_TwoSentAtOnce_EachFriendGetsOne() => Play.Isolated(GiftTwo);
+	static void GiftTwo()
+	{
+		User bob = OtherUser("bob-" + Guid.NewGuid().ToString("N")), eve = OtherUser("eve-" + Guid.NewGuid().ToString("N"));
+		Play.Boot();
+		MainGame.RefFactory.AddGiftToSend(new Gift { ingame_id = bob.Id, gift_id = 2 });
+		MainGame.RefFactory.AddGiftToSend(new Gift { ingame_id = eve.Id, gift_id = 2 });
+		Play.Until(() => RefFactory.gifts_to_send.Count == 0, "gifts sent");
+		Play.Wait(2);
+		lock (ServerStandIn.State.Lock) { Assert.Single(bob.Incomes); Assert.Single(eve.Incomes); }
 	}
 
 	[Fact] public void Income_GiftAndResources_AcceptedOnNextStart() => Play.Isolated(IncomeSent, IncomeAccept);
@@ -283,6 +312,27 @@ public class SocialTests
 		Play.Until(() => Play.P.coins == coins + 40 && Play.P.resources.GetItemsCount(1005) == gems + 1, "income given");
 	}
 
+	// An income of a type this build doesn't know, ahead of a resource income: the resources still come.
+	[Fact] public void Income_UnknownTypeFirst_LaterIncomeGiven() => Play.Isolated(IncomeOddSent, IncomeOddAccept);
+	static void IncomeOddSent()
+	{
+		Play.Boot();
+		lock (ServerStandIn.State.Lock)
+		{
+			Play.ServerUser().Incomes.Add(new JsonObject { ["id"] = "in-odd", ["type"] = "odd", ["msg"] = "", ["attributes"] = new JsonObject(), ["items"] = new JsonObject() });
+			Play.ServerUser().Incomes.Add(new JsonObject { ["id"] = "in-res", ["type"] = "res", ["msg"] = "", ["attributes"] = new JsonObject(), ["items"] = new JsonObject { ["coins"] = 40 } });
+		}
+		Play.Quit();
+	}
+	static void IncomeOddAccept()
+	{
+		Play.Boot();
+		int coins = Play.P.coins;
+		Play.Until(() => Play.Shown("simple_window"), "income window");
+		Play.Tap("simple_window", "button");
+		Play.Until(() => Play.P.coins == coins + 40, "income given");
+	}
+
 	[Fact] public void Leaderboard_TakePartAndExchangeOrder_SubmitsScore() => Play.Isolated(Leaderboard);
 	static void Leaderboard()
 	{
@@ -307,6 +357,35 @@ public class SocialTests
 		Play.Until(() => { lock (ServerStandIn.State.Lock) return ServerStandIn.State.Board(7).Any(x => x.UserId == Play.P.unique_id && x.Value == 5 && x.Name == "Anna"); }, "score on the server");
 		Assert.Equal(items - 1, Play.P.resources.GetItemsCount(1003));
 		lock (ServerStandIn.State.Lock) Assert.Subset(ServerStandIn.State.Calls.ToHashSet(), new HashSet<string> { "/leaderboard/GLOBAL", "/leaderboard/FRIEND" }); // the top and near lists
+	}
+
+	// Two orders only, a place reward and a score reward: each reward button lists its own kind, and the orders tab's
+	// timer ticks over the two slots.
+	[Fact] public void Leaderboard_TwoOrders_RewardListsAndOrdersTimer() => Play.Isolated(LeaderboardTwoOrders);
+	static void LeaderboardTwoOrders()
+	{
+		var lb = new JsonObject { ["id"] = 8, ["sinceStartedMillis"] = 1000, ["durationMillis"] = 86400000, ["action"] = "orders", ["target"] = 0,
+			["localizedStrings"] = new JsonObject(), ["attributes"] = new JsonObject { ["orders_id"] = "1,2", ["rewards_id"] = "1:1,1;10,2" } };
+		lock (ServerStandIn.State.Lock) ServerStandIn.State.Leaderboards.Add(lb);
+		try
+		{
+			Play.Boot();
+			Play.Until(() => Play.P.leaderbords.GetLiveLeaderbord() != null, "leaderboard list");
+			GameGUI.ShowLeaderboard();
+			Play.Until(() => Play.Shown("leaderboard"), "leaderboard");
+			Play.Tap("leaderboard", "btn_take_part");
+			UnityEngine.PlayerLoopHost.TypeText("Anna");
+			Play.Until(() => Play.P.leaderbords.cur_leaderbord?.nick_name == "Anna", "taking part");
+			Play.Tap("leaderboard", "btn_1");
+			var rewards = (List<LeadreBordRew>)typeof(LeaderboardDialog).GetField("rewards_list", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LeaderboardDialog.me);
+			Play.Tap("leaderboard", "btn_rew_0"); // "Rank rewards"
+			Assert.Equal((1, -1), (rewards.Single().start_place, rewards.Single().score_count));
+			Play.Tap("leaderboard", "btn_rew_1"); // "My progress"
+			Assert.Equal((-1, 10), (rewards.Single().start_place, rewards.Single().score_count));
+			Play.Tap("leaderboard", "btn_3");
+			Play.Wait(3);
+		}
+		finally { lock (ServerStandIn.State.Lock) ServerStandIn.State.Leaderboards.Remove(lb); }
 	}
 
 	// Runs a server task to its end (the PVP league has no caller in src: its tasks are the job).
@@ -370,6 +449,18 @@ public class SocialTests
 		CloseAll("social_dialog");
 		Play.Until(() => Play.Shown("storage_dialog"), "local or cloud save");
 		return x;
+	}
+
+	// Two cloud saves put one after the other: each storage holds its own save and xp.
+	[Fact] public void CloudSave_TwoPutsAtOnce_EachKeepsItsOwnData() => Play.Isolated(CloudTwoPuts);
+	static void CloudTwoPuts()
+	{
+		Play.Boot();
+		MainGame.RefFactory.StoragePut(new CloudStorageData { data = "save-a", xp = 11 }, null);
+		MainGame.RefFactory.StoragePut(new CloudStorageData { data = "save-b", xp = 22 }, null);
+		List<Storage> Puts() { lock (ServerStandIn.State.Lock) return ServerStandIn.State.Storages.Where(s => s.Owner == Play.P.unique_id && s.Buckets.GetValueOrDefault("sdata", "").StartsWith("save-")).ToList(); }
+		Play.Until(() => Puts().Count == 2, "two cloud saves");
+		Assert.Equal(new[] { "save-a:11", "save-b:22" }, Puts().Select(s => s.Buckets["sdata"] + ":" + s.Buckets["xp"]).OrderBy(x => x));
 	}
 
 	[Fact] public void CloudSave_KeepLocal_LinksFacebookToThisPlayer() => WithFacebook(CloudLocal);
