@@ -84,7 +84,7 @@ public class AtomDonatePrice  {
 
 			switch( type ) {
 				case GOLD:
-                    MainGame.player.quests.CheckQuestObjective(43, -1);
+                    MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_PURCHASE, -1);
 					if(!MainGame.cfg.test_server)
 						GJStats.LogPurchase( simple_price_count, currency_code, "coins", prod_id );
 					
@@ -110,7 +110,7 @@ public class AtomDonatePrice  {
 					MainGame.billing.ConfirmPayment( prod_id, paymentId );
 					break;
                 case CRISTAL:
-                    MainGame.player.quests.CheckQuestObjective(43, -1);
+                    MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_PURCHASE, -1);
 					if(!MainGame.cfg.test_server)
                     	GJStats.LogPurchase(simple_price_count, currency_code, "cristal", prod_id);
                     
@@ -245,7 +245,7 @@ public class AtomDonatePrice  {
 
 			switch( type ) {
 				case GOLD:
-                    MainGame.player.quests.CheckQuestObjective(43, -1);
+                    MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_PURCHASE, -1);
 					if(!MainGame.cfg.test_server)
 					GJStats.LogPurchase( simple_price_count, currency_code, "coins", prod_id );
                     
@@ -277,7 +277,7 @@ public class AtomDonatePrice  {
 					MainGame.billing.ConfirmPayment( prod_id, paymentId );
 					break;
                 case CRISTAL:
-                    MainGame.player.quests.CheckQuestObjective(43, -1);
+                    MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_PURCHASE, -1);
 					if(!MainGame.cfg.test_server)
                     GJStats.LogPurchase(simple_price_count, currency_code, "cristal", prod_id);
                     
@@ -370,7 +370,7 @@ public class AtomDonatePrice  {
 
         offer_item.use_count++;
 
-        MainGame.player.quests.CheckQuestObjective(43, -1);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_PURCHASE, -1);
 
         purchased_special_offer = null;
         Debug.Log("OneTimeOfferDialog : " + OneTimeOfferDialog.me + ", " + OneTimeOfferDialog.do_not_remove);

@@ -498,7 +498,7 @@ public class BankWindowNew : BigDialog
         // поэтому не используем ProcessDropStatic, который работает только для
         // трат или только для покупок.
         this.reward.ProcessDrop();
-        MainGame.player.quests.CheckQuestObjective(55, 0, 1);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_GET_SPONSORPAY_CRY, 0, 1);
     }
 
     private string AutoUpdateVOTimer()
@@ -882,14 +882,14 @@ public class BankWindowNew : BigDialog
             // caused by opening the offer dialog.
             if (MainGame.player.bank_first_exit == 0 && !no_trigger_on_close)
             {
-                MainGame.player.quests.CheckQuestObjective(86, -1);
+                MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_FIRST_BANK_CLOSE, -1);
                 MainGame.player.triggers.CheckGameTrigger(26);
                 MainGame.player.bank_first_exit = 1;
             }
 
             if (!no_trigger_on_close)
             {
-                MainGame.player.quests.CheckQuestObjective(85, -1);
+                MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_BANK_CLOSE, -1);
                 MainGame.player.triggers.CheckGameTrigger(25);
             }
 

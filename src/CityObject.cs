@@ -136,8 +136,8 @@ public class CityObject : GJIsoCityObject
 
         build_step++;
 
-        MainGame.player.quests.CheckQuestObjective(83, data.all_id);
-        MainGame.player.quests.CheckQuestObjective(84, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_OBJECT_IN_PHASE, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_OBJECT_TYPE_IN_PHASE, data.all_id);
 
         if (data.build_phase.Count > build_step)
             PlayPhaseChangeAnimation(prev_animation, data.build_phase[build_step].animation_name);
@@ -220,14 +220,14 @@ public class CityObject : GJIsoCityObject
 
         MainGame.player.quests.CheckQuestObjective(T_MARKET, data.all_id);
         if (MainGame.player.TryAddBuildingVariant(data.all_id))
-            MainGame.player.quests.CheckQuestObjective(44, -1);
+            MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_BUILD_N_BUILDING, -1);
 
-        MainGame.player.quests.CheckQuestObjective(12, data.all_id);
-        MainGame.player.quests.CheckQuestObjective(81, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_BUILDING, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_BUILDINGTYPE, data.all_id);
         switch (data.all_type)
         {
             case T_POPHOUSE:
-                MainGame.player.quests.CheckQuestObjective(41, data.all_id);
+                MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_FINISH_BUILD_POPH, data.all_id);
                 WalkingChars.Recalc();
                 break;
         }
@@ -313,8 +313,8 @@ public class CityObject : GJIsoCityObject
        _upgrade_in_progress = false;
 		upgrade_start_time=-1;
 		build_step++;
-        MainGame.player.quests.CheckQuestObjective(33, data.all_id);
-        MainGame.player.quests.CheckQuestObjective(52, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_UPGRADE_OBJ, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_UPGRADE, data.all_id);
 		DrawBuildPhaseAnimation();
 		SetObjectTypeCollectionDirty();
 
@@ -1539,7 +1539,7 @@ public class CityObject : GJIsoCityObject
         // Moves the start back so the phase is 3 past its duration, making GetBuildLeftTime return
         // -3.
         build_phase_start_time=GJCommon.current_timestamp-phase_build_time-3;
-        MainGame.player.quests.CheckQuestObjective(35, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_FAST_BUILD, data.all_id);
         CityObjectHint.Hide();
         SetObjectTypeCollectionDirty();
     }
@@ -2071,7 +2071,7 @@ public class CityObject : GJIsoCityObject
 		GetCurBuildPhase().all_uncharm_drop_income.ProcessDrop(this);
 
         last_action_time = GJCommon.current_timestamp;
-        MainGame.player.quests.CheckQuestObjective(18, data.all_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_UNCHARM, data.all_id);
         Sound.Play(14);
         GameScriptEngine.Uncharm(id);
 

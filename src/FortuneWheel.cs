@@ -320,7 +320,7 @@ public class FortuneWheel : BigDialog
             flying_dest = scene.GetElementByName("crown_" + (MainGame.player.fortune_wheel_in_row + 1)).spr.transform.position;
             crown.visible = true;
             crown.spr.transform.position = flying_src;
-            MainGame.player.quests.CheckQuestObjective(67);
+            MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_CROWN);
         }
         else {
             GameRes add = new GameRes(wheel.items[pr_pos], 1);
@@ -330,7 +330,7 @@ public class FortuneWheel : BigDialog
 		
 		Sound.Play(51);
 
-        MainGame.player.quests.CheckQuestObjective(66);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_SPIN);
     }
 
     void UpdateFreeSpinTimer()

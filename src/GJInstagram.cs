@@ -75,7 +75,7 @@ public class GJInstagram : MonoBehaviour {
 		waiting_token = false;
 		Save();
 
-		MainGame.player.quests.CheckQuestObjective(79);
+		MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_LOGIN_INSTAGRAM);
 	}
 	
 	class InstagramAction {
@@ -116,7 +116,7 @@ public class GJInstagram : MonoBehaviour {
 		Debug.Log("OnJaltarioSubscribed");
 		// Stops further follow polling once the follow is seen.
 		check_folow = false;
-		MainGame.player.quests.CheckQuestObjective(80);
+		MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_FOLOW_INSTAGRAM);
 	}
 
 	private static void CheckResults() {

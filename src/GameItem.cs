@@ -221,7 +221,7 @@ public class GameItem
 			GameScriptEngine.ExecuteScriptByID(script_id).check_item_use_after_end = id;
 		}
 		else {
-			MainGame.player.quests.CheckQuestObjective(24, id);
+			MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_USE_ITEM, id);
 		}
 		if(start_quest != -1)
 		{

@@ -461,7 +461,7 @@ public class GameScriptEngine {
     // Tutorial arrows are hidden and the quest objective is checked before any script sees the
     // event.
     GameGUI.HideAllTutorialArrows();  
-    MainGame.player.quests.CheckQuestObjective(25, co_id);
+    MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_TEND_CO, co_id);
     for(int i = 0; i < running.Count; i++) {         
       GameScript sci = running[i];             
       sci.OnTend(co_id);      

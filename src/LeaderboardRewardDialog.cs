@@ -44,7 +44,7 @@ public class LeaderboardRewardDialog : BigDialog
 		// to quest objective 75. Any other value shows the score.
 		if ( res.score_count == -1 )
 		{
-            MainGame.player.quests.CheckQuestObjective(75, leaderboard.position);
+            MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_TAKEPLACE_LEADER, leaderboard.position);
 
 			scene.GetElementByName("level").SetText( GJL.L( "LEADER_REW_POSITION" ));
 			scene.GetElementByName("numb_level").SetText( leaderboard.position.ToString() );

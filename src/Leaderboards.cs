@@ -403,7 +403,7 @@ class Leaderboards {
   public void StartLeaderbord(LeaderBoardInfo leaderbord, string name) {
     Debug.Log("[Leaderboards]:StartLeaderbord()");
 
-    MainGame.player.quests.CheckQuestObjective(73, leaderbord.id);
+    MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_TAKEPART_LEADER, leaderbord.id);
 
     cur_leaderbord = new PlayerLeaderbordsInfo();
     cur_leaderbord.nick_name = name;

@@ -1162,11 +1162,11 @@ public class MainGame : GJGameEngine
 		{
 			if (co_type == 6)
 			{
-				player.quests.CheckQuestObjective(17);
+				player.quests.CheckQuestObjective(QuestObjective.ACT_PLACE_DECOR);
 			}
 			if (co_type == 9)
 			{
-				player.quests.CheckQuestObjective(61);
+				player.quests.CheckQuestObjective(QuestObjective.ACT_PLACE_DUMMY);
 			}
 		}
 		if (!IfGlobalStateIs(1))

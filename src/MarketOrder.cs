@@ -140,9 +140,9 @@ public class MarketOrder {
 		});
 		
 		// Проверяем ежедневные квесты
-		MainGame.player.quests.CheckQuestObjective(68);
-		MainGame.player.quests.CheckQuestObjective(69,order_id);
-		MainGame.player.quests.CheckQuestObjective(70,order_id);
+		MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_MARKET_ORDER);
+		MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_MARKET_ORDER_DEF,order_id);
+		MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_MARKET_ORDER_GARANT,order_id);
 	}
 	
 	public void CheckOrderTime() {

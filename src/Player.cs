@@ -1580,7 +1580,7 @@ public class Player {
 
         if (collected_tax == castle_chest.income.coins) {
             castle_chest.dop_income.ProcessDrop(0.0f, 0.0f);
-            quests.CheckQuestObjective(34, -1);
+            quests.CheckQuestObjective(QuestObjective.ACT_COLLECT_TAX, -1);
         }
 
         cur_chest_time = GJCommon.current_timestamp;
@@ -1756,7 +1756,7 @@ public class Player {
     }
 
     public void OnPopulationChange() {
-        MainGame.player.quests.CheckQuestObjective(7, 1);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_POPULATION, 1);
         GameGUI.UpdateHeaderStats();
     }
 
@@ -2219,11 +2219,11 @@ public class Player {
         if (do_build) {
             if (was_dvig_vird) {
                 if (MainGame.building_object_has_been_moved) {
-                    MainGame.player.quests.CheckQuestObjective(16, chk_id);
+                    MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_MOVE, chk_id);
                 }
-                MainGame.player.quests.CheckQuestObjective(57, chk_id);
+                MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_ROTATE, chk_id);
             } else {
-                MainGame.player.quests.CheckQuestObjective(16, chk_id);
+                MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_MOVE, chk_id);
             }
         }
     }

@@ -116,11 +116,11 @@ public class PlayerIncomeInfo: IValueObject
             // Quest objectives are checked while the entry is parsed, before it is shown or
             // confirmed with the server.
             case PlayerIncomeInfo.TYPE_QUEST:
-                MainGame.player.quests.CheckQuestObjective(89);
+                MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_GET_INCOME);
                 break;
 
             case PlayerIncomeInfo.TYPE_QUEST_2:
-                MainGame.player.quests.CheckQuestObjective(90);
+                MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_GET_INCOME_2);
                 break;
         }
         

@@ -1665,7 +1665,7 @@ public class PlayerMap
             // count_trigger is set.
             if (do_reinit_saved && count_trigger)
             {
-                MainGame.player.quests.CheckQuestObjective(6, o.obj_id);
+                MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_PLACE_BUILDING, o.obj_id);
             }
         }
 

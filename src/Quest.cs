@@ -761,7 +761,7 @@ public class Quest
 		{
 			MainGame.player.GetCurrentMap().RemoveExpansion(this._description.unlock_exp_id);
 	
-			MainGame.player.quests.CheckQuestObjective(9, this._description.unlock_exp_id);
+			MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_BUY_EXPANSION, this._description.unlock_exp_id);
 		}
 		
 		if (this._description.upgrade_castle_lvl != -1)

@@ -149,7 +149,7 @@ public class QuestDescription
 			GameScriptEngine.ExecuteScriptByID(script_end);
 
 		UnityEngine.Debug.Log("--------------------------------------------------------------------------ACT_FINISH_QUEST id = " + id);
-		MainGame.player.quests.CheckQuestObjective(42, this.id);
-		MainGame.player.quests.CheckQuestObjective(76, this.id);
+		MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_FINISH_QUEST, this.id);
+		MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_FINISH_QUEST_REP, this.id);
 	}
 }

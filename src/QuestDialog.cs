@@ -1046,7 +1046,7 @@ public class QuestDialog: BigDialog
             Debug.Log("----------------!!!!-------------------ACT_FINISH_QUEST id = " + quest.description.id);
 
 			if (do_trigger && quest.is_manually_complete_quest)
-                MainGame.player.quests.CheckQuestObjective(42, quest.description.id);
+                MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_FINISH_QUEST, quest.description.id);
             return true;
 		}	
 		return false;

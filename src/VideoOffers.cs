@@ -54,7 +54,7 @@ public class VideoOffers {
 	static void OnVideoOfferWatched() {
 		if (dropItemOnWatched) {
 			Debug.Log("OnVideoOfferWatched");
-			MainGame.player.quests.CheckQuestObjective(87, -1);
+			MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_SEE_VIDEOOFFER, -1);
 			GameRes gr = new GameRes(4999, amount);
 			gr.ProcessDrop(0,0);
 			VideoOffers.dropItemOnWatched = false;
