@@ -79,7 +79,7 @@ public class AtomDonatePrice  {
 
 			MainGame.player.last_payment = GJCommon.current_timestamp;
 			
-        	MainGame.player.triggers.CheckGameTrigger( 15 );
+        	MainGame.player.triggers.CheckGameTrigger( GameTrigger.TR_PAYMENT_FLAG );
 			
 
 			switch( type ) {
@@ -241,7 +241,7 @@ public class AtomDonatePrice  {
 			BankWindowNew.payment_done = true;
 			
 			MainGame.player.last_payment = GJCommon.current_timestamp;
-        	MainGame.player.triggers.CheckGameTrigger( 15 );
+        	MainGame.player.triggers.CheckGameTrigger( GameTrigger.TR_PAYMENT_FLAG );
 
 			switch( type ) {
 				case GOLD:
@@ -362,7 +362,7 @@ public class AtomDonatePrice  {
         {
             Debug.LogWarning("CheckTrigger " + so.id);
             MainGame.player.offers_bougt_list.Add(so.id + string.Empty);
-            MainGame.player.triggers.CheckGameTrigger(24, so.id );
+            MainGame.player.triggers.CheckGameTrigger(GameTrigger.TR_OFFER_BOUGHT, so.id );
             MainGame.player.SetDirty();
         }
 

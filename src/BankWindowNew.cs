@@ -883,14 +883,14 @@ public class BankWindowNew : BigDialog
             if (MainGame.player.bank_first_exit == 0 && !no_trigger_on_close)
             {
                 MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_FIRST_BANK_CLOSE, -1);
-                MainGame.player.triggers.CheckGameTrigger(26);
+                MainGame.player.triggers.CheckGameTrigger(GameTrigger.TR_BANK_FIRST_CLOSE);
                 MainGame.player.bank_first_exit = 1;
             }
 
             if (!no_trigger_on_close)
             {
                 MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_BANK_CLOSE, -1);
-                MainGame.player.triggers.CheckGameTrigger(25);
+                MainGame.player.triggers.CheckGameTrigger(GameTrigger.TR_BANK_CLOSE);
             }
 
             // The skip flag is used for one close only, and is cleared only when no payment was

@@ -351,7 +351,7 @@ class Leaderboards {
       }
       if (i.is_curent) {
         cur_leaderbord = i;
-        from.triggers.CheckGameTrigger(23, cur_leaderbord.leader_id);
+        from.triggers.CheckGameTrigger(GameTrigger.TR_LEADERBOARD_ACTIVE, cur_leaderbord.leader_id);
         if (GetLeaderBordInfoById(cur_leaderbord.leader_id) != null) {
           cur_leaderbord.leaderbord_info =
               GetLeaderBordInfoById(cur_leaderbord.leader_id);
@@ -414,7 +414,7 @@ class Leaderboards {
     // -1 means the position is not yet known.
     cur_leaderbord.position = -1;
     player_leaderbords.Add(cur_leaderbord);
-    MainGame.player.triggers.CheckGameTrigger(23, cur_leaderbord.leader_id);
+    MainGame.player.triggers.CheckGameTrigger(GameTrigger.TR_LEADERBOARD_ACTIVE, cur_leaderbord.leader_id);
     OnOK();
   }
 

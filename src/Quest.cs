@@ -703,8 +703,8 @@ public class Quest
 		// not starting.
 		if (!MainGame.game_starting && from == MainGame.player)
 		{
-			from.triggers.CheckGameTrigger(7, this.id);
-			from.triggers.CheckGameTrigger(28);
+			from.triggers.CheckGameTrigger(GameTrigger.TR_QUEST_TAKEN, this.id);
+			from.triggers.CheckGameTrigger(GameTrigger.TR_LANGUAGE_SPECICIFIC_QUEST_TAKEN);
 
             CheckForExpansionOrb(from.GetCurrentMap());
 
