@@ -510,7 +510,7 @@ public class AssetsVer  {
 	
 	public static void CheckForUpdate() {
         Debug.Log("CheckForUpdate, MainGame.show_daily_bonus = " + MainGame.show_daily_bonus);
-		GamePreset p = MainGame.game_data.GetLivePresetOfType(30);
+		GamePreset p = MainGame.game_data.GetLivePresetOfType(GamePreset.PRESET_TYPE_NEW_VERSION);
 		if( p != null && !MainGame.player.tutorial_active && MainGame.VersionToFloat(p.Data.GetString("version")) > AssetsVer.BUILD_VERSION ) {
             if (SimpleWindow.me != null)
             {
@@ -532,7 +532,7 @@ public class AssetsVer  {
 
         //открываем для всех
 
-		GamePreset p = MainGame.game_data.GetLivePresetOfType(30);
+		GamePreset p = MainGame.game_data.GetLivePresetOfType(GamePreset.PRESET_TYPE_NEW_VERSION);
 		if( p != null ) {
 			new NewVersionWindow( p.Data.GetBool("forced") );
 		}

@@ -208,7 +208,7 @@ public class BankWindow : BigDialog
 	{
 		// The free-crystals offer shows only while a live type-31 preset exists and price data has
 		// loaded.
-		bool flag = MainGame.game_data.GetLivePresetOfType(31) != null && MainGame.prices.has_data;
+		bool flag = MainGame.game_data.GetLivePresetOfType(GamePreset.PRESET_TYPE_VIDEO_OFFER_BANK) != null && MainGame.prices.has_data;
 		scene.GetElementByName("sp_offer").visible = scene.GetElementByName("txt_sp_offer").visible = flag;
 		if (scene.IsElementPresent("ic_sp_offer"))
 		{

@@ -318,7 +318,7 @@ public class BankWindowNew : BigDialog
             scene.SetItemsVisible(new string[] { "act", "act_x", "act_txt", "act_timer" }, false);
         }
 
-        if (scene.IsElementPresent("sp_offer") && MainGame.game_data.GetLivePresetOfType(31) != null)
+        if (scene.IsElementPresent("sp_offer") && MainGame.game_data.GetLivePresetOfType(GamePreset.PRESET_TYPE_VIDEO_OFFER_BANK) != null)
         {
             scene.GetElementByName("sp_offer").visible = scene.GetElementByName("txt_sp_offer").visible = true;
             scene.GetElementByName("clock_vo_txt").visible = scene.GetElementByName("clock_vo").visible = false;
@@ -924,7 +924,7 @@ public class BankWindowNew : BigDialog
 
     void UpdateSpecialOfferVisibility()
     {
-        bool vis = (MainGame.game_data.GetLivePresetOfType(31) != null);
+        bool vis = (MainGame.game_data.GetLivePresetOfType(GamePreset.PRESET_TYPE_VIDEO_OFFER_BANK) != null);
         vis = vis && (MainGame.prices.has_data);
 
         // During the cooldown the clock replaces the button text. Otherwise the button is shown

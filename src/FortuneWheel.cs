@@ -87,7 +87,7 @@ public class FortuneWheel : BigDialog
 		scene.AddListener("icon", OnSpinPressed);
         scene.AddListener("btn_left", BuyTotalFreeSpin);
 
-        if (VideoOffers.GetAvailableAd() == null || MainGame.game_data.GetLivePresetOfType(32) == null)
+        if (VideoOffers.GetAvailableAd() == null || MainGame.game_data.GetLivePresetOfType(GamePreset.PRESET_TYPE_VIDEO_OFFER_FORTUNE) == null)
         {
             scene.GetElementByName("btn_left").visible = false;
             scene.GetElementByName("txt_clock").SetText(string.Empty);
@@ -300,7 +300,7 @@ public class FortuneWheel : BigDialog
 
 		spin_started = false;
 
-        if (GetVOTimer() < 0 && VideoOffers.GetAvailableAd() != null && MainGame.game_data.GetLivePresetOfType(32) != null)
+        if (GetVOTimer() < 0 && VideoOffers.GetAvailableAd() != null && MainGame.game_data.GetLivePresetOfType(GamePreset.PRESET_TYPE_VIDEO_OFFER_FORTUNE) != null)
         {
             scene.GetElementByName("btn_left").visible = true;
         }
@@ -353,7 +353,7 @@ public class FortuneWheel : BigDialog
 
     void UpdateVOFreeSpinTimer()
     {
-        if (spin_started || scene == null || MainGame.game_data.GetLivePresetOfType(32) == null)
+        if (spin_started || scene == null || MainGame.game_data.GetLivePresetOfType(GamePreset.PRESET_TYPE_VIDEO_OFFER_FORTUNE) == null)
             return;
 
         if (GetVOTimer() < 0)

@@ -902,7 +902,7 @@ class Leaderboards {
       return;
     }
     GamePreset livePresetOfType =
-        MainGame.game_data.GetLivePresetOfType(16);
+        MainGame.game_data.GetLivePresetOfType(GamePreset.PRESET_TYPE_LEADER_BANNER);
     if (livePresetOfType != null &&
         livePresetOfType.IsTargetLocaleOk() &&
         livePresetOfType.IsLeaderBoardAndNeedToShow()) {
