@@ -142,7 +142,7 @@ public class BigDialog
 			GameGUI.ShowHUD();
 		}
 
-		Sound.Play(2);
+		Sound.Play(Sound.SND_CLOSE_DIALOG);
 		GameGUI.close_enabled = true;
 
 		closing_window = true;

@@ -58,7 +58,7 @@ public class BuildCOWindow
 		GameScriptEngine.OpenedBuildCOWindow(co.id);
 
 		scene.AnimateFX(1, 0.4f);
-		Sound.Play(17);
+		Sound.Play(Sound.SND_OPEN_DIALOG);
 	}
 
 	public void DoClose()
@@ -332,7 +332,7 @@ public class BuildCOWindow
 
 		me = null;
 		scene.AnimateFX(2, 0.4f, CloseImmidiate);
-		Sound.Play(2);
+		Sound.Play(Sound.SND_CLOSE_DIALOG);
 	}
 
 	public static BuildCOWindow me = null;

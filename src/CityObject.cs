@@ -2072,7 +2072,7 @@ public class CityObject : GJIsoCityObject
 
         last_action_time = GJCommon.current_timestamp;
         MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_UNCHARM, data.all_id);
-        Sound.Play(14);
+        Sound.Play(Sound.SND_UNCHARM);
         GameScriptEngine.Uncharm(id);
 
         uncharm_processing = false;

@@ -27,7 +27,7 @@ public class CityObjectHint
 			CityObjectHint.HideImmidiate();
 			was_shown = true;
 		}
-		Sound.Play(26);
+		Sound.Play(Sound.SND_OPEN_PAPER_DIALOG);
 		CityObjectHint.hiding_hint = false;
 		CityObjectHint.cur_co = co;
 		CityObjectHint.me = this;
@@ -631,7 +631,7 @@ public class CityObjectHint
 			return;
 		}
 		CityObjectHint.hiding_hint = true;
-		Sound.Play(27);
+		Sound.Play(Sound.SND_CLOSE_PAPER_DIALOG);
 		CityObjectHint.scene.AnimateFX(4, 0.133333334f, new Action(CityObjectHint.HideImmidiate));
 	}
 

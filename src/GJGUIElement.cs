@@ -883,7 +883,7 @@ public class GJGUIElement {
 		
 		glown_elemets.Add (this);
 		
-		Sound.Play(18);
+		Sound.Play(Sound.SND_CLICK);
 	}
 	
 	public void PlayUnGlowEffect() {

@@ -333,7 +333,7 @@ public class GameShop : BigDialog
 		{
 			scene_info_visible = (scene_info.visible = false);
 		}
-		Sound.Play(1);
+		Sound.Play(Sound.SND_OPEN_SHOP);
 		// From here on, category changes from the wheel play the click sound.
 		initing = false;
 		if (GameGUI.tutorial_arrow_spr != null)
@@ -1165,7 +1165,7 @@ public class GameShop : BigDialog
 			scene_info.PlayAnimationByName("hide", OnHideShopInfoDone);
 			DimmAllItems(dim: false);
 			scene_info_visible = false;
-			Sound.Play(10);
+			Sound.Play(Sound.SND_SHOP_INFO_CLOSE);
 		}
 	}
 
@@ -1192,7 +1192,7 @@ public class GameShop : BigDialog
 		DimmAllItems(dim: true);
 		items[n - 1].GetElementByName("dim").visible = false;
 		scene_info_visible = true;
-		Sound.Play(9);
+		Sound.Play(Sound.SND_SHOP_INFO_CLICKED);
 		scene_info.GetElementByName("txt_header").SetText(GJL.L(cOD.all_name));
 		scene_info.GetElementByName("txt_build").SetText(GJL.L("SHOP_FINISH_BUILD_FOR"));
 		scene_info.GetElementByName("txt_income").SetText(GJL.L("SHOP_INFO_INCOME"));
@@ -1344,7 +1344,7 @@ public class GameShop : BigDialog
 
 	private void OnStartBuild(int id)
 	{
-		Sound.Play(3);
+		Sound.Play(Sound.SND_SHOP_ITEM_CLICKED);
 		GJDebug.LogInEditor("OnStartBuild is = " + id);
 		MainGame.instance.BuildCO(id);
 		hide_hud = false;

@@ -136,7 +136,7 @@ public class GiftItemsDialog : BigDialog
 		xpos.SetQuant((float)InventoryDialog.ITEM_WIDTH,6);
 		StartAppearAnimation();
 		
-		Sound.Play(17);
+		Sound.Play(Sound.SND_OPEN_DIALOG);
 
 		SwitchPage(0,true);
 		// Two gifts per column; e.g. 13 gifts need 7 columns and 4 are visible, so the pane

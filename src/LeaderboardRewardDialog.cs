@@ -101,7 +101,7 @@ public class LeaderboardRewardDialog : BigDialog
 		GJGameEngine.is_enabled = true;
         LevelUpDialog.LevelUpFireworks( );
 
-        Sound.Play( 24 );
+        Sound.Play( Sound.SND_LEVEL_UP );
 
         InitSharingButtons(false);
 		

@@ -72,7 +72,7 @@ public class LevelUpDialog : BigDialog
 		GJGameEngine.is_enabled = true;
 		LevelUpFireworks();
 
-		Sound.Play(24);
+		Sound.Play(Sound.SND_LEVEL_UP);
 				
 		InitSharingButtons(false);
 

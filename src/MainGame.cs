@@ -1083,7 +1083,7 @@ public class MainGame : GJGameEngine
 		{
 			MouseInput.click_on_moving_interface = true;
 			building_object.SetRotation(building_object.rotation + 1);
-			Sound.Play(11);
+			Sound.Play(Sound.SND_ROTATE_BUILDING);
 		}
 	}
 
@@ -1172,7 +1172,7 @@ public class MainGame : GJGameEngine
 		if (!IfGlobalStateIs(1))
 		{
 			GameGUI.ShowHUD();
-			Sound.Play(4);
+			Sound.Play(Sound.SND_PLACE_BUILDING);
 			if (placeAgain)
 			{
 				if (IfGlobalStateIs(6))
@@ -1227,7 +1227,7 @@ public class MainGame : GJGameEngine
 		{
 			GameGUI.ShowHUD();
 		}
-		Sound.Play(5);
+		Sound.Play(Sound.SND_CANCEL_BUILDING);
 	}
 
 	public static bool IfGlobalStateIs(int state)

@@ -91,7 +91,7 @@ public class MarketDialog : BigDialog
 		}
 
 		StartAppearAnimation();
-		Sound.Play(12);
+		Sound.Play(Sound.SND_OPEN_ORDERS);
 	}
 
     GJGUIScene SetItem(bool improve, int x, int y)

@@ -226,7 +226,7 @@ public class OrdersWindow : BigDialog
 		SwitchPage(xshift,true);
 
 		StartAppearAnimation();
-		Sound.Play(12);
+		Sound.Play(Sound.SND_OPEN_ORDERS);
 	}
 
 
@@ -942,7 +942,7 @@ public class OrdersWindow : BigDialog
 
 		Close();
 
-		Sound.Play(13);
+		Sound.Play(Sound.SND_START_ORDER);
 
 	}
 

@@ -692,7 +692,7 @@ public class Quest
 	{
 		progress[obj_n] = -99;
 
-		Sound.Play(7);
+		Sound.Play(Sound.SND_QUEST_DONATE);
 		if (QuestDialog.me != null)
          	QuestDialog.me.FillDialogWithQuest();
 	}

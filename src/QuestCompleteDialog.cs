@@ -63,7 +63,7 @@ public class QuestCompleteDialog : BigDialog
 			scene.GetElementByName("txt").SetText(GJL.L("QUEST_DLG_REWARDS", GJL.L("Q_" + q.id + "_NAME")));
 			scene.GetElementByName("txt_share").SetText(GJL.L("SHARE"));
 			quest.reward.DrawOnDialog(scene);
-			Sound.Play(8);
+			Sound.Play(Sound.SND_OPEN_QUEST_COMPLETE);
 			InitSharingButtons(false);
 			GJGUIElement elementByName = scene.GetElementByName("btn_share");
 			visible = true;

@@ -161,7 +161,7 @@ public class QuestDialog: BigDialog
 		
 		StartAppearAnimation();
 		
-        Sound.Play(6);
+        Sound.Play(Sound.SND_OPEN_QUEST_DIALOG);
 
         ShowBottomButton(false, string.Empty);
 

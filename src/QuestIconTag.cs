@@ -277,7 +277,7 @@ public class QuestIconTag
         {
             Particles.NewQuestIconPuff(qi);
         });
-        Sound.Play(25);
+        Sound.Play(Sound.SND_NEW_QUEST);
     }
 
     public void ShowTaskComplete()

@@ -36,7 +36,7 @@ public class RemoveJunkWindow
         this.scene.AddListener("dbtn_2", OnDonateButtonClicked_2);
         this.scene.AddListener("dbtn_3", OnDonateButtonClicked_3);
         this.scene.AnimateFX(1, 0.4f);
-        Sound.Play(17);
+        Sound.Play(Sound.SND_OPEN_DIALOG);
         
     }
 
@@ -248,7 +248,7 @@ public class RemoveJunkWindow
         if (this.scene == null) { return;}
         me = null;
         this.scene.AnimateFX(2, 0.4f, CloseImmidiate);
-        Sound.Play(2);
+        Sound.Play(Sound.SND_CLOSE_DIALOG);
     }
 
     void OnBuildClick()

@@ -69,7 +69,7 @@ public class SideFairyBubble
         this.scene.PlayAnimationByName("show", null);
 
         me = this;
-        Sound.Play(26);
+        Sound.Play(Sound.SND_OPEN_PAPER_DIALOG);
     }
 
     public static void CloseAny()
@@ -88,7 +88,7 @@ public class SideFairyBubble
     {
         this.HideWindow();
         GameScriptEngine.Tap();
-        Sound.Play(27);
+        Sound.Play(Sound.SND_CLOSE_PAPER_DIALOG);
     }
 
     protected void DestroyImmidiate()

@@ -77,7 +77,7 @@ public class SimpleWindow : MonoBehaviour
         scene.AnimateFX(1,0.4f);
         GJGUIEngine.CheckModal();
         GJGUIEngine.SetModal(CloseImmidiate);
-        Sound.Play(17);
+        Sound.Play(Sound.SND_OPEN_DIALOG);
         
         show_hud_on_close = show_hud;
         if (disable_close)
@@ -333,7 +333,7 @@ public class SimpleWindow : MonoBehaviour
         if (SimpleWindow.disable_close || scene == null)
             return;
         
-        Sound.Play(2);
+        Sound.Play(Sound.SND_CLOSE_DIALOG);
         scene.AnimateFX(2,0.4f,CloseImmidiate);
     }
 

@@ -278,7 +278,7 @@ public class SpecialOfferDialog : BigDialog
 			}
 		}
 
-		Sound.Play(26);
+		Sound.Play(Sound.SND_OPEN_PAPER_DIALOG);
 
 		// Lays out all items before the scroll position is chosen.
 		ScrollPane(0);

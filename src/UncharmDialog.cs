@@ -32,7 +32,7 @@ public class UncharmDialog
 		scene_uncharm.AnimateFX(1, .4f, OnShowDone);
 
 		GameScriptEngine.OpenedUncharm(uncharming_object.id);
-		Sound.Play(17);
+		Sound.Play(Sound.SND_OPEN_DIALOG);
 	}
 	void ClosePressed()
 	{
@@ -54,7 +54,7 @@ public class UncharmDialog
 			return;
 
 		scene_uncharm.AnimateFX(2, .4f, CloseDone);
-		Sound.Play(2);
+		Sound.Play(Sound.SND_CLOSE_DIALOG);
 	}
 
 

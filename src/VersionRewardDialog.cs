@@ -47,7 +47,7 @@ public class VersionRewardDialog : BigDialog
 		
 		cur_ver_rew.rew.DrawOnDialog (scene, false);
 
-		Sound.Play (8);
+		Sound.Play (Sound.SND_OPEN_QUEST_COMPLETE);
 		
 		InitSharingButtons(false);
 		
