@@ -190,11 +190,11 @@ public class GameItem
 	{
 		if(id >= ID_CITY_OBJECT)
 		{
-			MainGame.SetGlobalState(6);
+			MainGame.SetGlobalState(MainGame.GSTATE_INV_BUILDING);
 			MainGame.build_from_inventory = true;
 
 			MainGame.instance.BuildCO(id % ID_CITY_OBJECT);
-			MainGame.SetGlobalState(6);
+			MainGame.SetGlobalState(MainGame.GSTATE_INV_BUILDING);
 			MainGame.build_from_inv_phase = Mathf.FloorToInt(id/ID_CITY_OBJECT - 1);
 		}
 

@@ -536,7 +536,7 @@ public class MainGame : GJGameEngine
 		iPreloader.InitTextField();
 		iPreloader.ShowMessageIfNeeded();
 		GameGUI.LoadGUIScenes();
-		SetGlobalState(0);
+		SetGlobalState(GSTATE_MAIN);
 		InitDropItemTargetCoords();
 		InitGJIsoEngineLists();
 		need_to_load_assets_anyway = true;
@@ -1022,7 +1022,7 @@ public class MainGame : GJGameEngine
 
 	public void BuildRoad(int co_id)
 	{
-		SetGlobalState(4);
+		SetGlobalState(GSTATE_OBJ_BUILDING_ROAD);
 		player.GetCurrentMap().StartBuildRoad(co_id);
 		GameGUI.DrawRoadManipulationInterface();
 		BuildGrid.Show();
@@ -1101,7 +1101,7 @@ public class MainGame : GJGameEngine
 		GameRes res = null;
 		if (co_type == 5 || co_type == 6 || co_type == 9 || co_type == 3)
 		{
-			if (IfGlobalStateIs(2))
+			if (IfGlobalStateIs(GSTATE_OBJ_BUILDING))
 			{
 				if (co_type == 3)
 				{
@@ -1114,19 +1114,19 @@ public class MainGame : GJGameEngine
 				Debug.Log("FinishBuilding 1.5");
 				player.SpendRes(new StatCriSpend("CrystalsSpent", "buildco_" + building_object.data.all_id), res, OnFinishBuildSucceed);
 			}
-			else if (IfGlobalStateIs(6))
+			else if (IfGlobalStateIs(GSTATE_INV_BUILDING))
 			{
 				res = new GameRes(building_object.data.all_id + 10000 + 10000 * build_from_inv_phase, 1);
 				Debug.Log("FinishBuilding 2");
 				player.SpendRes((StatCriSpend)null, res, OnFinishBuildSucceed);
 			}
-			else if (IfGlobalStateIs(1))
+			else if (IfGlobalStateIs(GSTATE_MAP_EDITING))
 			{
 				OnFinishBuildSucceed();
 			}
 			on_finish_build_cri_price = ((res == null) ? 0 : res.cri);
 		}
-		else if (IfGlobalStateIs(6))
+		else if (IfGlobalStateIs(GSTATE_INV_BUILDING))
 		{
 			if ((co_type == 2 || co_type == 1) && build_from_inv_phase != 0)
 			{
@@ -1150,15 +1150,15 @@ public class MainGame : GJGameEngine
 		GameGUI.only_build_id = -1;
 		var co_type = building_object.co_type;
 		var allIdText = building_object.data.all_id.ToString();
-		bool placeAgain = co_type == 3 && building_object.data.junk_multiple_put && !IfGlobalStateIs(1);
+		bool placeAgain = co_type == 3 && building_object.data.junk_multiple_put && !IfGlobalStateIs(GSTATE_MAP_EDITING);
 		var all_id = building_object.data.all_id;
-		if (!IfGlobalStateIs(6))
+		if (!IfGlobalStateIs(GSTATE_INV_BUILDING))
 		{
 			GameScriptEngine.BuildPlace(building_object.id);
 		}
 		BuildGrid.Hide();
 		GameGUI.RemoveObjectManipulationInterface();
-		if (IfGlobalStateIs(2))
+		if (IfGlobalStateIs(GSTATE_OBJ_BUILDING))
 		{
 			if (co_type == 6)
 			{
@@ -1169,18 +1169,18 @@ public class MainGame : GJGameEngine
 				player.quests.CheckQuestObjective(QuestObjective.ACT_PLACE_DUMMY);
 			}
 		}
-		if (!IfGlobalStateIs(1))
+		if (!IfGlobalStateIs(GSTATE_MAP_EDITING))
 		{
 			GameGUI.ShowHUD();
 			Sound.Play(Sound.SND_PLACE_BUILDING);
 			if (placeAgain)
 			{
-				if (IfGlobalStateIs(6))
+				if (IfGlobalStateIs(GSTATE_INV_BUILDING))
 				{
 					player.FinishObjectForBuild();
 					if (player.resources.IsEnough(new GameRes(all_id + 10000 + 10000 * build_from_inv_phase, 1)))
 					{
-						SetGlobalState(6);
+						SetGlobalState(GSTATE_INV_BUILDING);
 						build_from_inventory = true;
 						var savedPhase = build_from_inv_phase;
 						instance.BuildCO(all_id);
@@ -1223,7 +1223,7 @@ public class MainGame : GJGameEngine
 		Debug.Log("CancelBuilding");
 		GameGUI.RemoveObjectManipulationInterface();
 		player.CancelObjectForBuild();
-		if (!IfGlobalStateIs(1))
+		if (!IfGlobalStateIs(GSTATE_MAP_EDITING))
 		{
 			GameGUI.ShowHUD();
 		}
@@ -1263,7 +1263,7 @@ public class MainGame : GJGameEngine
 	private void OnObjModifyClicked()
 	{
 		Debug.Log("<color=\"#bd2e86\">OnObjModifyClicked</color>");
-		SetGlobalState(1);
+		SetGlobalState(GSTATE_MAP_EDITING);
 		player.GetCurrentMap().FillGridMap();
 		GameGUI.ShowObjModifyMenu();
 		GameScriptEngine.DoEvent(23);
@@ -1276,7 +1276,7 @@ public class MainGame : GJGameEngine
 
 	private static void OnGlobalCOClicked(GJIsoCityObject obj)
 	{
-		if (IfGlobalStateIs(0) && obj.co.id == 15)
+		if (IfGlobalStateIs(GSTATE_MAIN) && obj.co.id == 15)
 		{
 			GameGUI.ShowStorage();
 		}
@@ -1384,7 +1384,7 @@ public class MainGame : GJGameEngine
 		CreateLocalNotifications();
 		if (player != null && game_init_done)
 		{
-			if (building_object != null && IfGlobalStateIs(1))
+			if (building_object != null && IfGlobalStateIs(GSTATE_MAP_EDITING))
 			{
 				CancelBuilding();
 			}

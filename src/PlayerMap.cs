@@ -2179,9 +2179,9 @@ public class PlayerMap
         }else
         {
             // Global state 2 is set unless the game is already in state 6.
-            if(!MainGame.IfGlobalStateIs(6))
+            if(!MainGame.IfGlobalStateIs(MainGame.GSTATE_INV_BUILDING))
             {
-                MainGame.SetGlobalState(2);
+                MainGame.SetGlobalState(MainGame.GSTATE_OBJ_BUILDING);
             }
             building_obj = PlaceBuildingObject(o);
             MainGame.SetBuildingObject(building_obj);
