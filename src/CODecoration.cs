@@ -10,7 +10,7 @@ public class CODecoration : CityObject {
 	public List<CityObject> linked_object = new List<CityObject>();
 
 	public CODecoration() : base() {
-		co_type = 6;
+		co_type = T_DECOR;
 		List<int> g_types = new List<int>();
 		g_types.Add(6);
 		g_types.Add(4);
@@ -19,7 +19,7 @@ public class CODecoration : CityObject {
 	}
 	
 	public CODecoration(int id, Dictionary<string,object> table) : base(id, table) {
-		co_type = 6;
+		co_type = T_DECOR;
 		List<int> g_types = new List<int>();
 		g_types.Add(6);
 		g_types.Add(4);
@@ -28,7 +28,7 @@ public class CODecoration : CityObject {
 	}
 	
 	public CODecoration(int id, System.IO.BinaryReader reader, ushort version) : base(id, reader, version) {
-		co_type = 6;
+		co_type = T_DECOR;
 		List<int> g_types = new List<int>();
 		g_types.Add(6);
 		g_types.Add(4);

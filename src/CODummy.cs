@@ -8,7 +8,7 @@ using System.Text;
 /// </summary>
 public class CODummy : CityObject {
 	public CODummy() : base() {
-		co_type = 9;
+		co_type = T_DUMMY;
 		List<int> g_types = new List<int>();
 		g_types.Add(6);
 		g_types.Add(4);
@@ -19,7 +19,7 @@ public class CODummy : CityObject {
 	}
 	
 	public CODummy(int id, Dictionary<string,object> table) : base(id, table) {
-		co_type = 9;
+		co_type = T_DUMMY;
 		List<int> g_types = new List<int>();
 		g_types.Add(6);
 		g_types.Add(4);
@@ -30,7 +30,7 @@ public class CODummy : CityObject {
 	}
 	
 	public CODummy(int id, System.IO.BinaryReader reader, ushort version) : base(id, reader, version) {
-		co_type = 9;
+		co_type = T_DUMMY;
 		List<int> g_types = new List<int>();
 		g_types.Add(6);
 		g_types.Add(4);

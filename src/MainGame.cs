@@ -1064,7 +1064,7 @@ public class MainGame : GJGameEngine
 		BuildGrid.Show();
 		building_object_has_been_moved = false;
 		building_object.SetZ(0f);
-		if (building_object.co_type == 6)
+		if (building_object.co_type == CityObject.T_DECOR)
 		{
 			((CODecoration)building_object).linked_object.Clear();
 			player.GetCurrentMap().AddOrRemoveObjLinkedToDecor((CODecoration)building_object, player.GetCurrentMap().map_house, 0);
@@ -1099,11 +1099,11 @@ public class MainGame : GJGameEngine
 		}
 		var co_type = building_object.co_type;
 		GameRes res = null;
-		if (co_type == 5 || co_type == 6 || co_type == 9 || co_type == 3)
+		if (co_type == CityObject.T_FARM || co_type == CityObject.T_DECOR || co_type == CityObject.T_DUMMY || co_type == CityObject.T_JUNK)
 		{
 			if (IfGlobalStateIs(GSTATE_OBJ_BUILDING))
 			{
-				if (co_type == 3)
+				if (co_type == CityObject.T_JUNK)
 				{
 					res = building_object.data.junk_buy_price;
 				}
@@ -1128,7 +1128,7 @@ public class MainGame : GJGameEngine
 		}
 		else if (IfGlobalStateIs(GSTATE_INV_BUILDING))
 		{
-			if ((co_type == 2 || co_type == 1) && build_from_inv_phase != 0)
+			if ((co_type == CityObject.T_PRODUCT || co_type == CityObject.T_HOUSE) && build_from_inv_phase != 0)
 			{
 				res = new GameRes(building_object.data.all_id + 10000 + 10000 * build_from_inv_phase, 1);
 				Debug.Log("FinishBuilding 3");
@@ -1150,7 +1150,7 @@ public class MainGame : GJGameEngine
 		GameGUI.only_build_id = -1;
 		var co_type = building_object.co_type;
 		var allIdText = building_object.data.all_id.ToString();
-		bool placeAgain = co_type == 3 && building_object.data.junk_multiple_put && !IfGlobalStateIs(GSTATE_MAP_EDITING);
+		bool placeAgain = co_type == CityObject.T_JUNK && building_object.data.junk_multiple_put && !IfGlobalStateIs(GSTATE_MAP_EDITING);
 		var all_id = building_object.data.all_id;
 		if (!IfGlobalStateIs(GSTATE_INV_BUILDING))
 		{
@@ -1160,11 +1160,11 @@ public class MainGame : GJGameEngine
 		GameGUI.RemoveObjectManipulationInterface();
 		if (IfGlobalStateIs(GSTATE_OBJ_BUILDING))
 		{
-			if (co_type == 6)
+			if (co_type == CityObject.T_DECOR)
 			{
 				player.quests.CheckQuestObjective(QuestObjective.ACT_PLACE_DECOR);
 			}
-			if (co_type == 9)
+			if (co_type == CityObject.T_DUMMY)
 			{
 				player.quests.CheckQuestObjective(QuestObjective.ACT_PLACE_DUMMY);
 			}
@@ -1365,7 +1365,7 @@ public class MainGame : GJGameEngine
 		if (building_object != null)
 		{
 			building_object.ignore_iso_sort = true;
-			if (obj.co_type == 6)
+			if (obj.co_type == CityObject.T_DECOR)
 			{
 				BonusGrid.Show();
 			}

@@ -2123,10 +2123,10 @@ public class Player {
                 MainGame.player.GetCurrentMap().road_builder.BuildAllRoads();
                 MainGame.player.GetCurrentMap().road_builder = null;
             }
-            if (MainGame.building_object.co_type != 6 && MainGame.building_object.bonus_type != 0)
+            if (MainGame.building_object.co_type != CityObject.T_DECOR && MainGame.building_object.bonus_type != 0)
                 co.UpdateBonus(MainGame.player.GetCurrentMap().GetDecorLinkedToObj(co));
         } else {
-            if (MainGame.building_object.co_type == 6) {
+            if (MainGame.building_object.co_type == CityObject.T_DECOR) {
                 MainGame.player.GetCurrentMap().AddOrRemoveObjLinkedToDecor(MainGame.building_object as CODecoration,
                     ((CODecoration) MainGame.building_object).linked_object, -1);
             } else {
@@ -2167,7 +2167,7 @@ public class Player {
             MainGame.building_object.MoveTo(MainGame.old_building_position.x, MainGame.old_building_position.y);
             MainGame.building_object.SetRotation(MainGame.old_building_position_rot);
             MainGame.building_object.SetZ(MainGame.old_building_position.z);
-            if (MainGame.building_object.co_type == 6 && MainGame.building_object_has_been_moved) {
+            if (MainGame.building_object.co_type == CityObject.T_DECOR && MainGame.building_object_has_been_moved) {
                 MainGame.player.GetCurrentMap().HideAllBonus();
                 MainGame.player.GetCurrentMap().AddOrRemoveObjLinkedToDecor(MainGame.building_object as CODecoration,
                     ((CODecoration) MainGame.building_object).linked_object, -1);
@@ -2185,7 +2185,7 @@ public class Player {
         } else {
             was_dvig_vird = (MainGame.building_object.z != MainGame.old_building_position.z);
             MainGame.building_object.MoveTo(MainGame.building_object.x, MainGame.building_object.y);
-            if (MainGame.building_object.co_type == 6) {
+            if (MainGame.building_object.co_type == CityObject.T_DECOR) {
                 MainGame.player.GetCurrentMap().HideAllBonus();
                 MainGame.player.GetCurrentMap().AddOrRemoveObjLinkedToDecor(MainGame.building_object as CODecoration,
                     ((CODecoration) MainGame.building_object).linked_object, -1);
