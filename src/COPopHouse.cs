@@ -7,30 +7,30 @@ public class COPopHouse : CityObject
 {
 	public COPopHouse() : base()
 	{
-		co_type = (byte)T_POPHOUSE;
+		co_type = T_POPHOUSE;
 		List<int> build_types = new List<int>
 		{
-			(int)7,
-			(int)5,
-			(int)4,
-			(int)6,
-			(int)12,
-			(int)16
+			7,
+			5,
+			4,
+			6,
+			12,
+			16
 		};
 		InitGETypes(build_types);
 	}
 
 	public COPopHouse(int id, Dictionary<string, object> table) : base(id, table)
 	{
-		co_type = (byte)T_POPHOUSE;
+		co_type = T_POPHOUSE;
 		List<int> build_types = new List<int>
 		{
-			(int)7,
-			(int)5,
-			(int)4,
-			(int)6,
-			(int)12,
-			(int)16
+			7,
+			5,
+			4,
+			6,
+			12,
+			16
 		};
 		InitGETypes(build_types);
 
@@ -46,15 +46,15 @@ public class COPopHouse : CityObject
 
 	public COPopHouse(int id, BinaryReader reader, ushort version) : base(id, reader, version)
 	{
-		co_type = (byte)T_POPHOUSE;
+		co_type = T_POPHOUSE;
 		List<int> build_types = new List<int>
 		{
-			(int)7,
-			(int)5,
-			(int)4,
-			(int)6,
-			(int)12,
-			(int)16
+			7,
+			5,
+			4,
+			6,
+			12,
+			16
 		};
 		InitGETypes(build_types);
 
@@ -239,7 +239,7 @@ public class COPopHouse : CityObject
             }
         }
 
-        if (!MainGame.IfGlobalStateIs((int)MainGame.GSTATE_OBJ_BUILDING) && MainGame.building_object != null)
+        if (!MainGame.IfGlobalStateIs(MainGame.GSTATE_OBJ_BUILDING) && MainGame.building_object != null)
         {
             UnClick();
         }
@@ -340,7 +340,7 @@ public class COPopHouse : CityObject
             PlayAnimation("tending");
         ProgressBar.Create(this, 1.2f, CollectDone);
 		GameScriptEngine.TendStart(id);
-		Sound.Play((int)Sound.SND_COLLECT_FROM_HOUSE);
+		Sound.Play(Sound.SND_COLLECT_FROM_HOUSE);
         CityObjectHint.Hide();
     }
 
@@ -349,7 +349,7 @@ public class COPopHouse : CityObject
         // The drop and the quest check must run before GenerateMiniEvent, which replaces
         // cur_minievent_id.
         cur_minievent.drop_uni.ProcessDrop(this, income_bonus);
-        MainGame.player.quests.CheckQuestObjective((int)QuestObjective.ACT_COMPLETE_MINI_EVENT, cur_minievent_id);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_COMPLETE_MINI_EVENT, cur_minievent_id);
         GenerateMiniEvent();
 		GameScriptEngine.Tend(id);
         SetObjectTypeCollectionDirty();

@@ -89,7 +89,7 @@ public class CityObjectPhase
         for (int i = 0; i < all_friend_build_list.Count; i++)
         {
             UnityEngine.Debug.Log("Add");
-            GameResDescription temp = new GameResDescription((int)GameResDescription.T_FRIENDS);
+            GameResDescription temp = new GameResDescription(GameResDescription.T_FRIENDS);
             temp.cur_amount = 0;
             temp.need_amount = 1;
             temp.fr_price = all_friend_build_list[i].cri_price;

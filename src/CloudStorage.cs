@@ -346,14 +346,14 @@ public class CloudStorageData {
 		
 		CloudStorageData data = new CloudStorageData();
 		ttime = GJCommon.GetTicksInSeconds();
-		data.id = (string)payload.GetString("storageId");
+		data.id = payload.GetString("storageId");
 		ArrayList buckets = payload.GetArray("buckets");
 		
 		foreach(Dictionary<string, object> bucket in buckets){
 			
-			string id = (string)bucket.GetString("data");
+			string id = bucket.GetString("data");
 			
-			switch((string)bucket.GetString("id")){
+			switch(bucket.GetString("id")){
 				case "sdata":
 					data.data = id;
 					break;

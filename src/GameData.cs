@@ -107,7 +107,7 @@ public class GameData : ScriptableObject {
         }
 
         // This fires after the list is rebuilt, so trigger handlers see the new offers.
-        MainGame.player.triggers.CheckGameTrigger((int)GameTrigger.TR_OFFER_BOUGHT);
+        MainGame.player.triggers.CheckGameTrigger(GameTrigger.TR_OFFER_BOUGHT);
         RemoveExpiredOffer();
     }
 
@@ -137,7 +137,7 @@ public class GameData : ScriptableObject {
 
         // DataString must be an integer string. Otherwise int.Parse throws, and none of the
         // banner, quest or timer steps below run.
-        GamePreset gdpr = GetLivePresetOfType((int)GamePreset.PRESET_TYPE_GDPR);
+        GamePreset gdpr = GetLivePresetOfType(GamePreset.PRESET_TYPE_GDPR);
         if (gdpr != null)
         {
             Debug.Log("[MRGS]: gdpr.DataString = " + gdpr.DataString + " " +  int.Parse(gdpr.DataString));
@@ -147,19 +147,19 @@ public class GameData : ScriptableObject {
 
         // GamePreset.banners is static and only appended to here. This method never clears it.
         GamePreset bannerquest = null;
-        bannerquest = MainGame.game_data.GetLivePresetOfType((int)GamePreset.PRESET_TYPE_QUEST_BANNER);
+        bannerquest = MainGame.game_data.GetLivePresetOfType(GamePreset.PRESET_TYPE_QUEST_BANNER);
         // The banner quest is shown only while its quest is active for the player and the locale
         // matches.
         if (bannerquest != null && bannerquest.IsTargetLocaleOk() && MainGame.player.quests.IsQuestActive(bannerquest.banner_quest_id)) {
             GamePreset.banners.Add(bannerquest);
         }
 
-        TryGetBanner((int)GamePreset.PRESET_TYPE_BANNER);
-        TryGetBanner((int)GamePreset.PRESET_TYPE_URLBANNER);
-        TryGetBanner((int)GamePreset.PRESET_TYPE_IDLEBANNER);
-        TryGetBanner((int)GamePreset.PRESET_TYPE_LEADER_BANNER);
-        TryGetBanner((int)GamePreset.PRESET_TYPE_BANNER_BANK);
-        TryGetBanner((int)GamePreset.PRESET_TYPE_IDLEOFFER);
+        TryGetBanner(GamePreset.PRESET_TYPE_BANNER);
+        TryGetBanner(GamePreset.PRESET_TYPE_URLBANNER);
+        TryGetBanner(GamePreset.PRESET_TYPE_IDLEBANNER);
+        TryGetBanner(GamePreset.PRESET_TYPE_LEADER_BANNER);
+        TryGetBanner(GamePreset.PRESET_TYPE_BANNER_BANK);
+        TryGetBanner(GamePreset.PRESET_TYPE_IDLEOFFER);
 
         Debug.Log("Banner count " + GamePreset.banners.Count);
         foreach (var item in GamePreset.banners) {
@@ -169,7 +169,7 @@ public class GameData : ScriptableObject {
             }
         }
 
-        GamePreset.exitbanner = MainGame.game_data.GetLivePresetOfType((int)GamePreset.PRESET_TYPE_EXITBANNER);
+        GamePreset.exitbanner = MainGame.game_data.GetLivePresetOfType(GamePreset.PRESET_TYPE_EXITBANNER);
         if (GamePreset.exitbanner != null) {
             Debug.Log("Start exitbanner with type " + GamePreset.exitbanner.Type);
             GamePreset.exitbanner.LoadBannerIcons();

@@ -1048,7 +1048,7 @@ public class GamePreset : AppServer.IValueObject
 		{
 			// The notification is scheduled to fire when the preset ends, using the seconds left
 			// until EndDate.
-			MainGame.instance.CreateLocalNotification((int)PRESET_TYPE_NOTIF, 
+			MainGame.instance.CreateLocalNotification(PRESET_TYPE_NOTIF, 
 							notif_preset.notif_txt, notif_preset.notif_btn, 
 							(int)(notif_preset.EndDate - GJCommon.current_timestamp));
 		}

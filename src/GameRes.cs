@@ -175,7 +175,7 @@ public partial class GameRes
 		
 		if (table.ContainsKey("it"))
 		{
-			Dictionary<string, int> dict = (Dictionary<string, int>)table.GetDictionaryInt("it");
+			Dictionary<string, int> dict = table.GetDictionaryInt("it");
 			foreach(string key in dict.Keys)
 			{
 				this._items.Add(new ItemsCount(int.Parse(key), dict[key]));
@@ -420,7 +420,7 @@ public partial class GameRes
 	public bool IsCriOnly()
 	{
 		List<GameResDescription> l = GetResourcesDescription();
-		return (l.Count == 1) && (l[0].type == (int)GameResDescription.T_CRI);
+		return (l.Count == 1) && (l[0].type == GameResDescription.T_CRI);
 	}
 	
 	/// <summary>
@@ -432,7 +432,7 @@ public partial class GameRes
 		List<GameResDescription> l = GetResourcesDescription();
 		foreach (GameResDescription d in l)
 		{
-			if (d.type != (int)GameResDescription.T_ITEM) continue;
+			if (d.type != GameResDescription.T_ITEM) continue;
 			GameItem gi = MainGame.game_data.GetItem(d.item_id);
 			if (gi == null ) 
 			{
@@ -619,19 +619,19 @@ public partial class GameRes
 	{
 		switch (type)
 		{
-   		case (int)GameResDescription.T_COINS:
+   		case GameResDescription.T_COINS:
 			return coins;
 			
-		case (int)GameResDescription.T_FOOD:
+		case GameResDescription.T_FOOD:
 			return food;
 			
-		case (int)GameResDescription.T_ORE:
+		case GameResDescription.T_ORE:
 			return ore;
 
-		case (int)GameResDescription.T_WOOD:
+		case GameResDescription.T_WOOD:
 			return wood;
 
-		case (int)GameResDescription.T_AMBER:
+		case GameResDescription.T_AMBER:
 			return amber;
 			
 		default:
@@ -679,16 +679,16 @@ public partial class GameRes
 	public void CheckQuestSpendTarget(Player p)
 	{
 
-		if (this.coins > 0) p.quests.CheckQuestObjective((int)QuestObjective.ACT_SPEND_COINS, 0, this.coins);
-		if (this.cri > 0) p.quests.CheckQuestObjective((int)QuestObjective.ACT_SPEND_CRI, 0, this.cri);
-		if (this.wood > 0) p.quests.CheckQuestObjective((int)QuestObjective.ACT_SPEND_WOOD, 0, this.wood);
-		if (this.food > 0) p.quests.CheckQuestObjective((int)QuestObjective.ACT_SPEND_FOOD, 0, this.food);
-		if (this.amber > 0) p.quests.CheckQuestObjective((int)QuestObjective.ACT_SPEND_AMBER, 0, this.amber);
-		if (this.ore > 0) p.quests.CheckQuestObjective((int)QuestObjective.ACT_SPEND_ORE, 0, this.ore);
+		if (this.coins > 0) p.quests.CheckQuestObjective(QuestObjective.ACT_SPEND_COINS, 0, this.coins);
+		if (this.cri > 0) p.quests.CheckQuestObjective(QuestObjective.ACT_SPEND_CRI, 0, this.cri);
+		if (this.wood > 0) p.quests.CheckQuestObjective(QuestObjective.ACT_SPEND_WOOD, 0, this.wood);
+		if (this.food > 0) p.quests.CheckQuestObjective(QuestObjective.ACT_SPEND_FOOD, 0, this.food);
+		if (this.amber > 0) p.quests.CheckQuestObjective(QuestObjective.ACT_SPEND_AMBER, 0, this.amber);
+		if (this.ore > 0) p.quests.CheckQuestObjective(QuestObjective.ACT_SPEND_ORE, 0, this.ore);
 
 		foreach (ItemsCount item in this.items)
 		{
-			if (item.count > 0) p.quests.CheckQuestObjective((int)QuestObjective.ACT_SPEND_ITEM, item.item.id, item.count);
+			if (item.count > 0) p.quests.CheckQuestObjective(QuestObjective.ACT_SPEND_ITEM, item.item.id, item.count);
 		}			
 	}
 	
@@ -706,40 +706,40 @@ public partial class GameRes
 		
 		if (this.coins > 0) 
 		{
-			p.triggers.CheckGameTrigger((int)GameTrigger.TR_HAVE_COINS);
-			p.quests.CheckQuestObjective((int)QuestObjective.ACT_HAVE_COINS, -1);
-			if (count_add) p.quests.CheckQuestObjective((int)QuestObjective.ACT_COLLECT_COINS, 0, this.coins);
+			p.triggers.CheckGameTrigger(GameTrigger.TR_HAVE_COINS);
+			p.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_COINS, -1);
+			if (count_add) p.quests.CheckQuestObjective(QuestObjective.ACT_COLLECT_COINS, 0, this.coins);
 		}
 		if (this.cri > 0) 
 		{
-			p.triggers.CheckGameTrigger((int)GameTrigger.TR_HAVE_CRI);
-			p.quests.CheckQuestObjective((int)QuestObjective.ACT_HAVE_CRI, -1);
-			if (count_add) p.quests.CheckQuestObjective((int)QuestObjective.ACT_COLLECT_CRI, 0, this.cri);
+			p.triggers.CheckGameTrigger(GameTrigger.TR_HAVE_CRI);
+			p.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_CRI, -1);
+			if (count_add) p.quests.CheckQuestObjective(QuestObjective.ACT_COLLECT_CRI, 0, this.cri);
 		}
 		if (this.wood > 0) 
 		{
-			p.triggers.CheckGameTrigger((int)GameTrigger.TR_HAVE_WOOD);
-			p.quests.CheckQuestObjective((int)QuestObjective.ACT_HAVE_WOOD, -1);
-			if (count_add) p.quests.CheckQuestObjective((int)QuestObjective.ACT_COLLECT_WOOD, 0, this.wood);
+			p.triggers.CheckGameTrigger(GameTrigger.TR_HAVE_WOOD);
+			p.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_WOOD, -1);
+			if (count_add) p.quests.CheckQuestObjective(QuestObjective.ACT_COLLECT_WOOD, 0, this.wood);
 		}
 		if (this.food > 0) 
 		{
 
-			p.triggers.CheckGameTrigger((int)GameTrigger.TR_HAVE_FOOD);
-			p.quests.CheckQuestObjective((int)QuestObjective.ACT_HAVE_FOOD, -1);
-			if (count_add) p.quests.CheckQuestObjective((int)QuestObjective.ACT_COLLECT_FOOD, 0, this.food);
+			p.triggers.CheckGameTrigger(GameTrigger.TR_HAVE_FOOD);
+			p.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_FOOD, -1);
+			if (count_add) p.quests.CheckQuestObjective(QuestObjective.ACT_COLLECT_FOOD, 0, this.food);
 		}
 		if (this.amber > 0) 
 		{
-			p.triggers.CheckGameTrigger((int)GameTrigger.TR_HAVE_AMBER);
-			p.quests.CheckQuestObjective((int)QuestObjective.ACT_HAVE_AMBER, -1);
-			if (count_add) p.quests.CheckQuestObjective((int)QuestObjective.ACT_COLLECT_AMBER, 0, this.amber);
+			p.triggers.CheckGameTrigger(GameTrigger.TR_HAVE_AMBER);
+			p.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_AMBER, -1);
+			if (count_add) p.quests.CheckQuestObjective(QuestObjective.ACT_COLLECT_AMBER, 0, this.amber);
 		}
 		if (this.ore > 0) 
 		{
-			p.triggers.CheckGameTrigger((int)GameTrigger.TR_HAVE_ORE);
-			p.quests.CheckQuestObjective((int)QuestObjective.ACT_HAVE_ORE, -1);
-			if (count_add) p.quests.CheckQuestObjective((int)QuestObjective.ACT_COLLECT_ORE, 0, this.ore);
+			p.triggers.CheckGameTrigger(GameTrigger.TR_HAVE_ORE);
+			p.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_ORE, -1);
+			if (count_add) p.quests.CheckQuestObjective(QuestObjective.ACT_COLLECT_ORE, 0, this.ore);
 		}
 		
 		if (this.xp > 0) 
@@ -751,7 +751,7 @@ public partial class GameRes
 			
 			if (previous_level != p.cur_level)
 			{				
-				p.triggers.CheckGameTrigger((int)GameTrigger.TR_PLAYER_LEVEL);
+				p.triggers.CheckGameTrigger(GameTrigger.TR_PLAYER_LEVEL);
 				WindowStacker.OpenWindow((Action)LevelUpDialog.OpenWindow);
 				if (p.cur_level == 3)
 					GJSocial.GameStartInit();
@@ -763,9 +763,9 @@ public partial class GameRes
 		{
 			if (itc.count > 0)
 			{
-				if (count_add) p.quests.CheckQuestObjective((int)QuestObjective.ACT_COLLECT_ITEM, itc.item.id, itc.count);
-				p.quests.CheckQuestObjective((int)QuestObjective.ACT_HAVE_ITEM, -1);
-				p.triggers.CheckGameTrigger((int)GameTrigger.TR_HAVE_ITEM);
+				if (count_add) p.quests.CheckQuestObjective(QuestObjective.ACT_COLLECT_ITEM, itc.item.id, itc.count);
+				p.quests.CheckQuestObjective(QuestObjective.ACT_HAVE_ITEM, -1);
+				p.triggers.CheckGameTrigger(GameTrigger.TR_HAVE_ITEM);
 			}				
 		}
 	}
@@ -781,7 +781,7 @@ public partial class GameRes
 		int friend_num = 0;
 		foreach (GameResDescription grd_item in substractor)
 		{
-			if (grd_item.type == (int) GameResDescription.T_FRIENDS)
+			if (grd_item.type == GameResDescription.T_FRIENDS)
 			{
 				++friend_num;
 				ret = ret && ((friend_num > co.approved_friends.count) ? false : true);
@@ -1139,7 +1139,7 @@ public partial class GameRes
 			}
 			GameResDescription g = l[i];
 			if (g.need_more == 0 && only_need) continue;
-			if (g.type != (int)GameResDescription.T_ITEM) continue;
+			if (g.type != GameResDescription.T_ITEM) continue;
 			GameItem gi = MainGame.game_data.GetItem(g.item_id);
 			if (gi == null)
 			{
@@ -1240,7 +1240,7 @@ public partial class GameRes
 			backs[i].visible = true;
 			
 			
-			if (l[i].type == (int)GameResDescription.T_FRIENDS)
+			if (l[i].type == GameResDescription.T_FRIENDS)
 			{
 				// The slot index doubles as the index into the approved friend list.
 				if ((co != null) && (co.approved_friends.count >= i + 1))
@@ -1447,7 +1447,7 @@ public partial class GameRes
 				item_name.visible = item_label.visible = false;
 		    if (only_need)
 			{
-				if (l[i].type == (int)GameResDescription.T_ITEM)
+				if (l[i].type == GameResDescription.T_ITEM)
 				{
 					icon.SetSprite(l[i].icon);
 					icon.visible = text.visible = false;
@@ -1482,7 +1482,7 @@ public partial class GameRes
 			{
 				text.SetText(l[i].need_amount + "");
 				text.SetTextEnoughColor(need);
-				if (l[i].type == (int) GameResDescription.T_ITEM)
+				if (l[i].type == GameResDescription.T_ITEM)
 				{
 					icon.SetSprite(l[i].icon);
 					if (MainGame.prefs.minimalistic_hud)
@@ -1689,49 +1689,49 @@ public partial class GameRes
 		
 		if (coins != 0) 
 		{
-			grd = new GameResDescription((int)GameResDescription.T_COINS);
+			grd = new GameResDescription(GameResDescription.T_COINS);
 			grd.need_amount = coins;
 			grd.cur_amount = MainGame.player == null ? 0 : MainGame.player.coins;
 			ret.Add(grd);
 		}
 		if (cri != 0) 
 		{
-			grd = new GameResDescription((int)GameResDescription.T_CRI);
+			grd = new GameResDescription(GameResDescription.T_CRI);
 			grd.need_amount = cri;
 			grd.cur_amount = MainGame.player == null ? 0 : MainGame.player.cri;
 			ret.Add(grd);
 		}
 		if (wood != 0) 
 		{
-			grd = new GameResDescription((int)GameResDescription.T_WOOD);
+			grd = new GameResDescription(GameResDescription.T_WOOD);
 			grd.need_amount = wood;
 			grd.cur_amount = MainGame.player == null ? 0 : MainGame.player.wood;
 			ret.Add(grd);
 		}
 		if (amber != 0) 
 		{
-			grd = new GameResDescription((int)GameResDescription.T_AMBER);
+			grd = new GameResDescription(GameResDescription.T_AMBER);
 			grd.need_amount = amber;
 			grd.cur_amount = MainGame.player == null ? 0 : MainGame.player.amber;
 			ret.Add(grd);
 		}
 		if (food != 0) 
 		{
-			grd = new GameResDescription((int)GameResDescription.T_FOOD);
+			grd = new GameResDescription(GameResDescription.T_FOOD);
 			grd.need_amount = food;
 			grd.cur_amount = MainGame.player == null ? 0 : MainGame.player.food;
 			ret.Add(grd);
 		}
 		if (ore != 0) 
 		{
-			grd = new GameResDescription((int)GameResDescription.T_ORE);
+			grd = new GameResDescription(GameResDescription.T_ORE);
 			grd.need_amount = ore;
 			grd.cur_amount = MainGame.player == null ? 0 : MainGame.player.ore;
 			ret.Add(grd);
 		}
 		if (xp != 0) 
 		{
-			grd = new GameResDescription((int)GameResDescription.T_XP);
+			grd = new GameResDescription(GameResDescription.T_XP);
 			grd.need_amount = xp;
 			grd.cur_amount = MainGame.player == null ? 0 : MainGame.player.xp;
 			ret.Add(grd);

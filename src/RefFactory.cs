@@ -1055,9 +1055,9 @@ public class RefFactory
   {
 
     Totals total = new Totals();
-    total.sessions = (int)payload.GetInt("sessionsCount");
-    total.paymentsMade = (int)payload.GetInt("paymentsMade");
-    total.paidTotal = (int)payload.GetInt("paidTotal");
+    total.sessions = payload.GetInt("sessionsCount");
+    total.paymentsMade = payload.GetInt("paymentsMade");
+    total.paidTotal = payload.GetInt("paidTotal");
     return total;
   }
 

@@ -653,7 +653,7 @@ public class SocialWindow : BigDialog
             MainGame.game_data.fb_con_rew.ProcessDrop(0, 0);
         }
         MainGame.player.unistorage.SetValue("fb_have_conected", 1 + "");
-        MainGame.player.triggers.CheckGameTrigger((int)GameTrigger.TR_LOGINE_FB);
+        MainGame.player.triggers.CheckGameTrigger(GameTrigger.TR_LOGINE_FB);
         if (me != null)
         {
             me.DrawSocialWindow();

@@ -33,7 +33,7 @@ namespace AppServer
 			if (resp.code == ResultCode.SUCCESS)
 			{
 				// A success code with an absent or non-object payload still faults.
-				var payload = (Dictionary<string, object>)(resp.payload as Dictionary<string, object>);
+				var payload = resp.payload as Dictionary<string, object>;
                 if (payload == null)
                 {
                     this.processFault("Failed to get leaderboard score with empty payload");
