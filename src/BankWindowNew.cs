@@ -635,7 +635,7 @@ public class BankWindowNew : BigDialog
 
                     // Only a start trigger of type 22 gives the offer a countdown. Any other
                     // trigger leaves the clock hidden.
-                    if (trg.type == 22)
+                    if (trg.type == GameTrigger.TR_BANK_FIRST_OPENING)
                     {
                         int vSecs = trg.LeftToMax();
 

@@ -104,7 +104,7 @@ public class BuildCOWindow
 
 			bool isEnough;
 
-			if (item.type == 9) {
+			if (item.type == GameResDescription.T_FRIENDS) {
 				// A friend slot counts as filled when the approved friend count reaches this
 				// slot's position. For example, slot 3 with two approved friends is still missing.
 				isEnough = num <= co.approved_friends.count;
@@ -127,7 +127,7 @@ public class BuildCOWindow
 
 			bool res_need_visible = !isEnough;
 
-			if (item.type != 77) {
+			if (item.type != GameResDescription.T_ITEM) {
 				scene.GetElementByName("info_" + num).visible = false;
 			} else {
 				// A type 77 item with zero buy price hides its buy controls even when it is
@@ -239,7 +239,7 @@ public class BuildCOWindow
 
 		// Paying for a friend slot adds a mascot friend; paying for a resource grants its
 		// need_more. Both then redraw.
-		if (item.type == 9) {
+		if (item.type == GameResDescription.T_FRIENDS) {
 			MainGame.player.SpendRes(new StatCriSpend(item.ToGameRes(item.need_more)), buyres, OnFriendDonate);
 		} else {
 			MainGame.player.SpendRes(new StatCriSpend(item.ToGameRes(item.need_more)), buyres, () => OnDonate(item.ToGameRes(item.need_more)));

@@ -243,7 +243,7 @@ public class CityObjectHint
 							switch (resourcesDescription.Count)
 							{
 							case 1:
-								flag = (resourcesDescription[0].type == 77);
+								flag = (resourcesDescription[0].type == GameResDescription.T_ITEM);
 								CityObjectHint.scene.GetElementByName("coin_1").user_dx = GameGUI.HOMEW_RES_DX;
 								CityObjectHint.scene.GetElementByName("txt_coin_2").visible = false;
 								CityObjectHint.scene.GetElementByName("coin_2").visible = false;

@@ -962,7 +962,7 @@ public class GJGUIElement {
 	/// Type 77 goes through the item path so that building icons can be drawn.
 	/// </summary>
 	public void SetIcon(GameResDescription grd) {
-		if (grd.type == 77) {
+		if (grd.type == GameResDescription.T_ITEM) {
 			SetItemIcon(grd.icon, grd.item_id, null);
 		} else {
 			SetSprite(grd.icon, GJGUIEngine.atlas_dict);

@@ -750,7 +750,7 @@ public class GameShop : BigDialog
 			{
 				all_items.RemoveSpriteFromClipping(elementByName2.spr);
 			}
-			if (item2.type == 77)
+			if (item2.type == GameResDescription.T_ITEM)
 			{
 				elementByName2.SetSprite(item2.icon);
 				if (MainGame.prefs.minimalistic_hud)

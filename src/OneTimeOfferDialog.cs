@@ -72,7 +72,7 @@ public class OneTimeOfferDialog : BigDialog
 		
 		// Type 59 is priced in count units. A count of 0 makes the offer free: the button just
 		// claims it and the close button is hidden.
-		if (quest.description.objectives[0].type == 59)
+		if (quest.description.objectives[0].type == QuestObjective.ACT_OO_CRI)
 		{
 			// Это кредиты
 			if (quest.description.objectives[0].count == 0)

@@ -67,7 +67,7 @@ public class RemoveJunkWindow
 
             // Only type 77 rows get an info button. For those, a zero price also hides the buy
             // controls.
-            if (rd.type != 77)
+            if (rd.type != GameResDescription.T_ITEM)
             {
                 this.scene.GetElementByName("info_" + iter).visible = false;
             }

@@ -110,7 +110,7 @@ public class StatsEngine {
 			foreach (GameResDescription grd_ in grd)
 			{
 				// Descriptions of type 2 are skipped, as are those whose price comes to zero.
-				if (grd_.type == 2)
+				if (grd_.type == GameResDescription.T_CRI)
 				{
 					continue;
 				}
