@@ -167,7 +167,7 @@ public class QFind
 					break;
 
 				case QuestObjective.ACT_SUPPLY_BUSINESS:
-					co = pm.FindObjectOfType(2, target_id);
+					co = pm.FindObjectOfType(CityObject.T_PRODUCT, target_id);
 					break;
 
 				case QuestObjective.ACT_TAP_JUNK:
@@ -208,7 +208,7 @@ public class QFind
 
 				case QuestObjective.ACT_PLANT:
 					shop_reqs.Add(814);
-					co = pm.FindObjectOfType(5, shop_reqs);
+					co = pm.FindObjectOfType(CityObject.T_FARM, shop_reqs);
 					break;
 				// show add dragon arrow to shop
 				case QuestObjective.ACT_HAVE_BUILDING:
