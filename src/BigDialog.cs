@@ -109,7 +109,7 @@ public class BigDialog
 			return;
 		}
 
-		scene.AnimateFX(1, 0.4f, ShowDone, true, OnEveryFrameDuringAnimation);
+		scene.AnimateFX(GJGUIScene.FX_APPEAR_FROM_TOP, 0.4f, ShowDone, true, OnEveryFrameDuringAnimation);
 
 		if (hide_hud == true && using_windows_stacker) {
 			GameGUI.HideHUD();
@@ -136,7 +136,7 @@ public class BigDialog
 			return;
 		}
 
-		scene.AnimateFX(2, 0.4f, CloseDone, true, OnEveryFrameDuringAnimation);
+		scene.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT, 0.4f, CloseDone, true, OnEveryFrameDuringAnimation);
 
 		if (hide_hud && using_windows_stacker) {
 			GameGUI.ShowHUD();

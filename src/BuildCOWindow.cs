@@ -57,7 +57,7 @@ public class BuildCOWindow
 
 		GameScriptEngine.OpenedBuildCOWindow(co.id);
 
-		scene.AnimateFX(1, 0.4f);
+		scene.AnimateFX(GJGUIScene.FX_APPEAR_FROM_TOP, 0.4f);
 		Sound.Play(Sound.SND_OPEN_DIALOG);
 	}
 
@@ -331,7 +331,7 @@ public class BuildCOWindow
 		}
 
 		me = null;
-		scene.AnimateFX(2, 0.4f, CloseImmidiate);
+		scene.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT, 0.4f, CloseImmidiate);
 		Sound.Play(Sound.SND_CLOSE_DIALOG);
 	}
 

@@ -69,7 +69,7 @@ public class CityObjectHint
 				CityObjectHint.scene.GetElementByName("icon").user_dy = 0;
 			}
 		}
-		CityObjectHint.scene.AnimateFX(3, 0.226666662f);
+		CityObjectHint.scene.AnimateFX(GJGUIScene.FX_ZOOM_IN, 0.226666662f);
 		if (was_shown)
 		{
 			// The replacement starts at half dim straight away instead of animating the dim up
@@ -632,7 +632,7 @@ public class CityObjectHint
 		}
 		CityObjectHint.hiding_hint = true;
 		Sound.Play(Sound.SND_CLOSE_PAPER_DIALOG);
-		CityObjectHint.scene.AnimateFX(4, 0.133333334f, new Action(CityObjectHint.HideImmidiate));
+		CityObjectHint.scene.AnimateFX(GJGUIScene.FX_ZOOM_OUT, 0.133333334f, new Action(CityObjectHint.HideImmidiate));
 	}
 
 	/// <summary>

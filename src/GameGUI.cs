@@ -613,7 +613,7 @@ public class GameGUI
 	{
 		if (scene_expand==null) return;
 		
-		scene_expand.AnimateFX(2, 0.4f, CloseExpansionDialogDone);
+		scene_expand.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT, 0.4f, CloseExpansionDialogDone);
 	}
 	
 	/**
@@ -711,7 +711,7 @@ public class GameGUI
 		
 		GJGUIEngine.SetModal(OnDeleteCOCloseDone);
 		
-		scene_delete_co.AnimateFX(1, 0.4f);
+		scene_delete_co.AnimateFX(GJGUIScene.FX_APPEAR_FROM_TOP, 0.4f);
 	}
 
 	/**
@@ -746,7 +746,7 @@ public class GameGUI
 
 		GJGUIEngine.SetModal(OnDeleteCOCloseDone);
 
-		scene_delete_co.AnimateFX(1, 0.4f);
+		scene_delete_co.AnimateFX(GJGUIScene.FX_APPEAR_FROM_TOP, 0.4f);
 	}
 
 	/**
@@ -771,7 +771,7 @@ public class GameGUI
 		scene_confirm.GetElementByName("txt_button").SetText(GJL.L("YES"));
 		scene_confirm.GetElementByName("txt_button_no").SetText(GJL.L("NO"));
 
-		scene_confirm.AnimateFX(1, 0.4f);
+		scene_confirm.AnimateFX(GJGUIScene.FX_APPEAR_FROM_TOP, 0.4f);
 	}
 
 	/**
@@ -815,7 +815,7 @@ public class GameGUI
 	private static void OnDeleteCOClose()
 	{
 		MainGame.SetBuildingObject(null);
-		scene_delete_co.AnimateFX(2, 0.4f, OnDeleteCOCloseDone);
+		scene_delete_co.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT, 0.4f, OnDeleteCOCloseDone);
 	}
 
 	/**
@@ -827,7 +827,7 @@ public class GameGUI
 	{
 		if (cancel)
 			MainGame.instance.CancelBuilding();
-		scene_confirm.AnimateFX(2, 0.4f, OnCriConfCloseDone);
+		scene_confirm.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT, 0.4f, OnCriConfCloseDone);
 	}
 	
 	private static void OnDeleteCOCloseDone()

@@ -54,7 +54,7 @@ public class GetOverStorageDlg  {
 		
 		scene.GetElementByName("close").visible = true;
 		
-		scene.AnimateFX(1,0.4f);
+		scene.AnimateFX(GJGUIScene.FX_APPEAR_FROM_TOP,0.4f);
 
 
 	}
@@ -91,7 +91,7 @@ public class GetOverStorageDlg  {
 			on_close_();
 
 		if(scene != null)
-	      scene.AnimateFX(2,0.4f,OnCloseDone);
+	      scene.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT,0.4f,OnCloseDone);
 	}
 	
 	static void OnYes()

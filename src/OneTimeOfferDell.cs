@@ -35,7 +35,7 @@ public class OneTimeOfferDell
 
         // Tapping outside the dialog counts as "No" and returns to the offer.
         GJGUIEngine.SetModal(ReturnToOffer);
-        scene.AnimateFX(1, 0.4f);
+        scene.AnimateFX(GJGUIScene.FX_APPEAR_FROM_TOP, 0.4f);
     }
 
     /// <summary>
@@ -45,7 +45,7 @@ public class OneTimeOfferDell
     private static void ReturnToOffer()
     {
         show_offer = true;
-        scene.AnimateFX(2, 0.4f, OnCloseDone);
+        scene.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT, 0.4f, OnCloseDone);
     }
 
     private static void OnCloseDone()
@@ -80,6 +80,6 @@ public class OneTimeOfferDell
     private static void ExitOffer()
     {
         show_offer = false;
-        scene.AnimateFX(2, 0.4f, OnCloseDone);
+        scene.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT, 0.4f, OnCloseDone);
     }
 }

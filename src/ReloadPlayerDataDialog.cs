@@ -38,7 +38,7 @@ public class ReloadPlayerDataDialog
         scene.GetElementByName("txt_button_no").SetText(GJL.L("NO"));
         scene.GetElementByName("close").visible = false;
 
-        scene.AnimateFX(1, 0.4f);
+        scene.AnimateFX(GJGUIScene.FX_APPEAR_FROM_TOP, 0.4f);
     }
 
     static void OnCloseDone()
@@ -67,6 +67,6 @@ public class ReloadPlayerDataDialog
     {
         // After the hide animation, OnCloseDone removes the scene and restores the modal state,
         // the engine and the HUD.
-        scene.AnimateFX(2, 0.4f, OnCloseDone);
+        scene.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT, 0.4f, OnCloseDone);
     }
 }

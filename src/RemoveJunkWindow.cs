@@ -35,7 +35,7 @@ public class RemoveJunkWindow
         this.scene.AddListener("dbtn_1", OnDonateButtonClicked_1);
         this.scene.AddListener("dbtn_2", OnDonateButtonClicked_2);
         this.scene.AddListener("dbtn_3", OnDonateButtonClicked_3);
-        this.scene.AnimateFX(1, 0.4f);
+        this.scene.AnimateFX(GJGUIScene.FX_APPEAR_FROM_TOP, 0.4f);
         Sound.Play(Sound.SND_OPEN_DIALOG);
         
     }
@@ -247,7 +247,7 @@ public class RemoveJunkWindow
     {
         if (this.scene == null) { return;}
         me = null;
-        this.scene.AnimateFX(2, 0.4f, CloseImmidiate);
+        this.scene.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT, 0.4f, CloseImmidiate);
         Sound.Play(Sound.SND_CLOSE_DIALOG);
     }
 

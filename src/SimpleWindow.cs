@@ -74,7 +74,7 @@ public class SimpleWindow : MonoBehaviour
         // A true value shows the item area and hides the main text.
         HideItem(show_item);
 
-        scene.AnimateFX(1,0.4f);
+        scene.AnimateFX(GJGUIScene.FX_APPEAR_FROM_TOP,0.4f);
         GJGUIEngine.CheckModal();
         GJGUIEngine.SetModal(CloseImmidiate);
         Sound.Play(Sound.SND_OPEN_DIALOG);
@@ -334,7 +334,7 @@ public class SimpleWindow : MonoBehaviour
             return;
         
         Sound.Play(Sound.SND_CLOSE_DIALOG);
-        scene.AnimateFX(2,0.4f,CloseImmidiate);
+        scene.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT,0.4f,CloseImmidiate);
     }
 
     /// <summary>

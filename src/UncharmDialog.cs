@@ -29,7 +29,7 @@ public class UncharmDialog
 		uncharming_object.GetCurBuildPhase().all_uncharm_price.DrawOnDialog(scene_uncharm, true, false, 1);
 
 		GJGUIEngine.SetModal(CloseDone);
-		scene_uncharm.AnimateFX(1, .4f, OnShowDone);
+		scene_uncharm.AnimateFX(GJGUIScene.FX_APPEAR_FROM_TOP, .4f, OnShowDone);
 
 		GameScriptEngine.OpenedUncharm(uncharming_object.id);
 		Sound.Play(Sound.SND_OPEN_DIALOG);
@@ -53,7 +53,7 @@ public class UncharmDialog
 		if (!GameGUI.close_enabled)
 			return;
 
-		scene_uncharm.AnimateFX(2, .4f, CloseDone);
+		scene_uncharm.AnimateFX(GJGUIScene.FX_DISSAPPEAR_TO_BOT, .4f, CloseDone);
 		Sound.Play(Sound.SND_CLOSE_DIALOG);
 	}
 
