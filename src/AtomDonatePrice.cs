@@ -377,7 +377,7 @@ public class AtomDonatePrice  {
     }
 
 	public void GivePresetBonus() {
-		GamePreset p = GamePreset.GetBankBonusItem( MainGame.game_data.GetAllLivePresetOfType(5), prod_id );
+		GamePreset p = GamePreset.GetBankBonusItem( MainGame.game_data.GetAllLivePresetOfType(GamePreset.PRESET_TYPE_BBONUS), prod_id );
 		if( p != null ) {
 			MainGame.player.AddRes( new GameRes( p.bbonus_item, 1 ), false );
 		}

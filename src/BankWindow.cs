@@ -131,7 +131,7 @@ public class BankWindow : BigDialog
 	{
 		SetBankWaiting();
 		scene.GetElementByName("center_text").SetText(GJL.L("PROCES_PURCHASE"));
-		GamePreset bankBonusItem = GamePreset.GetBankBonusItem(MainGame.game_data.GetAllLivePresetOfType(5), product_id);
+		GamePreset bankBonusItem = GamePreset.GetBankBonusItem(MainGame.game_data.GetAllLivePresetOfType(GamePreset.PRESET_TYPE_BBONUS), product_id);
 		// -1 is passed when this product has no bonus item.
 		MainGame.billing.PurchaseProduct(product_id, GamePreset.GetBestBankModifier(product_id), (bankBonusItem != null) ? bankBonusItem.bbonus_item : -1);
 	}
@@ -226,7 +226,7 @@ public class BankWindow : BigDialog
 		{
 			scene.GetElementByName("bbonus_i_" + i).visible = scene.GetElementByName("bbonus_" + i).visible = false;
 		}
-		List<GamePreset> allLivePresetOfType = MainGame.game_data.GetAllLivePresetOfType(5);
+		List<GamePreset> allLivePresetOfType = MainGame.game_data.GetAllLivePresetOfType(GamePreset.PRESET_TYPE_BBONUS);
 		foreach (GamePreset current in allLivePresetOfType)
 		{
 			scene.GetElementByName("bbonus_i_" + current.bbonus_num).visible = scene.GetElementByName("bbonus_" + current.bbonus_num).visible = true;

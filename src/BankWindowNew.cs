@@ -769,7 +769,7 @@ public class BankWindowNew : BigDialog
         scene.GetElementByName("center_text").visible = true;
         scene.GetElementByName("center_text").SetText(GJL.L("PROCES_PURCHASE"));
 
-        var vPrClass = GamePreset.GetBankBonusItem(MainGame.game_data.GetAllLivePresetOfType(5), product_id);
+        var vPrClass = GamePreset.GetBankBonusItem(MainGame.game_data.GetAllLivePresetOfType(GamePreset.PRESET_TYPE_BBONUS), product_id);
 
         // -1 is passed as the bonus item when no live type-5 preset has a bank bonus for this
         // product.

@@ -87,7 +87,7 @@ public class LevelUpDialog : BigDialog
 
     public virtual void OnFbShare()
     {
-        GJSocial.PostFBStream(0, MainGame.player.level);
+        GJSocial.PostFBStream(GJSocial.FB_POST_LVLUP, MainGame.player.level);
         Close();
     }
 

@@ -112,7 +112,7 @@ public class NewAchievement : BigDialog
 
     public void OnFbShare()
     {
-        GJSocial.PostFBStream(2, ach_id);
+        GJSocial.PostFBStream(GJSocial.FB_POST_NEWACH, ach_id);
         Close();
     }
 

@@ -121,7 +121,7 @@ public class QFind
 						break;
 					// 6. Depracated
 					case QuestObjectiveHint.HINT_TYPE_URL:
-						MainGame.player.quests.DelayQuestObjective(71);
+						MainGame.player.quests.DelayQuestObjective(QuestObjective.ACT_GO_URL);
 						Application.OpenURL(p.hint_tid);
 						break;
 

@@ -115,7 +115,7 @@ public class QuestCompleteDialog : BigDialog
 
 	public void OnFbShare()
 	{
-		GJSocial.PostFBStream(3, quest.id);
+		GJSocial.PostFBStream(GJSocial.FB_POST_QCOMP, quest.id);
 		Close();
 	}
 

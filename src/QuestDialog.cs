@@ -643,7 +643,7 @@ public class QuestDialog: BigDialog
 			WindowStacker.OpenWindow(RateUs.ShowRateUsNull);		
 			break;
 		case 56:
-			MainGame.player.quests.DelayQuestObjective(56);
+			MainGame.player.quests.DelayQuestObjective(QuestObjective.ACT_FACEBOOK_GROUP);
 			Close();
 			Application.OpenURL("https://www.facebook.com/examplegamepage");			
 			break;
@@ -661,7 +661,7 @@ public class QuestDialog: BigDialog
  			        Application.OpenURL(quest.description.objectives[n].url);
                 break;
             case 88:
-                MainGame.player.quests.DelayQuestObjective(88);
+                MainGame.player.quests.DelayQuestObjective(QuestObjective.ACT_GO_INSTAGRAM);
                 Close();
 			    Application.OpenURL("https://instagram.com/examplegamepage");			
                 break;

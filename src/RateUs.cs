@@ -107,7 +107,7 @@ public class RateUs: BigDialog
         // Every answer stores the current build version under "rate_us".
         UnityEngine.PlayerPrefs.SetString("rate_us", AssetsVer.BUILD_VERSION + string.Empty);
         Close();
-        MainGame.player.quests.DelayQuestObjective(50);
+        MainGame.player.quests.DelayQuestObjective(QuestObjective.ACT_RATE_US);
 
         UnityEngine.Application.OpenURL("https://play.google.com/store/apps/details?id=com.example.game");
     }
@@ -116,7 +116,7 @@ public class RateUs: BigDialog
     {
         UnityEngine.PlayerPrefs.SetString("rate_us", AssetsVer.BUILD_VERSION + string.Empty);
         Close();
-        MainGame.player.quests.DelayQuestObjective(50);
+        MainGame.player.quests.DelayQuestObjective(QuestObjective.ACT_RATE_US);
 
         MainGame.player.ComposeEmail("Feedback");
     }
@@ -128,7 +128,7 @@ public class RateUs: BigDialog
         MainGame.player.AddRes(rew);
         UnityEngine.PlayerPrefs.SetString("rate_us", AssetsVer.BUILD_VERSION + string.Empty);
         Close();
-        MainGame.player.quests.DelayQuestObjective(50);
+        MainGame.player.quests.DelayQuestObjective(QuestObjective.ACT_RATE_US);
 
         UnityEngine.Application.OpenURL("https://play.google.com/store/apps/details?id=com.example.game");
     }
