@@ -17,7 +17,7 @@ public class NewAchievement : BigDialog
         Debug.Log("NewAchievement: " + ach + ", state: " + state);
 		// This runs before the single-instance check, so objective 72 is reported even when this
 		// dialog is dropped.
-		MainGame.player.quests.CheckQuestObjective( 72, ach.description.id );
+		MainGame.player.quests.CheckQuestObjective( QuestObjective.ACT_GET_ACHIVE, ach.description.id );
 		// Only one achievement dialog exists at a time. A later one grants its reward, stores
 		// progress and posts it, then returns without drawing.
 		if ( me != null )

@@ -1837,7 +1837,7 @@ public class RefFactory
       for (int i = used_codes[ucode].Count, j = 0; j < i; ++j)
       {
         addition_reward.Add(single_code_reward);
-        MainGame.player.quests.CheckQuestObjective(53, -1);
+        MainGame.player.quests.CheckQuestObjective(QuestObjective.ACT_INVREF_USE, -1);
       }
     }
     reward = addition_reward;
