@@ -193,16 +193,22 @@ public class BonusTests
 				"{\"id\":5,\"sinceStartedMillis\":0,\"durationMillis\":86400000,\"attributes\":{\"type\":1,\"balanceOffer\":true},\"products\":[" + item + "]}"));
 	}
 
+	// Puts the offer's products on the server, starts, and opens the offer from its HUD icon.
+	static void OpenOffer(string products)
+	{
+		AddOffer(products);
+		Play.Boot();
+		Play.Until(() => MainGame.game_data.GetCurrentSpecialOffer() != null && Play.Scene("game_scene").GetElementByName("so_back_1").visible, "the offer icon");
+		Play.Tap("game_scene", "so_back_1");
+		Play.Until(() => SpecialOfferDialog.visible && Play.Shown("special_offer_item"), "the offer");
+	}
+
 	// An exclusive offer on the server shows on the HUD; its item, bought for crystals, gives the reward and is
 	// reported to the server, and stays used up at the next start.
 	[Fact] public void SpecialOffer_FromServer_BuyForCrystals() => Run(SpecialOfferBody, SpecialOfferUsedUp);
 	static void SpecialOfferBody()
 	{
-		AddOffer("{\"id\":\"51\",\"name\":\"SO_1\",\"icon\":\"res_cri\",\"iconInAtlas\":true,\"customType\":2,\"price\":3,\"reward\":{\"c\":100}}");
-		Play.Boot();
-		Play.Until(() => MainGame.game_data.GetCurrentSpecialOffer() != null && Play.Scene("game_scene").GetElementByName("so_back_1").visible, "the offer icon");
-		Play.Tap("game_scene", "so_back_1");
-		Play.Until(() => SpecialOfferDialog.visible && Play.Shown("special_offer_item"), "the offer");
+		OpenOffer("{\"id\":\"51\",\"name\":\"SO_1\",\"icon\":\"res_cri\",\"iconInAtlas\":true,\"customType\":2,\"price\":3,\"reward\":{\"c\":100}}");
 		int cri = Play.P.cri, coins = Play.P.coins;
 		Play.Tap("special_offer_item", "button");
 		Assert.Equal(cri - 3, Play.P.cri);
@@ -215,11 +221,7 @@ public class BonusTests
 	[Fact] public void SpecialOffer_EmptyFirstSlot_OpensAndSells() => Run(SpecialOfferEmptySlotBody);
 	static void SpecialOfferEmptySlotBody()
 	{
-		AddOffer("null,{\"id\":\"52\",\"name\":\"SO_1\",\"icon\":\"res_cri\",\"iconInAtlas\":true,\"customType\":2,\"price\":3,\"reward\":{\"c\":100}}");
-		Play.Boot();
-		Play.Until(() => MainGame.game_data.GetCurrentSpecialOffer() != null && Play.Scene("game_scene").GetElementByName("so_back_1").visible, "the offer icon");
-		Play.Tap("game_scene", "so_back_1");
-		Play.Until(() => SpecialOfferDialog.visible && Play.Shown("special_offer_item"), "the offer");
+		OpenOffer("null,{\"id\":\"52\",\"name\":\"SO_1\",\"icon\":\"res_cri\",\"iconInAtlas\":true,\"customType\":2,\"price\":3,\"reward\":{\"c\":100}}");
 		int coins = Play.P.coins;
 		Play.TapIn(Play.Scene("special_offer_item"), "button");
 		Assert.Equal(coins + 100, Play.P.coins);
