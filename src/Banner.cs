@@ -35,7 +35,8 @@ public class Banner : BigDialog
 
     public void OnBannerClicked()
     {
-        if (preset != null)
+        // A tap before the appear animation ends is ignored, as Close ignores it.
+        if (preset != null && dialog_shown)
         {
             // The banner is closed first, then the target window of the preset type is opened.
             Close();

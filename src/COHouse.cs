@@ -54,8 +54,8 @@ public class COHouse : CityObject
         getypes.Add(16);
         getypes.Add(15);
         InitGETypes(getypes);
-        // "rts" holds the value divided by 1000, so it is scaled back. Remainders are lost: 123456
-        // saves as 123 and loads as 123000. "rst" is read unscaled.
+        // "rts", in older saves, holds the value divided by 1000, so it is scaled back. Remainders
+        // are lost: 123456 loads as 123000. "rst", which ToEncode writes, is read unscaled.
         if (table.ContainsKey("rts"))
         {
             rent_start_time = table.GetInt("rts") * 1000;
@@ -100,7 +100,7 @@ public class COHouse : CityObject
         Dictionary<string, object> tmp = base.ToEncode();
         if (rent_start_time != -1)
         {
-            tmp.Add("rts", (rent_start_time / 1000));
+            tmp.Add("rst", rent_start_time);
         }
         if (_rent_ready)
         {

@@ -149,33 +149,33 @@ public class GJGameEngine : UnityEngine.MonoBehaviour
 			last_update_obj = object_need_update.First;
 			first_iter = true;
 			
-			// With an empty round-robin list, the frame ends here and the smooth list is not
-			// updated.
-			if( last_update_obj == null )
-			{
-				UnityEngine.Debug.LogError( "last_update_obj is null! IMPOSSABLE!" );
-				return;
-			}
+			// With an empty round-robin list the loop below does not run, and the smooth list is
+			// still updated.
 		}
 		
 		GJGameObject cur_obj = null;
 		
-		// Because i is pre-incremented from 0, at most 1499 updates run per frame.
-		while( ( ++i ) < LIMIT_OBJECTS_UPDATE_NUM )
+		// Because i is pre-incremented from 0, at most 1499 updates run per frame, and no more
+		// than the list held when the frame began, so each object gets one. The walk also ends
+		// when updates have emptied the list.
+		int count = object_need_update.Count;
+		while( ( ++i ) < LIMIT_OBJECTS_UPDATE_NUM && i <= count && last_update_obj != null )
 		{
 			cur_obj = last_update_obj.Value;
 	
-			cur_obj.Update();
-			
+			// Moved on before the update, so an object that removes itself there does not leave
+			// the walk on its detached node.
 			last_update_obj = last_update_obj.Next;
+
+			cur_obj.Update();
 			
 			// Замыкаем список на себя
 			if( last_update_obj == null )
 			{
 				last_update_obj = object_need_update.First;
 
-				// The loop stops at the end of the list only when the walk began at the head.
-				// Otherwise it wraps and keeps going until the cap.
+				// The loop stops at the end of the list when the walk began at the head.
+				// Otherwise it wraps and stops before the object it began with.
 				if( first_iter )
 					break;
 			}
@@ -207,6 +207,9 @@ public class GJGameEngine : UnityEngine.MonoBehaviour
 				
 				if( object_need_update_hash.TryGetValue( obj, out lln ) )
 				{
+					// The walk resumes at the next object, not on the detached node.
+					if( lln == last_update_obj )
+						last_update_obj = lln.Next;
 					object_need_update.Remove( lln );
 					object_need_update_hash.Remove( obj );
 				}

@@ -53,6 +53,11 @@ public class GamePreferences
 	{
 		Debug.Log("GC.GetTotalMemory: " + GC.GetTotalMemory(false));
 		
+		// Set from the screen size before the device setups, which scale or replace them, e.g. a
+		// 1280x800 screen starts at 1.25 and 0.78125.
+		GlobalPrefs.picture_1024_scale = Screen.width / 1024f;
+		GlobalPrefs.maskot_dialog_scale = 	Screen.height / 1024f;
+		
 		// Called on every device before the size checks, so clouds, rain and particle fog start
 		// off. The atlas loader may be replaced below.
 		Init_GalaxyTab2();
@@ -108,11 +113,6 @@ public class GamePreferences
 		// DoAfterInit must run exactly once, after every Init_ method has set its base values.
 		// Another call would multiply all sizes by retina_factor again.
 		DoAfterInit();
-		
-		// Set after all device setups from the screen size alone, e.g. a 1280x800 screen gives
-		// 1.25 and 0.78125.
-		GlobalPrefs.picture_1024_scale = Screen.width / 1024f;
-		GlobalPrefs.maskot_dialog_scale = 	Screen.height / 1024f;
 		
 		DynAtlasLibrary.USE_ETC = GJCommon.USE_ETC_TEXTURES;
 		Debug.Log("GFX init done. " +

@@ -906,6 +906,10 @@ public class Player {
             byte[] availableBytes = reader.ReadBytes((int) (reader.BaseStream.Length - reader.BaseStream.Position));
 
             for (int resLtpNum = 0; ; resLtpNum++) {
+                // Each try reads one more id/count pair (8 bytes). Once those alone pass the data,
+                // no try is left that can fit, so the load fails.
+                if (resLtpNum * 8 > availableBytes.Length)
+                    throw new Exception("No layout fits the resource block");
                 BinaryReader resLtpReader = new BinaryReader(new MemoryStream(availableBytes));
                 try {
                     res = new GameRes(resLtpReader, saveVersion, resLtpNum);

@@ -360,8 +360,8 @@ public class BonusTests
 		Play.Until(() => Play.P.cri == cri + 1, "the crystal");
 	}
 
-	// Server presets: a bank banner (picture from the server) shows from level 2 and opens the bank; the exit banner
-	// shows on the back key and opens its link.
+	// Server presets: a bank banner (picture from the server) shows from level 2 and opens the bank (a tap while it
+	// still slides in is ignored); the exit banner shows on the back key and opens its link.
 	[Fact] public void Presets_BankBannerOpensBank_ExitBannerOnBackKey() => Run(PresetBannersBody);
 	static void PresetBannersBody()
 	{
@@ -371,9 +371,12 @@ public class BonusTests
 		Play.Boot();
 		Level(2);
 		Play.Until(() => Play.Shown("banner"), "the bank banner", 6000);
+		Play.TapIn(Play.Scene("banner"), "back", 3);
 		Play.Tap("banner", "back");
 		Play.Until(() => BankWindowNew.visible && Play.Shown("bank_new"), "the bank");
 		Play.Tap("bank_new", "close");
+		Play.Frames(200);
+		Assert.False(Play.Shown("bank_new"), "the bank opened again");
 		HudBack();
 		Play.Until(() => !WindowStacker.opened && GamePreset.exitbanner.banner_all_loaded, "the exit banner loaded");
 		PlayerLoopHost.PressKey(KeyCode.Escape);

@@ -7,7 +7,7 @@ using Xunit;
 // the HUD drawn) and pings the app server; quit saves; the next start finds that player.
 public class BootTest
 {
-	[Fact] public void BootTest_NewPlayer_SavedAndLoaded() => Play.Isolated(FirstStart, SecondStart);
+	[Fact] public void BootTest_NewPlayer_SavedAndLoaded() => Play.Isolated(FirstStart, SecondStart, TabletStart);
 
 	static string Saved(Player p) => p.unique_id + " " + p.coins + " " + p.cri + " " + p.xp + " " + p.GetCurrentMap().map_house.Count;
 
@@ -29,6 +29,14 @@ public class BootTest
 	{
 		Play.Boot();
 		Assert.Equal(AppContext.GetData("BootTest.saved"), Saved(Play.P));
+	}
+
+	// A 2560x1600 tablet gets the tablet setup, which scales the picture size the screen gives and sets the mascot's.
+	static void TabletStart()
+	{
+		HostScene.Boot(Play.dir, Environment.GetEnvironmentVariable("GAME_TEST_SERVER"), 2560, 1600);
+		Play.Until(() => MainGame.prefs != null, "the device setup");
+		Assert.Equal((2560 / 1024f * 0.85f, 1f), (GlobalPrefs.picture_1024_scale, GlobalPrefs.maskot_dialog_scale));
 	}
 
 	// A quit saves the same data into both slots (one save made before it sets which slot comes first): the next start

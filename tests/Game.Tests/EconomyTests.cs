@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -276,6 +277,25 @@ public class EconomyTests
 		Play.Tap("simple_window", "button");
 		Play.Until(() => !Play.P.GetCurrentMap().map_junk.Any(j => j.x >= 40 && j.y > 40), "the plot cleared");
 		Assert.Equal(cri - 10, Play.P.cri);
+	}
+
+	// A house's running rent timer, in the cloud save taken on another start, keeps its start time to the second.
+	[Fact] public void House_RentTimerInCloudSave_KeepsStartTime() => Play.Isolated(RentTimerCloudSaved, RentTimerCloudLoaded);
+	static void RentTimerCloudSaved()
+	{
+		Play.Boot();
+		COHouse h = Play.P.GetCurrentMap().map_house.OfType<COHouse>().First(c => c.id == 1);
+		Play.Until(() => h.rent_start_time != -1, "rent timer started");
+		h.rent_start_time = h.rent_start_time / 1000 * 1000 + 1; // the timer started a second into a thousand
+		AppContext.SetData("EconomyTests.rent", h.rent_start_time);
+		CloudStorage.SaveAndRestart(CloudStorage.GetMyLocalStorageData());
+		Play.Quit();
+	}
+	static void RentTimerCloudLoaded()
+	{
+		Play.Boot();
+		COHouse h = Play.P.GetCurrentMap().map_house.OfType<COHouse>().First(c => c.id == 1);
+		Assert.Equal(AppContext.GetData("EconomyTests.rent"), h.rent_start_time);
 	}
 
 	// A house whose rent is still running shows its timer hint on a tap and gives nothing.

@@ -168,10 +168,11 @@ public static class Play
 		Click(at.Value);
 	}
 
-	// Taps an element of one given scene (e.g. one row among clones of the same name), as Tap does.
-	public static void TapIn(GJGUIScene s, string element)
+	// Taps an element of one given scene (e.g. one row among clones of the same name), as Tap does; settle: the frames
+	// played first.
+	public static void TapIn(GJGUIScene s, string element, int settle = 80)
 	{
-		Frames(80);
+		Frames(settle);
 		GJGUIElement el = s.GetElementByName(element);
 		Assert.True(el != null, "no element " + element + " in " + s.scene_name);
 		Vector2? at = Find(p => GuiUnder(p) == el);

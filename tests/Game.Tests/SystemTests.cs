@@ -301,5 +301,21 @@ public class SystemTests
 		Play.Until(() => { if (w.spr.Count == 0) return true; tiles.Add(last = new Vector2((int)w.x, (int)w.y)); return false; }, "the resident went home", 20000);
 		Assert.True(tiles.Count >= 10, "walked " + tiles.Count + " tiles");
 		Assert.True(Vector2.Distance(last, new Vector2(house.x, house.y)) <= 4, "ended at " + last + ", house at " + house.x + "," + house.y);
+
+		// Each map object gets one update a frame, and one that leaves the map in its own update skips no other.
+		Play.Until(() => GJGameEngine.is_enabled, "the map running");
+		var leaving = new Counted { ignore_rules = true, leaves = true };
+		var staying = new Counted { ignore_rules = true };
+		MainGame.instance.AddObject(leaving);
+		MainGame.instance.AddObject(staying);
+		Play.Frames(2);
+		Assert.Equal((1, 2), (leaving.updates, staying.updates));
+	}
+
+	class Counted : GJGameObject
+	{
+		public int updates;
+		public bool leaves;
+		public override void Update() { updates++; if (leaves) GJGameEngine._me.RemoveObject(this); }
 	}
 }
